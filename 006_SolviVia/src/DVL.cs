@@ -1,0 +1,48 @@
+using SolviVia.Communication;
+
+namespace SolviVia
+{
+    public class DVL : Protocol_PRO4_InterfaceAdapter
+    {
+        public DVL()
+            : base()
+        {
+            CommsTimeout = 100;
+        }
+
+        public override byte DeviceType
+        {
+            get
+            {
+                return 10;
+            }
+        }
+
+        public override bool ImmediateOutput
+        {
+            get
+            {
+                return true;
+            }
+        }
+
+        public override char? BufferedEOLChar
+        {
+            get
+            {
+                return (char)'\n';
+            }
+            set
+            {
+                base.BufferedEOLChar = value;
+            }
+        }
+        public override int DeviceBaudRate
+        {
+            get
+            {
+                return 9600;
+            }
+        }
+    }
+}
