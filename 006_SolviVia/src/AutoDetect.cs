@@ -1,7 +1,7 @@
 using System;
 using System.IO.Ports;
 using System.Diagnostics;
-using SolviVia.Hardware;
+
 using System.Collections.Generic;
 
 namespace SolviVia

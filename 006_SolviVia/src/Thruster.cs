@@ -32,17 +32,4 @@ namespace SolviVia
 		{ }
 	}
 
-
-
-	// interface for both Thrusters and External Thrusters
-	public interface IThruster
-	{
-		int Target { get; set; }
-		int Actual { get; set; }
-		double Deadband { get; set; }
-		double Max_limit_set { get; set; }
-		double Max_limit_actual { get; set; }
-		double Slew_rate { get; set; }
-		bool InvertThrusterRotation { get; set; }
-	}
 }

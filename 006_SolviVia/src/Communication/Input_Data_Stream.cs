@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Net.Sockets;
-using SolviVia.Utilities;
+
 using SolviVia.Mathematics.Geometry;
 using SolviVia.Util;
 

@@ -5,6 +5,9 @@ using System.Diagnostics;
 
 namespace SolviVia.Communication
 {
+    /// <summary>
+    /// Adds no members; CommPort holds its port as this type.
+    /// </summary>
     public class SerialPort_SafeDispose : SerialPort
     {
         public  SerialPort_SafeDispose(string name) : base(name) { }
@@ -16,7 +19,7 @@ namespace SolviVia.Communication
             // been removed, the exception is traced instead of escaping from Dispose. base.Dispose
             // still runs afterwards.
             FieldInfo fi = typeof(SerialPort).GetField("internalSerialStream", BindingFlags.NonPublic | BindingFlags.Instance);
-            Stream stream = (Stream)fi.GetValue(this);
+            Stream stream = fi == null ? null : (Stream)fi.GetValue(this);
             if (stream != null)
             {
                 try
