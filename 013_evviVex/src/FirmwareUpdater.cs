@@ -136,13 +136,12 @@ namespace evviVex
         }
 
         /// <summary>
-        /// Splits the whole path on '_' and '.', so either character in a folder name changes the
-        /// count and throws FormatException. Example: "fw_12.hex" gives 12, and "fw_1_2_3.hex"
-        /// gives 1*10000 + 2*100 + 3 = 10203.
+        /// Splits the file name on '_' and '.'; any other count throws FormatException. Example:
+        /// "fw_12.hex" gives 12, and "fw_1_2_3.hex" gives 1*10000 + 2*100 + 3 = 10203.
         /// </summary>
         public static double GetVersionFromFilename(string fname)
         {
-            string[] splitVec = fname.Split(new char[] { '_', '.' });
+            string[] splitVec = Path.GetFileName(fname).Split(new char[] { '_', '.' });
             if (splitVec.Length == 3)
             {
                 double val = Double.Parse(splitVec[splitVec.Length - 2]);
@@ -179,7 +178,8 @@ namespace evviVex
 
         public void SerialPortWrite(byte[] buf)
         {
-            foreach (FirmwareUpdaterSerialDriver d in driver)
+            if (driver != null)
+                foreach (FirmwareUpdaterSerialDriver d in driver)
                 d.SerialPortWrite(buf);
         }
 

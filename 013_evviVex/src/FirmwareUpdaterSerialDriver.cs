@@ -184,15 +184,15 @@ namespace evviVex
                         {
                             // The done marker is sent right after the last page, without waiting
                             // for that page's '!'.
-                            writeAddress += protocol.SendPage(writeAddress, firmware.buffer, port);
+                            writeAddress += protocol.SendPage(writeAddress, firmware.buffer, firmware.addressStart, port);
                             timeoutTimer.Stop();
                             timeoutTimer.Start();
                             FireEvent(FirmwareUpdateState.Downloading, protocol.DetectedSerialNumber);
                             if (writeAddress >= firmware.addressEnd)
                             {
                                 protocol.SendProgramFlashDone(port);
-                                Reset();
                                 FireEvent(FirmwareUpdateState.Done, protocol.DetectedSerialNumber);
+                                Reset();
                                 allow_reflashing = false;
                             }
                         }

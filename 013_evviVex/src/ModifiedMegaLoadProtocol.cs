@@ -371,12 +371,13 @@ namespace evviVex
 
         /// <summary>
         /// Frame: page number high byte, page number low byte, PageSize data bytes, then an 8-bit
-        /// sum of those bytes that wraps on overflow. Bytes past the end of the buffer are sent as
+        /// sum of those bytes that wraps on overflow. fileMapBuffer holds the image from address
+        /// fileMapStart on. Bytes past the end of the buffer are sent as
         /// 0. The remainder of address / PageSize is dropped, so address is expected to be
         /// page-aligned. Example: address 0x1000 with 128-byte pages is page 32, sent as 0x00,
         /// 0x20. Returns the number of bytes to advance.
         /// </summary>
-        public int SendPage(int address, byte[] fileMapBuffer, CommPort port)
+        public int SendPage(int address, byte[] fileMapBuffer, int fileMapStart, CommPort port)
         {
             int pageNum = address/bootData.PageSize;
             port.Write((byte)((pageNum>>8)&0xFF));
@@ -387,10 +388,10 @@ namespace evviVex
             for (int i = 0; i < bootData.PageSize; i++)
             {
                 byte tmp;
-                if ((address+i) >= fileMapBuffer.Length)
+                if ((address-fileMapStart+i) >= fileMapBuffer.Length)
                     tmp = 0;
                 else
-                    tmp = fileMapBuffer[address + i];
+                    tmp = fileMapBuffer[address - fileMapStart + i];
 
                 checksum += tmp;
                 buf[i] = tmp;
