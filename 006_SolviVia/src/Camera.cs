@@ -145,7 +145,7 @@ namespace SolviVia
         public void SaveQuickCommands(string fname)
         {
             ConfigurationFile<List<QuickCommand>> cf = new ConfigurationFile<List<QuickCommand>>();
-            cf.SaveFile(fname, QuickCommands, typeof(QuickCommand));
+            cf.SaveFile(fname, QuickCommands, new Type[] { typeof(QuickCommand) });
         }
         public void SaveQuickCommands()
         {
@@ -154,7 +154,7 @@ namespace SolviVia
         public bool LoadQuickCommands(string fname)
         {
             ConfigurationFile<List<QuickCommand>> cf = new ConfigurationFile<List<QuickCommand>>();
-            if (cf.Load(fname, typeof(QuickCommand)))
+            if (cf.Load(fname, new Type[] { typeof(QuickCommand) }))
             {
                 QuickCommands = cf.Data;
                 return true;

@@ -4,7 +4,7 @@ namespace SolviVia
 	{
         private int _InternalHumidity;
 
-        public int InternalTemp {get; set;}
+        public double InternalTemp {get; set;}
         public int InternalHumidity 
         {
             get { return _InternalHumidity; }

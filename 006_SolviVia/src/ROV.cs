@@ -244,6 +244,44 @@ namespace SolviVia
 			FULL_ATTITUDE_DEPTH_HEALTH		= 0x04,
 		};
 
+		/// <summary>
+		/// Register addresses in the 240-byte map, fixed by the sequential reads and Seek skips in
+		/// PropagateCSR against the writes in UpdateCSR.
+		/// </summary>
+		public enum CSR_Indicies {
+			// Targets 0-14 (3 thrusters x2, lights, tilt, focus, camera state, buttons, 2 auto
+			// targets x2), then PropagateCSR's Seek(4) and one ReadByte land on 20.
+			ThrusterConfig				= 20,
+			// 9 Int16 thruster settings (deadband, max limit, slew) follow: 20 + 18.
+			PID_Config					= 38,
+			// 2 x 4 Int16 PID gains end at 54, then PropagateCSR's Seek(16): 54 + 16; its 2 + 7
+			// Int16 and 2 bytes end at 90, the length BuildFullControlCommand copies.
+			PowerManagerConfig			= 70,
+			// Seek(5) after 90 reaches TotalPower 95; depth 102, attitude 104, water temp 122 and
+			// internal temp 130 follow, then health, 8 adc, 9 servo, timebase, 2 x 4 PID errors
+			// and 3 raw magnetometer Int16 put the compass offsets at 202; the 25 bytes that
+			// BuildCompassCalibrateCommand copies from here end with HSI_Flag.
+			HSI							= 202,
+			// 6 Int16 offsets/coefficients end at 214, then PropagateCSR's Seek(12).
+			HSI_Flag					= 226,
+			// Seek(8), 3 firmware bytes: the save code at 238,
+			// Protocol_PRO4_Packet.ADDR_APPLICATION_SAVE_CONFIG.
+			Peroidic_Packet_Config		= 238,
+		};
+
+		/// <summary>
+		/// Values of the save code register (238).
+		/// </summary>
+		public enum SaveParameters_CodeType {
+			// Local states only, never sent: UpdateCSR writes the register only for SaveOverride.
+			Normal						= 0,
+			OperationPending			= 1,
+			// Protocol_PRO4_Packet.CSR_SAVE_SETTINGS_PASSWORD, the 0x1234 005 writes to 238.
+			SaveOverride				= Protocol_PRO4_Packet.CSR_SAVE_SETTINGS_PASSWORD,
+			// Protocol_PRO4_Packet.CSR_SAVE_SETTINGS_COMPLETE, read back from 238 by PropagateCSR.
+			OperationComplete			= Protocol_PRO4_Packet.CSR_SAVE_SETTINGS_COMPLETE,
+		};
+
 
 		public ROV() {
 			Lock = new object();

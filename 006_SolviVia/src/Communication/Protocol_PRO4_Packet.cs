@@ -69,6 +69,22 @@ namespace SolviVia.Communication
         public byte payloadChecksum;
 
         public const byte LENGTH_EXTENDED = 255;        
+
+        /// <summary>
+        /// Request flags: bit 7 set asks for a CSR reply (0x80 = dump, RESPONSE_CSR_DUMP); bit 7
+        /// clear asks for the device-specific response of that type (ROV.DeviceSpecificResponsePacketType).
+        /// </summary>
+        public enum PredefinedPacketTypes : byte
+        {
+            // Bit 7 clear and no type: the payload is written; ORed with a response type below.
+            CSR_Write_Read = NO_RESPONSE,
+            // ROV.DeviceSpecificResponsePacketType.FULL_ATTITUDE_DEPTH_WATER_TEMP.
+            Response_FULL_ATTITUDE_DEPTH_WATER_TEMP = 0x03,
+            // ROV.DeviceSpecificResponsePacketType.FULL_ATTITUDE_DEPTH_HEALTH.
+            Response_FULL_ATTITUDE_DEPTH_HEALTH = 0x04,
+            // RESPONSE_CSR_DUMP: the reply is the register map, handled by HandleResponse_CSR.
+            CSR_Read = RESPONSE_CSR_DUMP,
+        }
 		
 		byte[] packetBuffer;
 
