@@ -235,7 +235,7 @@ namespace SolviVia
 		OneShotControlFunction ToggleAutoHeading;
 		OneShotControlFunction ToggleAutoDepth;
 
-		public List<IOverride<ROV>> overrides { get; set; }
+		public List<IOverrideBase> overrides { get; set; }
 		
 		public enum DeviceSpecificResponsePacketType {
 			ACK								= 0x01,
@@ -333,7 +333,10 @@ namespace SolviVia
 		public void UpdateCSR() {
 			if (overrides != null) {
 				foreach (var o in overrides) {
-					o.Control(this);
+					// Overrides that do not implement IOverride<ROV> are ignored.
+					if (o is IOverride<ROV>) {
+						((IOverride<ROV>)o).Control(this);
+					}
 				}
 			}
 

@@ -45,7 +45,7 @@ namespace SolviVia.Communication
         {
             get
             {
-                return InputDataStreamTypes.functions[1];
+                return InputDataStreamTypes.functions[(int)InputDataStreamTypes.StreamFunctions.Tether_Payout];
             }
         }
 

@@ -64,7 +64,7 @@ namespace SolviVia.Communication
             get
             {
                 // Index 0 of InputDataStreamTypes.functions identifies this as the positioning
-                // device; the payout sheave uses index 1.
+                // device; the payout sheave uses index 2 (Tether_Payout).
                 return InputDataStreamTypes.functions[0];
             }
         }
