@@ -64,16 +64,16 @@ namespace SolviVia.Device
                 {
                     BootloaderVersion = BitConverter.ToUInt16(value, 0);
                     DeviceType = BitConverter.ToUInt16(value, 2);
-                    // The reader takes only 16 SN bytes and reads the flag at offset 20, which
-                    // differs from the writer's layout. Any exception is swallowed, leaving the
-                    // earlier field values in place.
+                    // The reader takes only 16 SN bytes; the flag is read from the last 4 bytes,
+                    // where the writer puts it. Any exception is swallowed, leaving the earlier
+                    // field values in place.
                     SN = Encoding.ASCII.GetString(value.Skip(4).Take(MaxSerialNumberSize).ToArray<byte>()).Trim('\0');
                     if (SN.Contains('?'))
                     {
                         // test device
                         SN = "?"; // for display purposes
                     }
-                    ValidAppDataFlag = BitConverter.ToUInt32(value, 20);
+                    ValidAppDataFlag = BitConverter.ToUInt32(value, BootloaderDataSize - 4);
                 }
                 catch
                 {

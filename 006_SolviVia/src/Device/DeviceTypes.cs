@@ -166,9 +166,8 @@ namespace SolviVia.Device
 
                     IEnumerable<byte> rest = value.Skip<byte>(32);
 
-                    // Reads the version at offset 4 after the 32-byte record, while the getter
-                    // writes it at offset 0.
-                    DataStructVersionNumber = (BitConverter.ToUInt32(rest.ToArray(), 4));
+                    // The version follows the 32-byte record, where the getter writes it.
+                    DataStructVersionNumber = (BitConverter.ToUInt32(rest.ToArray(), 0));
 
                 }
                 catch
