@@ -18,7 +18,7 @@ namespace SolviVia.Communication
                 case DeviceTypes.DEVICE_PROTOCOL_ADAPTER_MUX: return new Protocol_PRO4_InterfaceAdapter();
                 case DeviceTypes.DEVICE_ALTIMETER: return new Altimeter();
                 case DeviceTypes.DEVICE_DSS_TRANSPONDER: return new DesertStarSystems_VLT10();
-                case DeviceTypes.DEVICE_DVL: return new Protocol_PRO4_InterfaceAdapter();
+                case DeviceTypes.DEVICE_DVL: return new DVL();
                 case DeviceTypes.DEVICE_EXTERNAL_POWER: return new ExternalPowerControl();
                 case DeviceTypes.DEVICE_LASER: return new Laser();
                 default: return new Protocol_PRO4_InterfaceAdapter();
