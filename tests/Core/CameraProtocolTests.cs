@@ -1,0 +1,44 @@
+using System.Text;
+using SolviVia;
+using Xunit;
+
+namespace ixriTo.Tests.Core
+{
+    // K6 VISCA command builder, K7 LYYN Hawk commands and control
+    public class CameraProtocolTests
+    {
+        [Fact]
+        public void K6_ViscaCommandBytes()
+        {
+            const byte cam = Protocol_VISCA.DEFAULT_ID;
+            Assert.Equal(new byte[] { 0x81, 0x01, 0x04, 0x00, 0x02, 0xFF }, Protocol_VISCA.CAM_power(cam, true));
+            Assert.Equal(new byte[] { 0x81, 0x01, 0x04, 0x07, 0x02, 0xFF }, Protocol_VISCA.CAM_Zoom(cam, Protocol_VISCA.CAM_Zoom_type.Tele));
+            Assert.Equal(new byte[] { 0x81, 0x01, 0x04, 0x07, 0x21, 0xFF }, Protocol_VISCA.CAM_Zoom(cam, Protocol_VISCA.CAM_Zoom_type.TeleVariable, 1));
+            Assert.Equal(new byte[] { 0x81, 0x01, 0x04, 0x47, 0x01, 0x02, 0x03, 0x04, 0xFF }, Protocol_VISCA.CAM_Zoom(cam, Protocol_VISCA.CAM_Zoom_type.Direct, 0x1234));
+            Assert.Equal(new byte[] { 0x81, 0x01, 0x04, 0x28, 0x0A, 0x0B, 0x0C, 0x0D, 0xFF }, Protocol_VISCA.CAM_Focus(cam, Protocol_VISCA.CAM_Focus_type.NearLimit, 0xABCD));
+            Assert.Equal(new byte[] { 0x81, 0x01, 0x04, 0x38, 0x02, 0xFF }, Protocol_VISCA.CAM_Focus(cam, Protocol_VISCA.CAM_Focus_type.AutoOn));
+            Assert.Equal(new byte[] { 0x81, 0x09, 0x04, 0x47, 0xFF }, Protocol_VISCA.INQ_build(cam, 0x47));
+        }
+
+        // The reply side (Request/GetResponse) reads a serial port, which the tests do not open.
+        [Fact]
+        public void K7_LyynCommandsAndControlMapping()
+        {
+            Assert.Equal("BRIG128\r", Encoding.ASCII.GetString(LyynHawk.COMMANDS.BRIG("128")));
+            Assert.Equal("LYNN?\r", Encoding.ASCII.GetString(LyynHawk.COMMANDS.LYYN("?")));
+            Assert.Equal("SERN?\r", Encoding.ASCII.GetString(LyynHawk.COMMANDS.SERN));
+
+            var lyyn = new LyynHawk();
+            lyyn.Control(-1.0);            // first input only sets the reference
+            Assert.Equal(0, lyyn.Lyynification);
+            lyyn.Control(1.0);
+            Assert.Equal(9, lyyn.Lyynification);
+            lyyn.Control_Add(-3);
+            Assert.Equal(6, lyyn.Lyynification);
+            lyyn.Brightness = 300;
+            Assert.Equal(255, lyyn.Brightness);
+            lyyn.On = false;
+            Assert.Equal(1, lyyn.Bypass);
+        }
+    }
+}

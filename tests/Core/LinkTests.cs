@@ -1,0 +1,126 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using SolviVia;
+using SolviVia.Communication;
+using SolviVia.Util;
+using Xunit;
+
+namespace ixriTo.Tests.Core
+{
+    // K9 remote network link, K10 interface adapter relay and KCF SmartTether (loopback only)
+    public class LinkTests
+    {
+        static int FreeTcpPort() { var l = new TcpListener(IPAddress.Loopback, 0); l.Start(); int p = ((IPEndPoint)l.LocalEndpoint).Port; l.Stop(); return p; }
+        static int FreeUdpPort() { using (var u = new UdpClient(0)) return ((IPEndPoint)u.Client.LocalEndPoint).Port; }
+
+        static void WaitFor(Func<bool> cond)
+        {
+            for (int i = 0; i < 100 && !cond(); i++) Thread.Sleep(50);
+            Assert.True(cond());
+        }
+
+        static UdpClient Listener(int port)
+        {
+            var u = new UdpClient(new IPEndPoint(IPAddress.Loopback, port));
+            u.Client.ReceiveTimeout = 5000;
+            return u;
+        }
+
+        class ServerPipe : NetworkCommsPipe
+        {
+            public List<byte[]> Received = new List<byte[]>();
+            protected override void Rx(byte[] buf) { lock (Received) Received.Add(buf); }
+            protected override string ConfigFileName { get { return "coreTest_network_pipe.config"; } }
+        }
+
+        [Fact]
+        public void K9_RemoteLinkNegotiatesAndCarriesPackets()
+        {
+            var server = new ServerPipe();
+            server.config.TCP_connect_port = FreeTcpPort();
+            server.config.UDP_port_in = FreeUdpPort();
+            server.CanConnect = true;
+            server.AcceptClients();
+            try
+            {
+                var rov = new ROV();
+                var cm = new CommsManager();
+                cm.AttachDevice(rov);
+                var raw = new List<Protocol_PRO4_Packet>();
+                cm.HandleRawPacket += p => { lock (raw) raw.Add(p); };
+                cm.RemoteCommsPipe.config.UDP_port_in = FreeUdpPort();
+                cm.RemoteCommsPipe.config.My_IPAddressString = "127.0.0.1";
+
+                Assert.True(cm.RemoteCommsPipe.ConnectToRemoteServer(IPAddress.Loopback, server.config.TCP_connect_port));
+                Assert.True(cm.IsConnectedNetworkClient);
+                WaitFor(() => server.IsConnected && server.IsServer);
+
+                var request = Protocol_PRO4_Packet.Build_Request(1, 3, 0, new byte[] { 1, 2 });
+                cm.RemoteCommsPipe.Tx(request.PacketBuffer);
+                WaitFor(() => { lock (server.Received) return server.Received.Count == 1; });
+                Assert.Equal(request.PacketBuffer, server.Received[0]);
+
+                // The server relays the vehicle's reply; the client parses it into the ROV.
+                var payload = new byte[10];
+                BitConverter.GetBytes((short)45).CopyTo(payload, 0);
+                server.Tx(Protocol_PRO4_Packet.Build_Response(1, 3, 0, 1, payload).PacketBuffer);
+                WaitFor(() => { lock (raw) return raw.Count == 1; });
+                Assert.Equal(45.0, rov.navigation.Yaw, 3);
+            }
+            finally
+            {
+                server.Stop();
+                File.Delete(new ConfigurationFile<object>().StandardDirectory + "coreTest_network_pipe.config");
+            }
+        }
+
+        [Fact]
+        public void K10_InterfaceAdapterRelaysUdpBothWays()
+        {
+            int appPort = FreeUdpPort(), adapterIn = FreeUdpPort();
+            using (var app = Listener(appPort))
+            {
+                var adapter = new Protocol_PRO4_InterfaceAdapter { NetworkID = 20 };
+                Assert.True(adapter.Open("127.0.0.1:" + appPort + ":" + adapterIn, 0));
+
+                app.Send(new byte[] { (byte)'h', (byte)'i' }, 2, new IPEndPoint(IPAddress.Loopback, adapterIn));
+                WaitFor(() => adapter.CountPacketsToSend == 1);
+                var pkt = adapter.NextPacketToSend;
+                Assert.Equal(20, pkt.header.id);
+                Assert.Equal(0xF0, pkt.header.address);
+                Assert.Equal(new byte[] { (byte)'h', (byte)'i' }, pkt.payload);
+
+                // The reply's first byte is the port id; the rest goes back to the application.
+                adapter.HandleResponse_DeviceSpecific(0, new byte[] { 0, (byte)'o', (byte)'k' });
+                IPEndPoint from = null;
+                Assert.Equal(new byte[] { (byte)'o', (byte)'k' }, app.Receive(ref from));
+            }
+        }
+
+        [Fact]
+        public void K10_KcfSmartTetherAnswersWithRovHeadingAndDepth()
+        {
+            int appPort = FreeUdpPort();
+            using (var app = Listener(appPort))
+            {
+                var rov = new ROV();
+                rov.navigation.Yaw = 90;
+                rov.navigation.Depth = 12.3;
+                var kcf = new InterfaceAdapter_KCF_SmartTether { ROV = rov };
+                Assert.True(kcf.OpenNetworkSockets(IPAddress.Loopback, appPort));
+
+                kcf.Port_ReceivedData(null, new CommPort.DataReceivedArgs(new byte[] { 0xFF, (byte)'I' }));
+                IPEndPoint from = null;
+                byte[] r = app.Receive(ref from);
+                Assert.Equal(13, r.Length);
+                Assert.Equal(new byte[] { 0x80, (byte)'I', 0x00, 0x00, 0x7F, 0xFF, 0, 0, 0, 123 }, r.Take(10).ToArray());
+                Assert.Equal(0, r.Sum(b => b) % 256);
+            }
+        }
+    }
+}
