@@ -68,6 +68,28 @@ namespace ixriTo.Tests.Core
             Assert.Equal(55, rov.powerManager.PowerAvailable);
         }
 
+        [Fact]
+        public void K2_HardwareConfigReplyGivesSerialAndRevisions()
+        {
+            var desc = new SolviVia.Device.DeviceDescriptionPRO4 { DataStructVersionNumber = 1 };
+            desc.DeviceData.SN = "AB12";
+            for (int i = 0; i < desc.Revision.Length; i++) desc.Revision[i] = "r" + i;
+            var raw = new byte[1 + desc.Buffer.Length];
+            desc.Buffer.CopyTo(raw, 1);
+
+            var rov = new ROV();
+            rov.HandleResponse_CSR(247, raw); // register 247: first byte dropped
+            Assert.Equal("AB12", rov.SN);
+            Assert.Equal("r0\nr1\nr2\nr3\nr4\nr5\nr6\nr7", rov.HardwareComponentVersionString);
+
+            // Readers take each field where its writer put it.
+            var back = new SolviVia.Device.DeviceDescriptionPRO4 { Buffer = desc.Buffer };
+            Assert.Equal(BitConverter.ToUInt32(new byte[] { 0x60, 0x0D, 0xF0, 0x0D }, 0), back.DeviceData.ValidAppDataFlag);
+            var pam = new SolviVia.Device.DeviceDescriptionPAM { DataStructVersionNumber = 3 };
+            pam.DeviceData.SN = "P1";
+            Assert.Equal(3u, new SolviVia.Device.DeviceDescriptionPAM { Buffer = pam.Buffer }.DataStructVersionNumber);
+        }
+
         class ThrustOverride : IOverride<ROV>
         {
             public bool Control(ROV rov) { rov.thruster[1].Target = 33; return true; }
