@@ -20,8 +20,9 @@ namespace ixriTo.Tests.Core
 
         static void WaitFor(Func<bool> cond)
         {
-            for (int i = 0; i < 100 && !cond(); i++) Thread.Sleep(50);
-            Assert.True(cond());
+            bool ok = false;
+            for (int i = 0; i < 100 && !(ok = cond()); i++) Thread.Sleep(50);
+            Assert.True(ok);
         }
 
         static UdpClient Listener(int port)
@@ -89,8 +90,8 @@ namespace ixriTo.Tests.Core
                 Assert.True(adapter.Open("127.0.0.1:" + appPort + ":" + adapterIn, 0));
 
                 app.Send(new byte[] { (byte)'h', (byte)'i' }, 2, new IPEndPoint(IPAddress.Loopback, adapterIn));
-                WaitFor(() => adapter.CountPacketsToSend == 1);
-                var pkt = adapter.NextPacketToSend;
+                Protocol_PRO4_Packet pkt = null;
+                WaitFor(() => (pkt = adapter.NextPacketToSend).payload.Length > 0); // polled while empty
                 Assert.Equal(20, pkt.header.id);
                 Assert.Equal(0xF0, pkt.header.address);
                 Assert.Equal(new byte[] { (byte)'h', (byte)'i' }, pkt.payload);
