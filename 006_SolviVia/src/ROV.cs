@@ -470,12 +470,12 @@ namespace SolviVia
 				this.mainCamera.ManualButtonState = (Camera.CameraButtonCommands)b.ReadByte();
 				
 				
-				for(int i = 0; i < 2; i++) {
+				for(int i = 0; i < 1; i++) {
 					this.autoMode[i].Target = (int)b.ReadInt16();
 				}
-				// Skips the registers after the two auto targets, including the heading slot which
-				// UpdateCSR fills with declination applied.
-				ms.Seek(4, SeekOrigin.Current);
+				// Skips the heading slot, which UpdateCSR fills with declination applied (reading it
+				// back would add the declination again on every response), and the registers after it.
+				ms.Seek(6, SeekOrigin.Current);
 				b.ReadByte();
 				
 				for(int i = 0; i < 3; i++) {

@@ -131,6 +131,8 @@ namespace ixriTo.Tests.Core
             Assert.Equal(-20, BitConverter.ToInt16(p, 4));
             Assert.Equal(70, p[6]);
             Assert.Equal(5, BitConverter.ToInt16(p, 13)); // 355 + 10 wrapped
+            rov.HandleResponse_DeviceSpecific(3, new byte[10]);
+            Assert.Equal(355, rov.autoMode[1].Target); // declination is not added twice
 
             rov.EngineRoomMode = true;
             rov.thruster[0].Deadband = 0.05;
