@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using SolviVia.Communication;
-using SolviVia.Communication.Firmware;
 
 namespace renneRel
 {

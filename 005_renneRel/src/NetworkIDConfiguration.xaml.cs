@@ -21,8 +21,10 @@ namespace renneRel
             }
             set
             {
-                // Make sure the current device data is stored in the _CurrentDevice
-                Set();
+                // Make sure the current device data is stored in the _CurrentDevice. Clearing the
+                // device stores nothing, so a box that does not parse cannot throw again here.
+                if (value != null)
+                    Set();
 
                 // Assign the current device
                 _CurrentDevice = value;
@@ -36,8 +38,8 @@ namespace renneRel
                 }
                 else
                 {
-                    // Default device is pilot
-                    DeviceType = SolviVia.Device.DeviceTypes.PilotRemote;
+                    // Default device is the first listed type, the thruster module
+                    DeviceType = SolviVia.Device.DeviceTypes.DEVICE_THRUSTER_MODULE;
                     NetworkID = 0;
                     GroupID = 0;
                 }
@@ -56,13 +58,13 @@ namespace renneRel
         /// stay in the same order.
         /// </summary>
         private SolviVia.Device.DeviceTypes[] DeviceTypeMapping = new SolviVia.Device.DeviceTypes[]{
-            SolviVia.Device.DeviceTypes.PilotRemote,
-            SolviVia.Device.DeviceTypes.Explorer,
-            SolviVia.Device.DeviceTypes.MicroExplorer,
-            SolviVia.Device.DeviceTypes.Pro3,
-            SolviVia.Device.DeviceTypes.Pro4,
-            SolviVia.Device.DeviceTypes.M5e,
-            SolviVia.Device.DeviceTypes.PhotonPro,
+            SolviVia.Device.DeviceTypes.DEVICE_THRUSTER_MODULE,
+            SolviVia.Device.DeviceTypes.DEVICE_PROTOCOL_ADAPTER_MUX,
+            SolviVia.Device.DeviceTypes.DEVICE_ALTIMETER,
+            SolviVia.Device.DeviceTypes.DEVICE_DSS_TRANSPONDER,
+            SolviVia.Device.DeviceTypes.DEVICE_DVL,
+            SolviVia.Device.DeviceTypes.DEVICE_EXTERNAL_POWER,
+            SolviVia.Device.DeviceTypes.DEVICE_LASER,
             };
         /// <summary>
         /// DeviceType is applied first because SetDeviceType creates deviceActual when it is
@@ -173,8 +175,8 @@ namespace renneRel
                 }
             }
 
-            // An unlisted value leaves _DeviceType as it was and shows the first entry, Pilot
-            // Remote.
+            // An unlisted value leaves _DeviceType as it was and shows the first entry, Thruster
+            // Module.
             if (!found) {
                 DeviceTypeSelector.SelectedIndex = 0;
             }

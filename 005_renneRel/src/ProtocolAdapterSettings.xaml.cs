@@ -71,13 +71,13 @@ namespace renneRel
 
 
 
-            // StandardBaudRate positions are used as item indexes, so both baud lists in the XAML
-            // must follow its order. A rate not in the list leaves the selection unchanged.
-            for (int i = 0; i < CommPort.StandardBaudRate.Length; i++)
+            // Each rate is found by item text, which Set parses back. A rate not in the list
+            // leaves the selection unchanged.
+            foreach (ComboBoxItem item in this.DeviceBaudRateBox.Items)
             {
-                if (CommPort.StandardBaudRate[i] == pam.DeviceBaudRate)
+                if (item.Content.ToString() == pam.DeviceBaudRate.ToString())
                 {
-                    this.DeviceBaudRateBox.SelectedIndex = i;
+                    this.DeviceBaudRateBox.SelectedItem = item;
                     break;
                 }
             }
@@ -89,11 +89,11 @@ namespace renneRel
             {
                 this.DeviceRS485.SelectedIndex = 0;
             }
-            for (int i = 0; i < CommPort.StandardBaudRate.Length; i++)
+            foreach (ComboBoxItem item in this.RelayBaudRateBox.Items)
             {
-                if (CommPort.StandardBaudRate[i] == pam.BaudRate)
+                if (item.Content.ToString() == pam.BaudRate.ToString())
                 {
-                    this.RelayBaudRateBox.SelectedIndex = i;
+                    this.RelayBaudRateBox.SelectedItem = item;
                     break;
                 }
             }

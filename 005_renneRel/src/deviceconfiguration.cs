@@ -44,6 +44,7 @@ namespace renneRel
         public DeviceConfiguration()
         {
             InitializeComponent();
+            NodeConfiguration.DeviceTypeChanged += NodeConfiguration_DeviceTypeChanged;
             NodeConfiguration.IsEnabled = false;
             ProtocolAdapterSettings.IsEnabled = false;
         }
@@ -275,6 +276,13 @@ namespace renneRel
                     // adapter before switching, so edits are kept when another device is selected.
                     ProtocolAdapterSettings.Set((Protocol_PRO4_InterfaceAdapter)
                         NodeConfiguration.CurrentDevice.deviceActual);
+                }
+
+                if ((NodeConfiguration.CurrentDevice != null) &&
+                    (typeof(SolviVia.ExternalThruster).IsAssignableFrom(NodeConfiguration.CurrentDevice.deviceActual.GetType())))
+                {
+                    // Likewise for the thruster panel.
+                    ExternalThrusterSettings.Set((SolviVia.ExternalThruster)NodeConfiguration.CurrentDevice.deviceActual);
                 }
 
                 NodeConfiguration.CurrentDevice = ennumeration[device];
@@ -632,10 +640,10 @@ namespace renneRel
                 item.deviceActual.DeviceName = title;
                 // The node ID becomes the device type, so two devices of the same type share a
                 // node ID and CheckDupIDs will stop programming and saving.
-                item.nodeID = item.deviceType;
+                item.deviceActual.NetworkID = item.nodeID = item.deviceType;
 
                 
-                item.groupID = hardwarenumber;
+                item.deviceActual.NetworkGroupID = item.groupID = hardwarenumber;
                 NodeConfiguration.Update();
             }
         }
