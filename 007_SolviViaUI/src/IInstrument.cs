@@ -48,7 +48,7 @@ namespace SolviVia.UI
 
     public interface IIInstrumentSonyCamera : IInstrument
     {
-        void Update(vrLib.Camera camera);
+        void Update(SolviVia.Camera camera);
     }
 
     public interface IInstrumentGenericNoParam : IInstrument
@@ -58,7 +58,7 @@ namespace SolviVia.UI
 
     public interface IInstrumentROV : IInstrument
     {
-        void Update(vrLib.ROV rov);
+        void Update(SolviVia.ROV rov);
     }
 
     /// <summary>
@@ -66,37 +66,37 @@ namespace SolviVia.UI
     /// </summary>
     public interface IInstrumentROV_RequiresSetup : IInstrumentROV, IInstrument
     {
-        void Setup(vrLib.ROV rov);
+        void Setup(SolviVia.ROV rov);
     }
 
     public interface IInstrumentLaser : IInstrument
     {
-        void Update(vrLib.Laser laser);
+        void Update(SolviVia.Laser laser);
     }
 
     public interface IInstrumentManipulator : IInstrument
     {
-        void Update(vrLib.Manipulator manip);
+        void Update(SolviVia.Manipulator manip);
     }
 
     public interface IInstrumentLyynHawk : IInstrument
     {
-        void Update(vrLib.LyynHawk lyyn);
+        void Update(SolviVia.LyynHawk lyyn);
     }
 
     public interface IInstrumentPAM : IInstrument
     {
-        void Update(vrLib.PAM_AccessoryModule pam);
+        void Update(SolviVia.PAM_AccessoryModule pam);
     }
 
     public interface IInstrumentExternalPowerControl : IInstrument
     {
-        void Update(vrLib.ExternalPowerControl externalPowerControl);
+        void Update(SolviVia.ExternalPowerControl externalPowerControl);
     }
 
     public interface IInstrumentExternalThruster : IInstrument
     {
-        void Update(vrLib.ExternalThruster thruster);
+        void Update(SolviVia.ExternalThruster thruster);
     }
 
     /// <summary>

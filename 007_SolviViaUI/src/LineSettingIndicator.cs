@@ -2,8 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Forms;
 using System.Windows.Media;
-using SolviVia.FileFormat;
-using SolviVia.Data;
 
 namespace SolviVia.UI {
     /// <summary>
