@@ -470,12 +470,16 @@ namespace SolviVia
 				this.mainCamera.ManualButtonState = (Camera.CameraButtonCommands)b.ReadByte();
 				
 				
-				for(int i = 0; i < 1; i++) {
-					this.autoMode[i].Target = (int)b.ReadInt16();
+				for(int i = 0; i < 2; i++) {
+					int target = (int)b.ReadInt16();
+					// After init the heading slot holds UpdateCSR's own value with declination
+					// applied; reading it back would add the declination again on every response.
+					if (i == 0 || InitMode) {
+						this.autoMode[i].Target = target;
+					}
 				}
-				// Skips the heading slot, which UpdateCSR fills with declination applied (reading it
-				// back would add the declination again on every response), and the registers after it.
-				ms.Seek(6, SeekOrigin.Current);
+				// Skips the registers after the two auto targets.
+				ms.Seek(4, SeekOrigin.Current);
 				b.ReadByte();
 				
 				for(int i = 0; i < 3; i++) {
