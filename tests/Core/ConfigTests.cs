@@ -33,6 +33,39 @@ namespace ixriTo.Tests.Core
         }
 
         [Fact]
+        public void K8_StreamDictionariesKeepTheirDerivedTypes()
+        {
+            string name = "coreTest_" + Guid.NewGuid().ToString("N") + ".config";
+            var inputs = new InputDataStreamDictionary();
+            inputs.Add("COM3", new Input_Data_Stream_NMEA0183_Device_PayoutSheave { LengthOffset = 2.5, Designation = "sheave" });
+            inputs.Add("COM4", new Input_Data_Stream_NMEA0183_Device_PositioningSystem());
+            var cf = new ConfigurationFile<InputDataStreamDictionary>();
+            cf.SaveFile(name, inputs);
+            try
+            {
+                Assert.True(cf.Load(name));
+                var sheave = Assert.IsType<Input_Data_Stream_NMEA0183_Device_PayoutSheave>(cf.Data["COM3"]);
+                Assert.Equal(2.5, sheave.LengthOffset);
+                Assert.Equal("sheave", sheave.Designation);
+                Assert.IsType<Input_Data_Stream_NMEA0183_Device_PositioningSystem>(cf.Data["COM4"]);
+            }
+            finally { File.Delete(cf.StandardDirectory + name); }
+
+            var outputs = new OutputDataStreamDictionary();
+            outputs.Add("COM5", new Output_Data_Stream_NMEA0183 { SendDPT = true, MinDelay = 250 });
+            var of = new ConfigurationFile<OutputDataStreamDictionary>();
+            of.SaveFile(name, outputs);
+            try
+            {
+                Assert.True(of.Load(name));
+                var nmea = Assert.IsType<Output_Data_Stream_NMEA0183>(of.Data["COM5"]);
+                Assert.True(nmea.SendDPT);
+                Assert.Equal(250, nmea.MinDelay);
+            }
+            finally { File.Delete(of.StandardDirectory + name); }
+        }
+
+        [Fact]
         public void K8_DevFileSavedByAccessoryFilesReadsBackAsItsType()
         {
             var adapter = new InterfaceAdapter_KCF_SmartTether();
