@@ -65,6 +65,16 @@ namespace ixriTo.Tests.Core
             Assert.True(got[0].IsDeviceSpecific);
         }
 
+        [Fact]
+        public void CommPortOpenFailsCleanlyWithoutHardware()
+        {
+            var port = new CommPort();
+            Assert.False(port.Open("COM250"));
+            Assert.False(port.Open("no port name"));
+            Assert.False(port.Write(new byte[] { 1 }));
+            port.Dispose();
+        }
+
         [Theory]
         [InlineData(DeviceTypes.DEVICE_ALTIMETER, typeof(Altimeter))]
         [InlineData(DeviceTypes.DEVICE_THRUSTER_MODULE, typeof(ExternalThruster))]
