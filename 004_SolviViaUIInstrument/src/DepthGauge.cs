@@ -50,7 +50,7 @@ namespace SolviVia.UI.Instrument
 
         void SetUnits()
         {
-            if (SolviVia.Util.PhysicalUnits.SystemForOutput == SolviVia.Util.PhysicalUnits.UnitSystem.Metric)
+            if (SolviVia.Util.PhysicalUnits.SystemForOutput == SolviVia.Util.PhysicalUnits.UnitSystem.SI)
             {
                 UnitLabel.Content = "meters";
             }

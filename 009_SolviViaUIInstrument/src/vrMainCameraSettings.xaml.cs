@@ -20,8 +20,8 @@ namespace SolviVia.UI.Instrument
         /// <summary>
         /// Set by the keypad clicks. Read and reset to None by Update.
         /// </summary>
-        private SolviVia.Camera.CameraButtonCommands camera_button_command_pending = SolviVia.Camera.CameraButtonCommands.None;
-        private SolviVia.ROV.SelectedCamera currentCamera = SolviVia.ROV.SelectedCamera.Main;
+        private SolviVia.Camera.CameraButtonCommands camera_button_command_pending = SolviVia.Camera.CameraButtonCommands.RESET;
+        private SolviVia.ROV.SelectedCamera currentCamera = SolviVia.ROV.SelectedCamera.MainCamera;
 
         public vrMainCameraSettings()
         {
@@ -191,27 +191,27 @@ namespace SolviVia.UI.Instrument
             }
 
             // A button press is passed to the camera for one Update only.
-            camera_button_command_pending = SolviVia.Camera.CameraButtonCommands.None;
+            camera_button_command_pending = SolviVia.Camera.CameraButtonCommands.RESET;
         }
 
         private void Left_Click(object sender, RoutedEventArgs e)
         {
-            camera_button_command_pending = SolviVia.Camera.CameraButtonCommands.Left;
+            camera_button_command_pending = SolviVia.Camera.CameraButtonCommands.LEFT;
         }
 
         private void Right_Click(object sender, RoutedEventArgs e)
         {
-            camera_button_command_pending = SolviVia.Camera.CameraButtonCommands.Right;
+            camera_button_command_pending = SolviVia.Camera.CameraButtonCommands.RIGHT;
         }
 
         private void Down_Click(object sender, RoutedEventArgs e)
         {
-            camera_button_command_pending = SolviVia.Camera.CameraButtonCommands.Down;
+            camera_button_command_pending = SolviVia.Camera.CameraButtonCommands.DOWN;
         }
 
         private void Up_Click(object sender, RoutedEventArgs e)
         {
-            camera_button_command_pending = SolviVia.Camera.CameraButtonCommands.Up;
+            camera_button_command_pending = SolviVia.Camera.CameraButtonCommands.UP;
         }
 
         /// <summary>
@@ -279,7 +279,7 @@ namespace SolviVia.UI.Instrument
         /// </summary>
         private void Menu_Click(object sender, RoutedEventArgs e)
         {
-            camera_button_command_pending = SolviVia.Camera.CameraButtonCommands.Enter;
+            camera_button_command_pending = SolviVia.Camera.CameraButtonCommands.MENU;
             Menu_Active = true;
         }
 
@@ -301,7 +301,7 @@ namespace SolviVia.UI.Instrument
         {
             // Uses the local selection, which changes as soon as Switch is clicked, before Update
             // applies it to the ROV.
-            if (currentCamera != SolviVia.ROV.SelectedCamera.Main) return;
+            if (currentCamera != SolviVia.ROV.SelectedCamera.MainCamera) return;
             if (!Menu_Active && Keyboard.FocusedElement != this) return;
 
             Button but = null;
@@ -336,7 +336,7 @@ namespace SolviVia.UI.Instrument
         public void SetCamera(SolviVia.ROV.SelectedCamera camera)
         {
             bool main = true;
-            if (camera == SolviVia.ROV.SelectedCamera.Main)
+            if (camera == SolviVia.ROV.SelectedCamera.MainCamera)
                 main = true;
             else
                 main = false;
@@ -360,10 +360,10 @@ namespace SolviVia.UI.Instrument
         {
             RequestCameraSwitch = true;
 
-            if (currentCamera == SolviVia.ROV.SelectedCamera.Main)
-                currentCamera = SolviVia.ROV.SelectedCamera.External;
+            if (currentCamera == SolviVia.ROV.SelectedCamera.MainCamera)
+                currentCamera = SolviVia.ROV.SelectedCamera.ExternalCamera;
             else
-                currentCamera = SolviVia.ROV.SelectedCamera.Main;
+                currentCamera = SolviVia.ROV.SelectedCamera.MainCamera;
         }
     }
 }

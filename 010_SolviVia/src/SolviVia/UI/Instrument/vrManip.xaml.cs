@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using SolviVia.UI.Core;
+using SolviVia.UI;
 using System.Windows.Threading;
 using SolviVia;
 
