@@ -29,7 +29,7 @@ namespace SolviVia.UI
             this.DisabledLevelSegment.Stroke = Brushes.Transparent;
             this.DisabledLevelSegment.StrokeThickness = 0;
 
-            this.LevelSegment.Fill = Brushes.Transparent;
+            this.LevelSegment.Stroke = Brushes.Transparent;
             this.LevelSegment.StrokeThickness = 0;
 
             // ActualHeight is 0 until layout has run, so both segments start at zero height here.
