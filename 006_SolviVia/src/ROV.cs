@@ -471,10 +471,14 @@ namespace SolviVia
 				
 				
 				for(int i = 0; i < 2; i++) {
-					this.autoMode[i].Target = (int)b.ReadInt16();
+					int target = (int)b.ReadInt16();
+					// After init the heading slot holds UpdateCSR's own value with declination
+					// applied; reading it back would add the declination again on every response.
+					if (i == 0 || InitMode) {
+						this.autoMode[i].Target = target;
+					}
 				}
-				// Skips the registers after the two auto targets, including the heading slot which
-				// UpdateCSR fills with declination applied.
+				// Skips the registers after the two auto targets.
 				ms.Seek(4, SeekOrigin.Current);
 				b.ReadByte();
 				
