@@ -80,6 +80,10 @@ namespace ixriTo
                 {
                     SendPVRND.IsChecked = true;
                 }
+                if (firstStream.SendMTW)
+                {
+                    SendMTW.IsChecked = true;
+                }
             }
         }
 
@@ -174,6 +178,7 @@ namespace ixriTo
             stream.SendDPT = SendDPT.IsChecked.Value;
             stream.SendHDG = SendHDG.IsChecked.Value;
             stream.SendPVRND = SendPVRND.IsChecked.Value;
+            stream.SendMTW = SendMTW.IsChecked.Value;
             stream.SetROV(rov);
             stream.Open();
             stream.Start();

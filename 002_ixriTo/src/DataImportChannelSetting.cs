@@ -50,9 +50,10 @@ namespace ixriTo {
             SetShowDetailButton();
 
             
-            // Index 0 of FunctionBox is treated as the "none" function by IsAvailable,
-            // DisplayStatus and Function_SelectionChanged, so the first entry of
-            // InputDataStreamTypes.functions has to be that entry.
+            // Index 0 of FunctionBox is the "none" function for IsAvailable, DisplayStatus and
+            // Function_SelectionChanged: the XAML holds it as "Unused", the function of a fresh
+            // Input_Data_Stream_Base, and InputDataStreamTypes.functions follow it. It starts
+            // selected, so DisplayStatus finds the channel available before Init gives it a stream.
             foreach (string str in InputDataStreamTypes.functions) {
 
                 ComboBoxItem comboBoxItem = new ComboBoxItem();
@@ -60,6 +61,7 @@ namespace ixriTo {
                 comboBoxItem.Content = str;
                 FunctionBox.Items.Add(comboBoxItem);
             }
+            FunctionBox.SelectedIndex = 0;
 
             DisplayStatus();
 

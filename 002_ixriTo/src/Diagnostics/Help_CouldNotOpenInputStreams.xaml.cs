@@ -1,39 +1,43 @@
 using System.Collections.Generic;
-using SolviVia;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
+
+using SolviVia;
+using SolviVia.Communication;
+using ixriTo;
 
 namespace ixriTo.Diagnostics
 {
     /// <summary>
     /// Interaction logic for Help_CouldNotOpenInputStreams.xaml
     /// </summary>
-    public partial class Help_CouldNotOpenOutputStreams : Window
+    public partial class Help_CouldNotOpenInputStreams : Window
     {
-        public Help_CouldNotOpenOutputStreams()
+        public Help_CouldNotOpenInputStreams()
         {
             InitializeComponent();
         }
 
         /// <summary>
-        /// Adds one red bold label per call, showing the port's BestName. Duplicates are not
-        /// filtered, so a port added twice shows twice.
+        /// Appends a red label with designation and port name on two lines; duplicates are not
+        /// merged and the window grows to fit.
         /// </summary>
-        public void AddStream(SolviVia.Communication.Output_Data_Stream_Base stream)
+        public void AddStream(Input_Data_Stream_Base stream)
         {
-            Label label = new Label();
-            label.Content = stream.PortName.BestName;
-            label.Foreground = Brushes.Red;
-            label.FontSize = 16;
-            label.FontWeight = FontWeights.Bold;
-            PortsNotOpened.Children.Add(label);
+            Label l = new Label();
+            l.Content = stream.Designation + "\n" + stream.PortName.BestName;
+            l.Foreground = Brushes.Red;
+            l.FontSize = 16;
+            l.FontWeight = FontWeights.Bold;
+
+            PortsNotOpened.Children.Add(l);
         }
 
-        public void AddStreams(List<SolviVia.Communication.Output_Data_Stream_Base> streams)
+        public void AddStreams(List<Input_Data_Stream_Base> streams)
         {
-            foreach ( SolviVia.Communication.Output_Data_Stream_Base s in streams)
+            foreach (Input_Data_Stream_Base s in streams)
             {
                 AddStream(s);
             }
@@ -41,12 +45,10 @@ namespace ixriTo.Diagnostics
 
         private void DataImport_Click(object sender, RoutedEventArgs e)
         {
-            //bring up the the data import dialog
-            CockpitDisplayManager.ShowUserSettings(3);
-            // The clicked button's window is this help window, so it closes after ShowUserSettings
-            // returns.
-            Window help = Window.GetWindow((Button)sender);
-            help.Close();
+            CockpitDisplayManager.ShowUserSettings(2);
+            // Closes the window holding the button, so the help goes once settings open.
+            Window window = Window.GetWindow((Button)sender);
+            window.Close();
         }
     }
 }

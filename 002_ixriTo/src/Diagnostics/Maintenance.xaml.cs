@@ -423,21 +423,21 @@ namespace ixriTo.Diagnostics
             table.RowGroups[0].Rows.Add(new TableRow());
             table.RowGroups[0].Rows.Add(new TableRow());
             table.RowGroups[0].Rows.Add(new TableRow());
-            // The table has two columns and four rows, with two cells per row. Thruster and
-            // autoMode are read at indexes 0 and 1.
+            // The table has two columns and four rows, with two cells per row. As in the engine
+            // room, thruster[2] is the vertical thruster, autoMode[0] depth and autoMode[1] heading.
             string str = String.Format("Port/Starboard Thruster\nSlew Rate: \t{0}\nDead Band: \t{1}\nMax Limit: \t{2}\n\n", ROV.thruster[0].Slew_rate, ROV.thruster[0].Deadband, ROV.thruster[0].Max_limit_set);
             TableCell cell = new TableCell(new Paragraph(new Run(str)));
             table.RowGroups[0].Rows[0].Cells.Add(cell);
 
-            str = String.Format("Vertical Thruster\nSlew Rate: \t{0}\nDead Band: \t{1}\nMax Limit: \t{2}\n\n", ROV.thruster[1].Slew_rate, ROV.thruster[1].Deadband, ROV.thruster[1].Max_limit_set);
+            str = String.Format("Vertical Thruster\nSlew Rate: \t{0}\nDead Band: \t{1}\nMax Limit: \t{2}\n\n", ROV.thruster[2].Slew_rate, ROV.thruster[2].Deadband, ROV.thruster[2].Max_limit_set);
             cell = new TableCell(new Paragraph(new Run(str)));
             table.RowGroups[0].Rows[0].Cells.Add(cell);
 
-            str = String.Format("AutoHeading \nP: \t{0}\nI: \t{1}\nD: \t{2}\nLimit: \t{3}\n\n", ROV.autoMode[0].pid.P, ROV.autoMode[0].pid.I, ROV.autoMode[0].pid.D, ROV.autoMode[0].pid.K); ;
+            str = String.Format("AutoDepth \nP: \t{0}\nI: \t{1}\nD: \t{2}\nLimit: \t{3}\n\n", ROV.autoMode[0].pid.P, ROV.autoMode[0].pid.I, ROV.autoMode[0].pid.D, ROV.autoMode[0].pid.K); ;
             cell = new TableCell(new Paragraph(new Run(str)));
             table.RowGroups[0].Rows[1].Cells.Add(cell);
 
-            str = String.Format("AutoDepth \nP: \t{0}\nI: \t{1}\nD: \t{2}\nLimit: \t{3}\n\n", ROV.autoMode[1].pid.P, ROV.autoMode[1].pid.I, ROV.autoMode[1].pid.D, ROV.autoMode[1].pid.K); ;
+            str = String.Format("AutoHeading \nP: \t{0}\nI: \t{1}\nD: \t{2}\nLimit: \t{3}\n\n", ROV.autoMode[1].pid.P, ROV.autoMode[1].pid.I, ROV.autoMode[1].pid.D, ROV.autoMode[1].pid.K); ;
             cell = new TableCell(new Paragraph(new Run(str)));
             table.RowGroups[0].Rows[1].Cells.Add(cell);
 
