@@ -1,6 +1,5 @@
 using System;
 using System.Xml.Serialization;
-using vrLib;
 
 namespace ixriTo {
     /// <summary>

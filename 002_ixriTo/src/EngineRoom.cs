@@ -12,8 +12,7 @@ namespace ixriTo {
     /// <summary>
     /// EngineRoom
     /// </summary>
-    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-    public class EngineRoom : global::System.Windows.Window, global::System.Windows.Markup.IComponentConnector {
+    public partial class EngineRoom : global::System.Windows.Window {
         
         #line 105 "..\..\..\..\Main_Navigation\EngineRoom.xaml"
         public string VertLogFileName;
@@ -69,25 +68,6 @@ namespace ixriTo {
         #line default
         #line hidden
 
-        internal ixriTo.PortStarboardThrusterStatusDisplay PortStarboardThrusterStatus;
-        internal ixriTo.ThrusterParameterDisplay PortStarboardThrusterParameters;
-        internal ixriTo.AutoModeParamterDisplay AutoHeadingParameter;
-        internal ixriTo.VerticalThrusterStatusDisplay VerticalThrusterStatus;
-        internal ixriTo.ThrusterParameterDisplay VertThrusterParameters;
-        internal ixriTo.AutoModeParamterDisplay AutoDepthParameter;
-        internal ixriTo.PowerSupplyDisplay PowerSupply;
-        internal ixriTo.ROVHealthDetailDisplay ROVHealth;
-        internal ixriTo.PowerManagerParameterDisplay PowerManagerParameters;
-        internal System.Windows.Controls.Button LockButton;
-        internal System.Windows.Controls.Button FactoryDefaultButton;
-        internal System.Windows.Controls.Image FactoryDefaults;
-        internal System.Windows.Controls.Button SaveParametersButton;
-        internal System.Windows.Controls.Image ParameterUpdate;
-        internal System.Windows.Controls.Button CalibrateCompassButton;
-        internal System.Windows.Controls.Image CalibrateCompass;
-        internal System.Windows.Controls.Button ResetButton;
-        internal System.Windows.Controls.Image Reset;
-        internal System.Windows.Controls.Image FirmwareUpdate;
 
         /// <summary>
         /// Copies vehicle values into the controls. autoMode[0] backs the depth panel and
@@ -131,15 +111,6 @@ namespace ixriTo {
         #line hidden
 
         
-        #line 142 "..\..\..\..\Main_Navigation\EngineRoom.xaml"
-        System.Windows.Controls.Image LockUnlockButtonImage;
-
-        #line default
-        #line hidden
-
-
-        #line 149 "..\..\..\..\Main_Navigation\EngineRoom.xaml"
-        System.Windows.Controls.Border NeedToSaveIndicator;
 
         #line default
         #line hidden
@@ -714,151 +685,6 @@ namespace ixriTo {
             ROV.RequestReset();
         }
 
-        private bool _contentLoaded;
-        
-        /// <summary>
-        /// InitializeComponent
-        /// </summary>
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent() {
-            if (_contentLoaded) {
-                return;
-            }
-            _contentLoaded = true;
-            System.Uri resourceLocater = new System.Uri("/ixriTo;component/engineroom.xaml", System.UriKind.Relative);
-            
-            #line 1 "..\..\..\..\Main_Navigation\EngineRoom.xaml"
-            global::System.Windows.Application.LoadComponent(this, resourceLocater);
-            
-            #line default
-            #line hidden
-        }
-        
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Never)]
-        [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Design", "CA1033:InterfaceMethodsShouldBeCallableByChildTypes")]
-        [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Maintainability", "CA1502:AvoidExcessiveComplexity")]
-        [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1800:DoNotCastUnnecessarily")]
-        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target) {
-            // Connection ids follow the order of the named and wired elements in the XAML. This
-            // switch must stay in step with that file.
-            switch (connectionId)
-            {
-            case 1:
-            this.Loaded += new System.Windows.RoutedEventHandler(this.Window_Loaded);
-            return;
-            case 2:
-            this.PortStarboardThrusterStatus = ((ixriTo.PortStarboardThrusterStatusDisplay)(target));
-            return;
-            case 3:
-            this.PortStarboardThrusterParameters = ((ixriTo.ThrusterParameterDisplay)(target));
-            return;
-            case 4:
-            this.AutoHeadingParameter = ((ixriTo.AutoModeParamterDisplay)(target));
-            return;
-            case 5:
-            this.VerticalThrusterStatus = ((ixriTo.VerticalThrusterStatusDisplay)(target));
-            return;
-            case 6:
-            this.VertThrusterParameters = ((ixriTo.ThrusterParameterDisplay)(target));
-            return;
-            case 7:
-            this.AutoDepthParameter = ((ixriTo.AutoModeParamterDisplay)(target));
-            return;
-            case 8:
-            this.PowerSupply = ((ixriTo.PowerSupplyDisplay)(target));
-            return;
-            case 9:
-            this.ROVHealth = ((ixriTo.ROVHealthDetailDisplay)(target));
-            return;
-            case 10:
-            this.PowerManagerParameters = ((ixriTo.PowerManagerParameterDisplay)(target));
-            return;
-            case 11:
-            this.LockButton = ((System.Windows.Controls.Button)(target));
-            
-            #line 152 "..\..\..\..\Main_Navigation\EngineRoom.xaml"
-            this.LockButton.Click += new System.Windows.RoutedEventHandler(this.Lock_Click);
-            
-            #line default
-            #line hidden
-            return;
-            case 12:
-            this.LockUnlockButtonImage = ((System.Windows.Controls.Image)(target));
-            return;
-            case 13:
-            this.FactoryDefaultButton = ((System.Windows.Controls.Button)(target));
-            
-            #line 172 "..\..\..\..\Main_Navigation\EngineRoom.xaml"
-            this.FactoryDefaultButton.Click += new System.Windows.RoutedEventHandler(this.FactoryDefaults_Click);
-            
-            #line default
-            #line hidden
-            return;
-            case 14:
-            this.FactoryDefaults = ((System.Windows.Controls.Image)(target));
-            return;
-            case 15:
-            this.NeedToSaveIndicator = ((System.Windows.Controls.Border)(target));
-            return;
-            case 16:
-            this.SaveParametersButton = ((System.Windows.Controls.Button)(target));
-            
-            #line 211 "..\..\..\..\Main_Navigation\EngineRoom.xaml"
-            this.SaveParametersButton.Click += new System.Windows.RoutedEventHandler(this.ParameterUpdate_Click);
-            
-            #line default
-            #line hidden
-            return;
-            case 17:
-            this.ParameterUpdate = ((System.Windows.Controls.Image)(target));
-            return;
-            case 18:
-            this.CalibrateCompassButton = ((System.Windows.Controls.Button)(target));
-            
-            #line 250 "..\..\..\..\Main_Navigation\EngineRoom.xaml"
-            this.CalibrateCompassButton.Click += new System.Windows.RoutedEventHandler(this.CalibrateCompassButton_Click);
-            
-            #line default
-            #line hidden
-            return;
-            case 19:
-            this.CalibrateCompass = ((System.Windows.Controls.Image)(target));
-            return;
-            case 20:
-            this.ResetButton = ((System.Windows.Controls.Button)(target));
-            
-            #line 304 "..\..\..\..\Main_Navigation\EngineRoom.xaml"
-            this.ResetButton.Click += new System.Windows.RoutedEventHandler(this.ResetButton_Click);
-            
-            #line default
-            #line hidden
-            return;
-            case 21:
-            this.Reset = ((System.Windows.Controls.Image)(target));
-            return;
-            case 22:
-            
-            #line 371 "..\..\..\..\Main_Navigation\EngineRoom.xaml"
-            ((System.Windows.Controls.Button)(target)).Click += new System.Windows.RoutedEventHandler(this.UpdateROVFirmware_Click);
-            
-            #line default
-            #line hidden
-            return;
-            case 23:
-            this.FirmwareUpdate = ((System.Windows.Controls.Image)(target));
-            return;
-            }
-            this._contentLoaded = true;
-        }
-        
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        internal System.Delegate _CreateDelegate(System.Type delegateType, string handler) {
-            return System.Delegate.CreateDelegate(delegateType, this, handler);
-        }
     }
 }
 
