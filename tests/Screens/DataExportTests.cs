@@ -15,11 +15,10 @@ namespace ixriTo.Tests.Screens
     public class DataExportTests
     {
         [DllImport("libc")] static extern int open(string path, int flags, int mode);
-        [DllImport("libc")] static extern int close(int fd);
 
         // Mono's SerialPort.Open needs a real serial line (its DTR ioctl fails on a pseudo-terminal),
         // so the stream's own port is handed Mono's serial stream over a file descriptor instead.
-        static int OpenPortOnFile(SerialPort port, string file)
+        static void OpenPortOnFile(SerialPort port, string file)
         {
             int fd = open(file, 1 | 0x200, 0);
             Type streamType = typeof(SerialPort).Assembly.GetType("System.IO.Ports.SerialPortStream");
@@ -27,7 +26,6 @@ namespace ixriTo.Tests.Screens
             streamType.GetField("fd", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(stream, fd);
             typeof(SerialPort).GetField("stream", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(port, stream);
             typeof(SerialPort).GetField("is_open", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(port, true);
-            return fd;
         }
 
         static string Output(ROV rov, Action<Output_Data_Stream_NMEA0183> check)
@@ -37,9 +35,9 @@ namespace ixriTo.Tests.Screens
             check(stream);
             stream.SetROV(rov);
             string file = Path.GetTempFileName();
-            int fd = OpenPortOnFile(stream.port.port, file);
+            OpenPortOnFile(stream.port.port, file);
             stream.DoOutput();
-            close(fd);
+            stream.Close();
             return File.ReadAllText(file);
         }
 
