@@ -114,8 +114,8 @@ namespace ixriTo
             /// </summary>
             public void Update(SolviVia.ROV rov)
             {
-                Util.PhysicalUnits.FluidDensity = FluidDensity;
-                Util.PhysicalUnits.Gravity = Gravity;
+                SolviVia.Util.PhysicalUnits.FluidDensity = FluidDensity;
+                SolviVia.Util.PhysicalUnits.Gravity = Gravity;
                 rov.navigation.AllowAutoZero = AllowAutoZero;
                 rov.navigation.CustomDepthConversion = CustomDepthConversion;
                 rov.navigation.UseCustomDepthConversion = UseCustomDepthConversion;

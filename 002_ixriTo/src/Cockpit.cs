@@ -9,13 +9,10 @@ using System.Windows.Threading;
 using System.IO;
 using System.Xml.Serialization;
 using System.Diagnostics;
-using VideoDisplay;
 using SolviVia;
 using SolviVia.Util;
 using SolviVia.UI;
 using SolviVia.Communication;
-using SolviVia.UI.WinUtil;
-using SolviVia.UI.Extensions;
 using System.Windows.Media.Effects;
 using SolviVia.Device;
 using AxVIDEOCAPXLib;
@@ -251,9 +248,9 @@ namespace ixriTo
 
             // useful to control physical unit representation.  Usually we want to override the locale setting.
             if (ConfigurationData.UseMetricForDisplay)
-                PhysicalUnits.SystemForOutput = PhysicalUnits.UnitSystem.si;
+                PhysicalUnits.SystemForOutput = PhysicalUnits.UnitSystem.SI;
             else
-                PhysicalUnits.SystemForOutput = PhysicalUnits.UnitSystem.nonsi;
+                PhysicalUnits.SystemForOutput = PhysicalUnits.UnitSystem.American;
 
             // The stored integer is cast straight to ProcessPriorityClass, so it must hold one of
             // that enum's values.
@@ -1092,7 +1089,7 @@ namespace ixriTo
             // out. The save always goes to ixriTo.config, even if the factory copy was loaded.
             ConfigurationData.VideoOverlayParameters = CockpitDisplayManager.MainVideoDisplay.overlayParameters;
             ConfigurationData.VideoDisplayParameters = CockpitDisplayManager.MainVideoDisplay.videoParameters;
-            ConfigurationData.UseMetricForDisplay = PhysicalUnits.SystemForOutput == PhysicalUnits.UnitSystem.si;
+            ConfigurationData.UseMetricForDisplay = PhysicalUnits.SystemForOutput == PhysicalUnits.UnitSystem.SI;
             ConfigurationData.VideoDisplayPostion = (SimpleRect)CockpitDisplayManager.VideoDisplayPosition;
             ConfigurationData.MagneticDeclination = ROV.navigation.MagneticDeclination;
 

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Forms;
 using SolviVia;
-using SolviVia.IO;
 using SolviVia.UI;
 using SolviVia.Util;
 

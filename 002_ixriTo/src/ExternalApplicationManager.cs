@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using SolviVia.UI;
 using SolviVia;
 using SolviVia.Util;
-using SolviVia.Media;
 
 namespace ixriTo
 {

@@ -31,7 +31,7 @@ namespace ixriTo
 
             // Setting IsChecked from code does not raise Click, so this mirrors the current unit
             // system without writing it back.
-            if (PhysicalUnits.SystemForOutput == PhysicalUnits.UnitSystem.Metric)
+            if (PhysicalUnits.SystemForOutput == PhysicalUnits.UnitSystem.SI)
             {
                 Metric.IsChecked = true;
             }
@@ -80,7 +80,7 @@ namespace ixriTo
 
         void Metric_Click(object sender, RoutedEventArgs e)
         {
-            PhysicalUnits.SystemForOutput = PhysicalUnits.UnitSystem.Metric;
+            PhysicalUnits.SystemForOutput = PhysicalUnits.UnitSystem.SI;
         }
 
         void American_Click(object sender, RoutedEventArgs e)

@@ -45,8 +45,8 @@ namespace ixriTo
                 {
                     Encoder.SelectedIndex = 0;
                 }
-                // The encoder choice is editable only for the SolviViaProprietary encoder type.
-                if (videoDisplay.CurrentEncoder != VideoDisplay.EncoderTypes.SolviViaProprietary)
+                // The encoder choice is editable only for the AVI encoder type, the one that uses the chosen codec.
+                if (videoDisplay.CurrentEncoder != VideoDisplay.EncoderType.AVI)
                 {
                     Encoder.IsEnabled = false;
                 }

@@ -12,7 +12,6 @@ using AxVIDEOCAPXLib;
 using System.Drawing;
 using System.Diagnostics;
 using SolviVia;
-using SolviVia.UI.WPF;
 
 using System.Xml.Serialization;
 
