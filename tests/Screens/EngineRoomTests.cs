@@ -8,7 +8,7 @@ namespace ixriTo.Tests.Screens
 {
     // C13. EngineRoom is a WPF window (does not load under Mono): its Update copies the panels into
     // ROV.thruster/autoMode/powerManager and hands the save button on as ROV.SaveParameters, with
-    // EngineRoomMode set while it is open. These tests start from those ROV members.
+    // EngineRoomMode set while it is open. This test starts from those ROV members.
     public class EngineRoomTests
     {
         static ROV EngineRoomRov()
@@ -65,27 +65,14 @@ namespace ixriTo.Tests.Screens
             // The model reads the image back, so the panels show what the vehicle holds.
             Assert.Equal(0.5, rov.thruster[2].Deadband);
             Assert.Equal(-0.0625, rov.autoMode[0].pid.P);
-        }
 
-        [Fact]
-        public void SaveIsSentToTheSaveRegisterAndCompletesOnTheVehiclesConfirmation()
-        {
-            ROV rov = EngineRoomRov();
+            // Saving (round trip in tests/Core K2) clears AnyConfigChanged, which the engine room's
+            // save indicator shows.
             rov.AnyConfigChanged = true;
             rov.SaveParameters = true;
             rov.PropagateCSR();
-
-            Protocol_PRO4_Packet save = rov.NextPacketToSend;
-            Assert.Equal(Protocol_PRO4_Packet.ADDR_APPLICATION_SAVE_CONFIG, save.PacketBuffer[4]);
-            Assert.Equal(Protocol_PRO4_Packet.CSR_SAVE_SETTINGS_PASSWORD, BitConverter.ToInt16(Payload(save), 0));
+            Assert.Equal(Protocol_PRO4_Packet.ADDR_APPLICATION_SAVE_CONFIG, rov.NextPacketToSend.PacketBuffer[4]);
             Assert.False(rov.AnyConfigChanged);
-            Assert.False(rov.SaveParametersOperationComplete);
-            Assert.Equal(2000u, rov.CommsTimeout);
-            Assert.NotEqual(Protocol_PRO4_Packet.ADDR_APPLICATION_SAVE_CONFIG, rov.NextPacketToSend.PacketBuffer[4]);
-
-            rov.HandleResponse_CSR(Protocol_PRO4_Packet.ADDR_APPLICATION_SAVE_CONFIG, BitConverter.GetBytes(Protocol_PRO4_Packet.CSR_SAVE_SETTINGS_COMPLETE));
-            Assert.True(rov.SaveParametersOperationComplete);
-            Assert.Equal(100u, rov.CommsTimeout);
         }
     }
 }
