@@ -1,0 +1,86 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using SolviVia;
+using Xunit;
+
+namespace ixriTo.Tests.Cockpit
+{
+    // C1 start. Cockpit, CockpitDisplayManager and CockpitConfigData (it holds VideoDisplay's nested
+    // parameter classes) have WPF-typed fields and do not load under Mono, so Start/Current_Exit's
+    // ixriTo.config round trip and LoadOverrides/LoadInstruments' scans are followed through the code;
+    // these tests cover what loads: the build output the scans read, the diagnostics each loaded
+    // assembly is registered with, and the depth settings the config carries to and from the ROV.
+    public class StartTests
+    {
+        static string CockpitOutput()
+        {
+            // The test assembly's own (not shadow-copied) folder: <root>/tests/bin/<Configuration>/net48.
+            string testDir = Path.GetDirectoryName(new Uri(typeof(StartTests).Assembly.CodeBase).LocalPath);
+            string config = Path.GetFileName(Path.GetDirectoryName(testDir));
+            string root = testDir;
+            while (!File.Exists(Path.Combine(root, "ixriTo.sln")))
+                root = Path.GetDirectoryName(root);
+            return Path.Combine(root, "002_ixriTo", "bin", config, "net48");
+        }
+
+        [Fact]
+        public void BuildOutputHoldsWhatStartLoads()
+        {
+            string dir = CockpitOutput();
+            Assert.True(File.Exists(Path.Combine(dir, "ixriTo.exe")));
+            // LoadOverrides: *Override.dll beside the exe.
+            Assert.Equal(new[] { "ixriToOverride.dll" }, Directory.GetFiles(dir, "*Override.dll").Select(Path.GetFileName));
+            // LoadInstruments: every file in Instruments\ (GetFiles throws when the folder is missing).
+            var instruments = Directory.GetFiles(Path.Combine(dir, "Instruments")).Select(f => AssemblyName.GetAssemblyName(f).Name).OrderBy(n => n);
+            Assert.Equal(new[] { "AttitudeThrustCompositeGuage", "briveNex", "DepthGauge", "vrMainCameraSettings", "vrManip", "vrRovHealth", "vrUmbilicalTurns", "vrWaterTemperature" },
+                instruments, StringComparer.OrdinalIgnoreCase);
+        }
+
+        [Fact]
+        public void LoadedAssembliesAreRegisteredWithTheHostDiagnostics()
+        {
+            // LoadInstruments and LoadOverrides call HostComputerDiagnostics.AddAssembly inside their
+            // load try: if DiagnosticsManager could not start, every plug-in would be skipped.
+            Assembly cockpit = typeof(CockpitConfigData.DepthConfigurationData).Assembly;
+            object diag = cockpit.GetType("ixriTo.Diagnostics.DiagnosticsManager", true).GetField("HostComputerDiagnostics").GetValue(null);
+            Type t = diag.GetType();
+            int before = (int)t.GetProperty("AssemblyCount").GetValue(diag);
+            t.GetMethod("AddAssembly").Invoke(diag, new object[] { typeof(ROV).Assembly });
+            Assert.Equal(before + 1, (int)t.GetProperty("AssemblyCount").GetValue(diag));
+            string listed = (string)t.GetMethod("AssembliesString").Invoke(diag, new object[] { before });
+            Assert.StartsWith("SolviVia: ", listed);
+        }
+
+        [Fact]
+        public void DepthConfigGoesToTheRovAndComesBack()
+        {
+            double density = SolviVia.Util.PhysicalUnits.FluidDensity, gravity = SolviVia.Util.PhysicalUnits.Gravity;
+            try
+            {
+                var rov = new ROV();
+                var saved = new CockpitConfigData.DepthConfigurationData
+                {
+                    FluidDensity = 997, Gravity = 9.79, AllowAutoZero = false, UseCustomDepthConversion = true,
+                    CustomDepthConversion = 0.0102, pressure_zero = 12.5, DepthOffset = -0.4
+                };
+                saved.Update(rov);
+                Assert.Equal(997, SolviVia.Util.PhysicalUnits.FluidDensity);
+                Assert.Equal(12.5, rov.navigation.PressureZeroOffset);
+                Assert.True(rov.navigation.UseCustomDepthConversion);
+
+                var exit = new CockpitConfigData.DepthConfigurationData();
+                exit.Commit(rov);
+                Assert.Equal(saved.FluidDensity, exit.FluidDensity);
+                Assert.Equal(saved.Gravity, exit.Gravity);
+                Assert.Equal(saved.AllowAutoZero, exit.AllowAutoZero);
+                Assert.Equal(saved.UseCustomDepthConversion, exit.UseCustomDepthConversion);
+                Assert.Equal(saved.CustomDepthConversion, exit.CustomDepthConversion);
+                Assert.Equal(saved.pressure_zero, exit.pressure_zero);
+                Assert.Equal(saved.DepthOffset, exit.DepthOffset);
+            }
+            finally { SolviVia.Util.PhysicalUnits.FluidDensity = density; SolviVia.Util.PhysicalUnits.Gravity = gravity; }
+        }
+    }
+}
