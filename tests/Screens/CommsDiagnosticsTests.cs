@@ -41,7 +41,8 @@ namespace ixriTo.Tests.Screens
                 vehicle.Receive(ref from);
                 byte[] response = Protocol_PRO4_Packet.Build_Response(rov.NetworkID, Protocol_PRO4_Packet.RESPONSE_CSR_DUMP, 0, rov.DeviceType, new byte[4]).PacketBuffer;
                 vehicle.Send(response, response.Length, new IPEndPoint(IPAddress.Loopback, clientPort));
-                Thread.Sleep(100);
+                for (int i = 0; i < 40 && rov.CommStatistics.CountRX == 0; i++)
+                    Thread.Sleep(50);
             }
             finally
             {
