@@ -18,7 +18,7 @@ namespace SolviVia.UI.Instrument
         private bool RequestCameraSwitch = false;
 
         /// <summary>
-        /// Set by the keypad clicks. Read and reset to None by Update.
+        /// Set by the keypad clicks. Read and reset to RESET (no button) by Update.
         /// </summary>
         private SolviVia.Camera.CameraButtonCommands camera_button_command_pending = SolviVia.Camera.CameraButtonCommands.RESET;
         private SolviVia.ROV.SelectedCamera currentCamera = SolviVia.ROV.SelectedCamera.MainCamera;
@@ -274,7 +274,7 @@ namespace SolviVia.UI.Instrument
         }
 
         /// <summary>
-        /// Opening the menu also sends Enter to the camera. Space and Escape reach this through a
+        /// Opening the menu also sends MENU to the camera. Space and Escape reach this through a
         /// simulated press.
         /// </summary>
         private void Menu_Click(object sender, RoutedEventArgs e)
