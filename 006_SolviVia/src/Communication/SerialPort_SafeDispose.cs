@@ -6,7 +6,7 @@ using System.Diagnostics;
 namespace SolviVia.Communication
 {
     /// <summary>
-    /// Adds no members; CommPort holds its port as this type.
+    /// CommPort holds its port as this type.
     /// </summary>
     public class SerialPort_SafeDispose : SerialPort
     {
