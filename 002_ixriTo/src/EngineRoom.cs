@@ -328,14 +328,14 @@ namespace ixriTo {
                     Int64 filetime = (DateTime.Now).ToFileTimeUtc();
                     Int64 ms_time = (Int64)(((Double)filetime / 10000.0) % 1e9);
 
-                    // Columns: time, yaw, thruster 0 and 1 targets divided by 100, autoMode[0]
+                    // Columns: time, yaw, thruster 0 and 1 targets divided by 100, autoMode[1]
                     // target, servo values 0 and 1, then autoMode[1] output, errors and gains.
                     // Each row ends with a comma, so a parser sees one extra empty field.
                     f.WriteLine("" +ms_time
                         + "," + ROV.navigation.Yaw
                         + "," + ROV.thruster[0].Target / 100.0
                         + "," + ROV.thruster[1].Target / 100.0
-                        + "," + ROV.autoMode[0].Target
+                        + "," + ROV.autoMode[1].Target
                         + "," + current_servo_degrees[0]
                         + "," + current_servo_degrees[1]
                         + "," + ROV.autoMode[1].pid.RawOutput
