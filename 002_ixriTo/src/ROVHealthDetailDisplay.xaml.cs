@@ -21,6 +21,7 @@ namespace ixriTo
         }
         public void SetInternalTemp(double temp)
         {
+            InternalTemp.Content = temp.ToString("f1") + " \u00B0C";
         }
         /// <summary>
         /// runtime is in seconds, so 3725 gives "01:02:05". Hours past 99 print all their digits.
