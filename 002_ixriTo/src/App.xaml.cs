@@ -169,6 +169,9 @@ namespace ixriTo
             Dispatcher.UnhandledException += new System.Windows.Threading.DispatcherUnhandledExceptionEventHandler(Dispatcher_UnhandledException);
             AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);
             ixriTo.Diagnostics.DiagnosticsManager.InitializeTrace("ixriTo_log.txt");
+            // The application resources (App.xaml) must be loaded before the cockpit starts: its
+            // windows look up the shared images (e.g. AudioOn) while Start builds them.
+            InitializeComponent();
             cockpit = new Cockpit();
             cockpit.Start();
         }
