@@ -511,6 +511,9 @@ namespace ixriTo
                     // never active on the same device.
                     if (HandController != null) HandController.Deactivate();  // important.
                     HandController = new SolviVia.UI.Joystick(controllers[0]);
+                    // A controller replaced after a USB event keeps the loaded overrides (null
+                    // until LoadOverrides has run at start).
+                    HandController.overrides = overrides;
                     Trace.WriteLine("GameController create Handcontroller Object OK");
                     // The mapping is attached before activation, so the first input already has
                     // actions.
