@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -39,18 +40,36 @@ namespace ixriTo.Tests.Cockpit
         }
 
         [Fact]
-        public void LoadedAssembliesAreRegisteredWithTheHostDiagnostics()
+        public void TraceLogStartsAfreshAndKeepsThePreviousRun()
         {
-            // LoadInstruments and LoadOverrides call HostComputerDiagnostics.AddAssembly inside their
-            // load try: if DiagnosticsManager could not start, every plug-in would be skipped.
-            Assembly cockpit = typeof(CockpitConfigData.DepthConfigurationData).Assembly;
-            object diag = cockpit.GetType("ixriTo.Diagnostics.DiagnosticsManager", true).GetField("HostComputerDiagnostics").GetValue(null);
-            Type t = diag.GetType();
-            int before = (int)t.GetProperty("AssemblyCount").GetValue(diag);
-            t.GetMethod("AddAssembly").Invoke(diag, new object[] { typeof(ROV).Assembly });
-            Assert.Equal(before + 1, (int)t.GetProperty("AssemblyCount").GetValue(diag));
-            string listed = (string)t.GetMethod("AssembliesString").Invoke(diag, new object[] { before });
-            Assert.StartsWith("SolviVia: ", listed);
+            // App's constructor starts the log before the cockpit; touching DiagnosticsManager also
+            // builds its host diagnostics, which LoadInstruments/LoadOverrides register plug-ins with.
+            MethodInfo init = typeof(CockpitConfigData.DepthConfigurationData).Assembly.GetType("ixriTo.Diagnostics.DiagnosticsManager", true).GetMethod("InitializeTrace");
+            string name = "cockpit_test_" + Guid.NewGuid().ToString("N") + ".txt";
+            string log = Path.GetTempPath() + name, previous = Path.GetTempPath() + "previous_" + name;
+            int listeners = Trace.Listeners.Count;
+            Action<string> run = line =>
+            {
+                init.Invoke(null, new object[] { name });
+                Trace.WriteLine(line + name);
+                Trace.Listeners[listeners].Close();
+                Trace.Listeners.RemoveAt(listeners);
+            };
+            try
+            {
+                run("first run ");
+                run("second run ");
+                Assert.Contains("first run " + name, File.ReadAllText(previous));
+                string current = File.ReadAllText(log);
+                Assert.DoesNotContain("first run " + name, current);
+                Assert.Contains("second run " + name, current);
+            }
+            finally
+            {
+                while (Trace.Listeners.Count > listeners) Trace.Listeners.RemoveAt(listeners);
+                File.Delete(log);
+                File.Delete(previous);
+            }
         }
 
         [Fact]
