@@ -11,8 +11,10 @@ namespace ixriTo.Tests.Cockpit
     // C1 start. Cockpit, CockpitDisplayManager and CockpitConfigData (it holds VideoDisplay's nested
     // parameter classes) have WPF-typed fields and do not load under Mono, so Start/Current_Exit's
     // ixriTo.config round trip and LoadOverrides/LoadInstruments' scans are followed through the code;
-    // these tests cover what loads: the build output the scans read, the diagnostics each loaded
-    // assembly is registered with, and the depth settings the config carries to and from the ROV.
+    // these tests cover what loads: the build output the scans read, the trace log App starts, and the
+    // depth settings (C10) the config carries to and from the ROV. C5-C9 and C11 sit in WPF windows
+    // (VideoDisplay, UserSettings, the settings panels) and in VideoDisplay_videocapx, whose work all
+    // lands in the capture-control stand-in: they are followed through the code.
     public class StartTests
     {
         static string CockpitOutput()
