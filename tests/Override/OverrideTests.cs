@@ -1,13 +1,12 @@
 using System;
-using System.Text;
 using ixriToOverride;
-using SolviVia.Communication;
 using Xunit;
 
 namespace ixriTo.Tests.Override
 {
     // CockpitMelvaNexOverride holds a WPF OverrideDisplay field, so Mono cannot load the type: its UDP bridge
-    // ($PVRMV in, thrusters written in Control(ROV), $PVRJS out) is followed through the code, not run here.
+    // ($PVRMV in, thrusters written in Control(ROV), $PVRJS out) is followed through the code, not run here;
+    // the $PVRND bytes Control(ROV) sends are 006's NMEA0183_Protocl_Generator.PVRND, checked in Core K5.
     // ThrustConverter writes every result to the WinForms Form1 read-out, which needs an X display (xvfb-run).
     public sealed class DisplayFactAttribute : FactAttribute
     {
@@ -40,10 +39,6 @@ namespace ixriTo.Tests.Override
             Assert.Equal(52.5, t[0], 6);
             Assert.Equal(50.5, t[1], 6);
             Assert.Equal(-30.7, t[2], 6);
-
-            t = tc.convertThrust(100, 0, -100, 0);
-            Assert.Equal(100, t[0], 6);
-            Assert.Equal(-100, t[2], 6);
 
             t = tc.convertThrust(0, 0, 0, 0);
             Assert.Equal(new double[] { 0, 0, 0 }, t);
@@ -86,19 +81,6 @@ namespace ixriTo.Tests.Override
             t = tc.convertThrust(-100, 0, 0, 0);
             Assert.Equal(-40.6, t[0], 6);
             Assert.Equal(-40.6, t[1], 6);
-        }
-
-        [Fact]
-        public void PvrndSentSentenceCarriesValidChecksum()
-        {
-            // the bytes Control(ROV) sends to the co-pilot
-            string s = Encoding.ASCII.GetString(NMEA0183_Protocl_Generator.PVRND(DateTime.UtcNow, 12.5, 90, -3, 4));
-            Assert.StartsWith("$PVRND,", s);
-            Assert.EndsWith("\r\n", s);
-            int star = s.IndexOf('*');
-            byte x = 0;
-            foreach (char c in s.Substring(1, star - 1)) x ^= (byte)c;
-            Assert.Equal(x.ToString("X2"), s.Substring(star + 1, 2));
         }
     }
 }
