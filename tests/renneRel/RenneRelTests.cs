@@ -69,29 +69,24 @@ namespace ixriTo.Tests.renneRel
         [Fact]
         public void R7_SavedDevFiles_LoadBackAsCockpitReadsThem()
         {
+            // The IDs and adapter settings renneRel writes (an ExternalThruster round trip is Core K8's).
             var config = new AccessoryConfigurationFiles();
             string tag = "renneRelTest" + Guid.NewGuid().ToString("N");
 
-            var thruster = (SolviVia.ExternalThruster)Protocol_PRO4_Ennumeration_DeviceFactory.CreateDevice(DeviceTypes.DEVICE_THRUSTER_MODULE);
-            thruster.DeviceName = tag + "T";
-            thruster.NetworkID = 4;
-            thruster.NetworkGroupID = 2;
             var adapter = (Protocol_PRO4_InterfaceAdapter)Protocol_PRO4_Ennumeration_DeviceFactory.CreateDevice(DeviceTypes.DEVICE_PROTOCOL_ADAPTER_MUX);
             adapter.DeviceName = tag + "A";
             adapter.NetworkID = 16;
+            adapter.NetworkGroupID = 2;
             adapter.DeviceBaudRate = 38400;
             adapter.DeviceUsesRS485 = true;
 
             try
             {
-                config.Save(thruster);
                 config.Save(adapter);
 
-                var t = (SolviVia.ExternalThruster)new SingleObjectSerializer().Read(config.StandardDirectory + thruster.DeviceName + ".dev");
-                Assert.Equal(4, t.NetworkID);
-                Assert.Equal(2, t.NetworkGroupID);
                 var a = (Protocol_PRO4_InterfaceAdapter)new SingleObjectSerializer().Read(config.StandardDirectory + adapter.DeviceName + ".dev");
                 Assert.Equal(16, a.NetworkID);
+                Assert.Equal(2, a.NetworkGroupID);
                 Assert.Equal(38400, a.DeviceBaudRate);
                 Assert.True(a.DeviceUsesRS485);
             }
