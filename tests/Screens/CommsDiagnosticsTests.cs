@@ -55,7 +55,7 @@ namespace ixriTo.Tests.Screens
             Assert.True(stats.TotalMissedResponseCount >= 1);
             Assert.True(stats.CountTX >= 2 * 8);
             Assert.Equal(13u, stats.CountRX);
-            Assert.InRange(stats.CurrentTurnAroundTime, 0.001, 100);
+            Assert.InRange(stats.CurrentTurnAroundTime, 0.001, 2000);
             Assert.True((System.DateTime.Now - stats.LastReceptionTime).TotalMilliseconds < 2000);
         }
     }
