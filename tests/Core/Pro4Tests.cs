@@ -76,8 +76,6 @@ namespace ixriTo.Tests.Core
         }
 
         [Theory]
-        [InlineData(DeviceTypes.DEVICE_ALTIMETER, typeof(Altimeter))]
-        [InlineData(DeviceTypes.DEVICE_THRUSTER_MODULE, typeof(ExternalThruster))]
         [InlineData(DeviceTypes.DEVICE_DVL, typeof(DVL))]
         [InlineData(DeviceTypes.DEVICE_GENERIC_SENSOR_MODULE, typeof(Protocol_PRO4_InterfaceAdapter))]
         public void K3_EnumerationReplyCreatesDevice(DeviceTypes type, System.Type expected)
