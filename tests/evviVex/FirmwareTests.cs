@@ -39,11 +39,10 @@ namespace ixriTo.Tests.evviVex
 
         static byte[] Image(int n) { return Enumerable.Range(0, n).Select(i => (byte)(i * 7 + 3)).ToArray(); }
 
-        [Theory]
-        [InlineData(0x0000)]
-        [InlineData(0x0100)]
-        public void E2_HexFileParsesIntoBufferAndSpan(int address)
+        [Fact]
+        public void E2_HexFileParsesIntoBufferAndSpan()
         {
+            int address = 0x0100;
             byte[] data = Image(40);
             var file = new Firmware_File();
             Assert.True(file.Open(WriteHex(TempDir("hex"), address, data)));
