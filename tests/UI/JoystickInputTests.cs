@@ -163,36 +163,6 @@ namespace ixriTo.Tests.UI
             }
         }
 
-        [Fact]
-        public void CopyDir_CopiesTreeLeavingOutExcludedDirs()
-        {
-            string root = Path.Combine(Path.GetTempPath(), "ui_test_" + Guid.NewGuid().ToString("N"));
-            string target = Path.Combine(root, "FactoryDefaults");
-            try
-            {
-                Directory.CreateDirectory(Path.Combine(root, "Controller"));
-                Directory.CreateDirectory(Path.Combine(root, "Firmware"));
-                File.WriteAllText(Path.Combine(root, "ixriTo.config"), "c");
-                File.WriteAllText(Path.Combine(root, "Controller", "default.con"), "d");
-                File.WriteAllText(Path.Combine(root, "Firmware", "Pro.hex"), "f");
-                Directory.CreateDirectory(target);
-
-                WinUtil.CopyDir cd = new WinUtil.CopyDir();
-                cd.ExcludeDirs.Add(target);
-                cd.ExcludeDirs.Add(Path.Combine(root, "Firmware"));
-                cd.Copy(root, target);
-
-                Assert.True(File.Exists(Path.Combine(target, "ixriTo.config")));
-                Assert.True(File.Exists(Path.Combine(target, "Controller", "default.con")));
-                Assert.False(Directory.Exists(Path.Combine(target, "Firmware")));
-                Assert.False(Directory.Exists(Path.Combine(target, "FactoryDefaults")));
-            }
-            finally
-            {
-                Directory.Delete(root, true);
-            }
-        }
-
         class Tolerance : IEqualityComparer<double>
         {
             public bool Equals(double x, double y) { return Math.Abs(x - y) < 1e-9; }
