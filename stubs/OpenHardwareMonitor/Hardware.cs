@@ -6,7 +6,7 @@ using System.Text;
 
 namespace OpenHardwareMonitor.Hardware
 {
-    public enum SensorType { Voltage, Clock, Temperature, Load, Fan, Flow, Control, Level, Factor, Power, Data, SmallData }
+    public enum SensorType { Voltage, Clock, Temperature, Load }
 
     public interface ISensor
     {
