@@ -29,7 +29,7 @@ namespace SlimDX.DirectInput
     public enum DeviceEnumerationFlags { AttachedOnly = 1 }
 
     [Flags]
-    public enum ObjectDeviceType { RelativeAxis = 1, AbsoluteAxis = 2, Axis = 3 }
+    public enum ObjectDeviceType { Axis = 3 }
 
     public class DeviceInstance
     {
