@@ -7,9 +7,9 @@ using System.Windows.Forms;
 
 namespace VIDEOCAPXLib
 {
-    public enum vcxVideoRendererEnum { vcxVRendererDefault = 0, vcxVRendererVmr7 = 1, vcxVRendererVmr9 = 2 }
+    public enum vcxVideoRendererEnum { vcxVRendererVmr7 = 1 }
     public enum vcxUseDeinterlaceEnum { vcxGUseDeinterlaceDisable = 0, vcxGUseDeinterlaceDxva = 1 }
-    public enum vcxUseVideoFilterEnum { vcxGUseVideoFilterNone = 0, vcxGUseVideoFilterMuxOnly = 1 }
+    public enum vcxUseVideoFilterEnum { vcxGUseVideoFilterMuxOnly = 1 }
 }
 
 namespace AxVIDEOCAPXLib
