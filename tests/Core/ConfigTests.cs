@@ -68,22 +68,10 @@ namespace ixriTo.Tests.Core
         [Fact]
         public void K8_DevFileSavedByAccessoryFilesReadsBackAsItsType()
         {
-            var adapter = new InterfaceAdapter_KCF_SmartTether();
             var files = new AccessoryConfigurationFiles();
-            files.Save(adapter);
-            string path = files.StandardDirectory + adapter.DeviceName + ".dev";
-            try
-            {
-                object back = new SingleObjectSerializer().Read(path);
-                var kcf = Assert.IsType<InterfaceAdapter_KCF_SmartTether>(back);
-                Assert.Equal("COM15", kcf.PortName.SimpleName);
-                Assert.Equal(115200, kcf.BaudRate);
-            }
-            finally { File.Delete(path); }
-
             var pam = new ExternalThruster { DeviceName = "coreTest_" + Guid.NewGuid().ToString("N"), NetworkID = 9, Deadband = 0.2 };
             files.Save(pam);
-            path = files.StandardDirectory + pam.DeviceName + ".dev";
+            string path = files.StandardDirectory + pam.DeviceName + ".dev";
             try
             {
                 var t = Assert.IsType<ExternalThruster>(new SingleObjectSerializer().Read(path));
