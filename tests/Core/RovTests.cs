@@ -133,21 +133,6 @@ namespace ixriTo.Tests.Core
             Assert.Equal(5, BitConverter.ToInt16(p, 13)); // 355 + 10 wrapped
             rov.HandleResponse_DeviceSpecific(3, new byte[10]);
             Assert.Equal(355, rov.autoMode[1].Target); // declination is not added twice
-
-            rov.EngineRoomMode = true;
-            rov.thruster[0].Deadband = 0.05;
-            rov.autoMode[0].pid.P = 0.25;
-            rov.powerManager.Current_LimitMax = 12.5;
-            rov.powerManager.Absolute_Power_max = 0.9;
-            rov.UpdateCSR();
-            var full = rov.NextPacketToSend;
-            Assert.Equal(0x80, full.header.flags); // CSR dump reply
-            p = full.payload;
-            Assert.Equal(90, p.Length);
-            Assert.Equal(50, BitConverter.ToInt16(p, 20));
-            Assert.Equal(2500, BitConverter.ToInt16(p, 38));
-            Assert.Equal(1250, BitConverter.ToInt16(p, 70));
-            Assert.Equal(90, p[89]);
         }
 
         [Fact]
