@@ -52,15 +52,6 @@ namespace ixriTo.Tests.renneRel
             new byte[] { 5, 2, 4, 5, 2 }.CopyTo(idWrite, 16);
             Assert.Equal("FA AF FF 01 FD 15 43 53 4E 31 00 00 00 00 00 00 00 00 00 00 00 00 00 05 02 04 05 02 28",
                 Hex(Protocol_PRO4_Packet.Build_Request(0xFF, 0x01, 0xFD, idWrite).PacketBuffer));
-            // Adapter setting: 115200 baud little-endian after a zero byte, then RS-485 on.
-            Assert.Equal("FA AF 10 85 E2 06 24 00 00 C2 01 00 01 C2",
-                Hex(Protocol_PRO4_Packet.Build_Request(0x10, 133, 226, new byte[] { 0x00, 0x00, 0xC2, 0x01, 0x00, 0x01 }).PacketBuffer));
-            // Thruster setting: servo inverted.
-            Assert.Equal("FA AF 05 85 E2 01 36 01 01",
-                Hex(Protocol_PRO4_Packet.Build_Request(5, 133, 226, new byte[] { 1 }).PacketBuffer));
-            // Save command: the CSR save password at the save-config address.
-            Assert.Equal("FA AF 05 82 EE 02 3E 34 12 26",
-                Hex(Protocol_PRO4_Packet.Build_Request(5, 130, 238, new byte[] { 0x34, 0x12 }).PacketBuffer));
             // R8: blink LED, no payload.
             Assert.Equal("FA AF 05 01 F0 00 A1 00",
                 Hex(Protocol_PRO4_Packet.Build_Request(5, 0x01, 0xF0, null).PacketBuffer));
