@@ -411,6 +411,8 @@ namespace SolviVia
                 catch (ObjectDisposedException)
                 {
                     Trace.WriteLine("NetworkCommsPipe: Rx_callback Disposed Object");
+                    // the socket was closed by StopConnection; SetupDualUDPLinks arms the new one
+                    return;
                 }
 
 

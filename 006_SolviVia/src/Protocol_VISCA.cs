@@ -71,10 +71,8 @@ namespace SolviVia
         /// <returns></returns>
         public byte Build_ACK_ID(byte camera_number)
         {
-            // Addition binds tighter than the shift, so this is (0x9 + camera_number) << 8.
-            // Casting that to byte keeps only the low eight bits, and for every camera_number in
-            // byte range those bits are zero.
-            return (byte)(0x9 + camera_number << 8);
+            // The reply header is the camera's address plus 8 in the high nibble: camera 1 gives 0x90.
+            return (byte)((camera_number + 8) << 4);
         }
 
         /// <summary>
@@ -281,10 +279,9 @@ namespace SolviVia
                 item = convertParam((ushort)zoom_type);
                 if(zoom_type == CAM_Zoom_type.TeleVariable || zoom_type == CAM_Zoom_type.WideVariable)
                 {
-                    // Only the low two bits of variable are OR'd into the low nibble. For
-                    // TeleVariable (0x20) with variable 5 the action byte becomes 0x21, because
-                    // the higher bits are dropped.
-                    item[1] |= (byte)(variable & 3);
+                    // The speed (0 to 7) is OR'd into the low nibble. For TeleVariable (0x20)
+                    // with variable 5 the action byte becomes 0x25.
+                    item[1] |= (byte)(variable & 7);
                 }
             }
             else
@@ -335,9 +332,8 @@ namespace SolviVia
                 item = convertParam((ushort)zoom_type);
                 if (zoom_type == CAM_DZoom_type.TeleVariable || zoom_type == CAM_DZoom_type.WideVariable)
                 {
-                    // Only bits 0-1 of variable reach the speed nibble. Larger values wrap around
-                    // because of the mask.
-                    item[1] |= (byte)(variable & 3);
+                    // The speed (0 to 7) goes in the low nibble.
+                    item[1] |= (byte)(variable & 7);
                 }
             }
             else
@@ -388,8 +384,8 @@ namespace SolviVia
                 item = convertParam((ushort)focus_type);
                 if (focus_type == CAM_Focus_type.FarVariable || focus_type == CAM_Focus_type.NearVariable)
                 {
-                    // As with zoom, only the low two bits of variable are used as the speed.
-                    item[1] |= (byte)(variable & 3);
+                    // As with zoom, the speed (0 to 7) goes in the low nibble.
+                    item[1] |= (byte)(variable & 7);
                 }
             }
             else
@@ -489,17 +485,17 @@ namespace SolviVia
         /// <returns></returns>
         public static byte[] CAM_ZoomFocus(byte camera_ID, UInt32 zoom, UInt32 focus)
         {
-            // The payload is the 0x47 command byte followed by eight raw bytes, not nibbles.
-            // BitConverter uses the machine's byte order, so on a little-endian host zoom
-            // 0x00001234 is emitted as 34 12 00 00.
+            // The payload is the 0x47 command byte followed by four nibbles of zoom and four of
+            // focus, high nibble first, so zoom 0x1234 is emitted as 01 02 03 04.
             Byte[] item = new Byte[9];
             item[0] = 0x47;
-            Byte[] zoombytes = BitConverter.GetBytes(zoom);
-            Byte[] focusbytes = BitConverter.GetBytes(focus);
+            Byte[] zoombytes = new Byte[5];
+            Byte[] focusbytes = new Byte[5];
+            convertParam(zoombytes, (ushort)zoom);
+            convertParam(focusbytes, (ushort)focus);
 
-            int it = 1;
-            foreach (byte b in zoombytes) item[it++] = b;
-            foreach (byte b in focusbytes) item[it++] = b;
+            Array.Copy(zoombytes, 1, item, 1, 4);
+            Array.Copy(focusbytes, 1, item, 5, 4);
 
             return CMD_build(camera_ID, item);
         }

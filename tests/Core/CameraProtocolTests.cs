@@ -13,11 +13,13 @@ namespace ixriTo.Tests.Core
             const byte cam = Protocol_VISCA.DEFAULT_ID;
             Assert.Equal(new byte[] { 0x81, 0x01, 0x04, 0x00, 0x02, 0xFF }, Protocol_VISCA.CAM_power(cam, true));
             Assert.Equal(new byte[] { 0x81, 0x01, 0x04, 0x07, 0x02, 0xFF }, Protocol_VISCA.CAM_Zoom(cam, Protocol_VISCA.CAM_Zoom_type.Tele));
-            Assert.Equal(new byte[] { 0x81, 0x01, 0x04, 0x07, 0x21, 0xFF }, Protocol_VISCA.CAM_Zoom(cam, Protocol_VISCA.CAM_Zoom_type.TeleVariable, 1));
+            Assert.Equal(new byte[] { 0x81, 0x01, 0x04, 0x07, 0x25, 0xFF }, Protocol_VISCA.CAM_Zoom(cam, Protocol_VISCA.CAM_Zoom_type.TeleVariable, 5));
             Assert.Equal(new byte[] { 0x81, 0x01, 0x04, 0x47, 0x01, 0x02, 0x03, 0x04, 0xFF }, Protocol_VISCA.CAM_Zoom(cam, Protocol_VISCA.CAM_Zoom_type.Direct, 0x1234));
+            Assert.Equal(new byte[] { 0x81, 0x01, 0x04, 0x47, 0x01, 0x02, 0x03, 0x04, 0x0A, 0x0B, 0x0C, 0x0D, 0xFF }, Protocol_VISCA.CAM_ZoomFocus(cam, 0x1234, 0xABCD));
             Assert.Equal(new byte[] { 0x81, 0x01, 0x04, 0x28, 0x0A, 0x0B, 0x0C, 0x0D, 0xFF }, Protocol_VISCA.CAM_Focus(cam, Protocol_VISCA.CAM_Focus_type.NearLimit, 0xABCD));
             Assert.Equal(new byte[] { 0x81, 0x01, 0x04, 0x38, 0x02, 0xFF }, Protocol_VISCA.CAM_Focus(cam, Protocol_VISCA.CAM_Focus_type.AutoOn));
             Assert.Equal(new byte[] { 0x81, 0x09, 0x04, 0x47, 0xFF }, Protocol_VISCA.INQ_build(cam, 0x47));
+            Assert.Equal(0x90, new Protocol_VISCA().Build_ACK_ID(1));
         }
 
         // The reply side (Request/GetResponse) reads a serial port, which the tests do not open.

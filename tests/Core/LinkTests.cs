@@ -4,7 +4,9 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using SolviVia;
 using SolviVia.Communication;
 using SolviVia.Util;
@@ -37,6 +39,16 @@ namespace ixriTo.Tests.Core
             public List<byte[]> Received = new List<byte[]>();
             protected override void Rx(byte[] buf) { lock (Received) Received.Add(buf); }
             protected override string ConfigFileName { get { return "coreTest_network_pipe.config"; } }
+
+            // What the socket layer does when a closed socket's pending receive ends.
+            public void EndReceiveOnClosedSocket()
+            {
+                var closed = new UdpClient(0);
+                closed.Close();
+                object state = Activator.CreateInstance(typeof(NetworkCommsPipe).GetNestedType("UdpState", BindingFlags.NonPublic), true);
+                state.GetType().GetField("u").SetValue(state, closed);
+                Rx_callback(new TaskCompletionSource<object>(state).Task);
+            }
         }
 
         [Fact]
@@ -78,6 +90,30 @@ namespace ixriTo.Tests.Core
                 server.Stop();
                 File.Delete(new ConfigurationFile<object>().StandardDirectory + "coreTest_network_pipe.config");
             }
+        }
+
+        // A client negotiating again sets the link up again on the same pipe, which closes the old
+        // socket first. The receive still pending on it then ends, and must not be re-armed on the
+        // closed socket: BeginReceive would throw on a thread-pool thread and end the cockpit. The
+        // test host swallows such throws, so that ending is also driven here on the test's thread.
+        [Fact]
+        public void K9_LinkSetUpAgainStillReceives()
+        {
+            var pipe = new ServerPipe();
+            int inPort = FreeUdpPort(), outPort = FreeUdpPort();
+            try
+            {
+                Assert.True(pipe.SetupDualUDPLinks(IPAddress.Loopback, inPort, outPort));
+                pipe.StopConnection();
+                pipe.EndReceiveOnClosedSocket();
+                Assert.True(pipe.SetupDualUDPLinks(IPAddress.Loopback, inPort, outPort));
+                Assert.True(pipe.SetupDualUDPLinks(IPAddress.Loopback, inPort, outPort));
+                Thread.Sleep(300);
+                using (var sender = new UdpClient())
+                    sender.Send(new byte[] { 7 }, 1, new IPEndPoint(IPAddress.Loopback, inPort));
+                WaitFor(() => { lock (pipe.Received) return pipe.Received.Count == 1; });
+            }
+            finally { pipe.StopConnection(); }
         }
 
         [Fact]
