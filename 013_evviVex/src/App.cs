@@ -12,7 +12,10 @@ namespace evviVex
         [STAThread]
         static void Main(string[] args)
         {
-            new App().Run(new FirmwareUpdateWindow(args.Length > 0 ? args[0] : null));
+            // As the cockpit's engine room does, the bootloader is asked for any serial number.
+            var window = new FirmwareUpdateWindow(args.Length > 0 ? args[0] : null);
+            window.SN = "ANY";
+            new App().Run(window);
         }
     }
 }
