@@ -1156,12 +1156,13 @@ namespace ixriTo
             if (ShipHullMode)
             {
                 launchpadPanel.ShipHullModeIndicator.Background = Brushes.Chartreuse;
+                launchpadPanel.ShipHullModeIndicator.Visibility = Visibility.Visible;
 
-                PreviousGains[0] = ROV.controlGains.Surge;
-                PreviousGains[1] = ROV.controlGains.Yaw;
+                PreviousGains[0] = ROV.controlGains.Yaw;
+                PreviousGains[1] = ROV.controlGains.Surge;
                 PreviousGains[2] = ROV.controlGains.Up;
                 PreviousGains[3] = ROV.controlGains.Down;
-                // The restore below passes PreviousGains in this same Surge, Yaw, Up, Down order.
+                // The restore below passes PreviousGains in SetDirect's Yaw, Surge, Up, Down order.
                 ROV.controlGains.SetDirect(1, 1, 1, 0.7);  // limit to 70%, instead of 100% (default).
                 
                 // Only thruster[2] has its limit saved and forced to 1 here.
@@ -1171,6 +1172,7 @@ namespace ixriTo
             else
             {
                 launchpadPanel.ShipHullModeIndicator.Background = Brushes.Transparent;
+                launchpadPanel.ShipHullModeIndicator.Visibility = Visibility.Hidden;
                 ROV.controlGains.SetDirect(PreviousGains[0], PreviousGains[1], PreviousGains[2], PreviousGains[3]);
                 ROV.thruster[2].Max_limit_set = PreviousMaxLimit;
             }

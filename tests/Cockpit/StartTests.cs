@@ -103,5 +103,25 @@ namespace ixriTo.Tests.Cockpit
             }
             finally { SolviVia.Util.PhysicalUnits.FluidDensity = density; SolviVia.Util.PhysicalUnits.Gravity = gravity; }
         }
+
+        // I4: the main camera's quick commands ship as Data\cameraQuickMenu.config, which Camera loads
+        // from the application data folder; the instrument shows FACTORY as its icon.
+        [Fact]
+        public void ShippedQuickCommandsLoadIntoTheCamera()
+        {
+            string shipped = Path.Combine(CockpitOutput(), "..", "..", "..", "Data", "cameraQuickMenu.config");
+            string name = "cockpit_test_" + Guid.NewGuid().ToString("N") + ".config";
+            string copy = new SolviVia.Util.ConfigurationFile<object>().StandardDirectory + name;
+            File.Copy(shipped, copy);
+            try
+            {
+                var camera = new Camera();
+                Assert.True(camera.LoadQuickCommands(name));
+                Assert.Equal(2, camera.QuickCommands.Count);
+                Assert.Contains(camera.QuickCommands, q => q.ShortName == "FACTORY");
+                Assert.All(camera.QuickCommands, q => Assert.NotNull(q.GetMenuCommands()));
+            }
+            finally { File.Delete(copy); }
+        }
     }
 }
