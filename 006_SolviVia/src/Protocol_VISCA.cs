@@ -489,12 +489,9 @@ namespace SolviVia
             // focus, high nibble first, so zoom 0x1234 is emitted as 01 02 03 04.
             Byte[] item = new Byte[9];
             item[0] = 0x47;
-            Byte[] zoombytes = new Byte[5];
+            convertParam(item, (ushort)zoom);
             Byte[] focusbytes = new Byte[5];
-            convertParam(zoombytes, (ushort)zoom);
             convertParam(focusbytes, (ushort)focus);
-
-            Array.Copy(zoombytes, 1, item, 1, 4);
             Array.Copy(focusbytes, 1, item, 5, 4);
 
             return CMD_build(camera_ID, item);
