@@ -184,9 +184,9 @@ namespace SolviVia
         /// <returns>serial buffer with set command</returns>
         public static Byte[] INQ_Block_build(Byte camera_ID, Byte cmd)
         {
-            // A block inquiry places 0x7E 0x7E between the 0x04 and the command byte, which makes
-            // the packet seven bytes long.
-            return new byte[] { camera_ID, QQ.INQUIRY, 0x04, 0x7E, 0x7E, cmd, TERMINATOR };
+            // A block inquiry places 0x7E 0x7E in place of the 0x04 category, which makes the
+            // packet six bytes long.
+            return new byte[] { camera_ID, QQ.INQUIRY, 0x7E, 0x7E, cmd, TERMINATOR };
         }
 
 
@@ -745,10 +745,9 @@ namespace SolviVia
             // Shutter, 0x0A gives 0x4A.
             item[0] = (byte)(0x40 | function);
             ushort payload = 0;
-            // The high nibble of the low byte moves to bits 8-11 and the low nibble stays in bits
-            // 0-3. convertParam then writes 00 0p 00 0q. For DirectValue 0x35 the payload is
-            // 0x0305, which is sent as 00 03 00 05. Bits above 0xFF are dropped.
-            payload |= (ushort)((DirectValue & 0xF0) << 4);
+            // Only the low byte is kept, so convertParam writes 00 00 0p 0q. For DirectValue 0x35
+            // the payload is 0x0035, which is sent as 00 00 03 05. Bits above 0xFF are dropped.
+            payload |= (ushort)(DirectValue & 0xF0);
             payload |= (ushort)(DirectValue & 0xF);
             convertParam(item, payload);
 
@@ -868,9 +867,8 @@ namespace SolviVia
         /// <returns></returns>
         public static byte[] CAM_GainLimit(byte camera_ID, GainLimit limit)
         {
-            // This payload starts with 0x04 and is then wrapped by CMD_build, which adds another
-            // 0x04 in front of it, so the packet reads 01 04 04 2C limit.
-            return CMD_build(camera_ID, new byte[] { 0x04, 0x2C, (byte)limit });
+            // CMD_build adds the 0x04 category in front of it, so the packet reads 01 04 2C limit.
+            return CMD_build(camera_ID, new byte[] { 0x2C, (byte)limit });
         }
 
         /// <summary>
@@ -966,10 +964,9 @@ namespace SolviVia
         /// <returns></returns>
         public static Byte[] CAM_AEResponse(byte camera_ID, UInt16 position)
         {
-            // This builds the same 0x29 command as CAM_SpotAEPosition, so the two methods produce
-            // identical packets.
+            // This builds the 0x5D command, laid out as CAM_SpotAEPosition lays out 0x29.
             Byte[] item = new Byte[5];
-            item[0] = 0x29;
+            item[0] = 0x5D;
             convertParam(item, position);
             return CMD_build(camera_ID, item);
         }
@@ -1126,9 +1123,9 @@ namespace SolviVia
         /// <returns></returns>
         public static Byte[] CAM_NoiseReduction(byte camera_ID, UInt32 val)
         {
-            // The value is clamped to 1..5, so a request of 0 is sent as 1.
+            // The value is clamped to 0..5, and 0 turns noise reduction off.
             val = Math.Min(val, 5);
-            val = Math.Max(val, 1);
+            val = Math.Max(val, 0);
             return CMD_build(camera_ID, new byte[] { 0x53, (byte)val });
         }
 
@@ -1223,8 +1220,7 @@ namespace SolviVia
         /// <returns></returns>
         public static Byte[] CAM_AutoICR(byte camera_ID, bool On)
         {
-            // Both this method and CAM_AutoICRAlarmReply use code 0x51, so the two produce
-            // identical packets.
+            // This uses code 0x51; CAM_AutoICRAlarmReply uses 0x31.
             return CAM_CMD_ON_OFF(camera_ID, 0x51, On);
         }
 
@@ -1236,7 +1232,7 @@ namespace SolviVia
         /// <returns></returns>
         public static Byte[] CAM_AutoICRAlarmReply(byte camera_ID, bool On)
         {
-            return CAM_CMD_ON_OFF(camera_ID, 0x51, On);
+            return CAM_CMD_ON_OFF(camera_ID, 0x31, On);
         }
 
 
@@ -1327,9 +1323,8 @@ namespace SolviVia
         public static byte[] CAM_IDWrite(byte camera_ID, UInt16 value)
         {
             Byte[] item = new Byte[5];
-            // This uses the same 0x23 command byte as CAM_MemorySave, but here it is followed
-            // directly by the four nibbles and has no slot byte.
-            item[0] = 0x23;
+            // The 0x22 command byte is followed directly by the four nibbles.
+            item[0] = 0x22;
             convertParam(item, value);
             return CMD_build(camera_ID, item);
         }
@@ -1379,10 +1374,10 @@ namespace SolviVia
             // set day night levels.
             if (type == CONTROL_ALARM_type.SETDayNightLevel)
             {
-                item = new Byte[8];
+                item = new Byte[7];
                 item[0] = (byte)type;
                 // Each level is sent as three nibbles, so only the low 12 bits are kept. For Day
-                // 0x123 the bytes are 01 02 03. item[7] is never written, so it is sent as 0.
+                // 0x123 the bytes are 01 02 03.
                 item[1] = (byte)((Day & 0xF00) >> 8);
                 item[2] = (byte)((Day & 0x0F0) >> 4);
                 item[3] = (byte)(Day & 0x00F);
@@ -1486,13 +1481,12 @@ namespace SolviVia
 
         public static Byte[] CAM_RegisterValue(byte camera_ID, Byte Register, Byte value)
         {
-            Byte[] item = new Byte[5];
+            Byte[] item = new Byte[4];
             item[0] = 0x24;
             item[1] = Register;
-            // item[2] is never assigned and is always 0. The register value fills item[3] and
-            // item[4] as a high nibble and a low nibble.
-            item[3] = (byte)((value & 0xF0) >> 4);
-            item[4] = (byte)(value & 0xF);
+            // The register value fills item[2] and item[3] as a high nibble and a low nibble.
+            item[2] = (byte)((value & 0xF0) >> 4);
+            item[3] = (byte)(value & 0xF);
             return CMD_build(camera_ID, item);
         }
 
@@ -1532,15 +1526,15 @@ namespace SolviVia
         {
             if (type == CONTROL_ColorEnhance_type.Set)
             {
-                Byte[] item = new Byte[5];
+                Byte[] item = new Byte[6];
                 item[0] = (byte)type;
-                // item[4] is assigned four times, so only colorspec_low survives. item[1] and
-                // item[2] stay 0, and item[3] holds bits 16-23 of topThreshold.
-                item[3] = (byte)((topThreshold & 0xFF0000) >> 16);
-                item[4] = (byte)((topThreshold & 0x00FF00) >> 8);
-                item[4] = (byte)(topThreshold & 0x00FF);
+                // The three low bytes of topThreshold, high byte first, then the high and the
+                // low color.
+                item[1] = (byte)((topThreshold & 0xFF0000) >> 16);
+                item[2] = (byte)((topThreshold & 0x00FF00) >> 8);
+                item[3] = (byte)(topThreshold & 0x00FF);
                 item[4] = (byte)colorspec_high;
-                item[4] = (byte)colorspec_low;
+                item[5] = (byte)colorspec_low;
 
                 return CMD_build(camera_ID, item);
             }

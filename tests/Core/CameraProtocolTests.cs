@@ -20,6 +20,17 @@ namespace ixriTo.Tests.Core
             Assert.Equal(new byte[] { 0x81, 0x01, 0x04, 0x38, 0x02, 0xFF }, Protocol_VISCA.CAM_Focus(cam, Protocol_VISCA.CAM_Focus_type.AutoOn));
             Assert.Equal(new byte[] { 0x81, 0x09, 0x04, 0x47, 0xFF }, Protocol_VISCA.INQ_build(cam, 0x47));
             Assert.Equal(0x90, new Protocol_VISCA().Build_ACK_ID(1));
+            // direct set: value nibbles in the last two parameter bytes; commands with their own codes and lengths
+            Assert.Equal(new byte[] { 0x81, 0x01, 0x04, 0x4A, 0x00, 0x00, 0x01, 0x03, 0xFF }, Protocol_VISCA.CAM_Shutter(cam, Protocol_VISCA.CONTROL_ACTION.DIRECT, Protocol_VISCA.ShutterSpeed_60_30.spd_1_4000));
+            Assert.Equal(new byte[] { 0x81, 0x01, 0x04, 0x2C, 0x07, 0xFF }, Protocol_VISCA.CAM_GainLimit(cam, Protocol_VISCA.GainLimit.gain_12dB));
+            Assert.Equal(new byte[] { 0x81, 0x01, 0x04, 0x5D, 0x00, 0x00, 0x01, 0x00, 0xFF }, Protocol_VISCA.CAM_AEResponse(cam, 0x10));
+            Assert.Equal(new byte[] { 0x81, 0x01, 0x04, 0x31, 0x02, 0xFF }, Protocol_VISCA.CAM_AutoICRAlarmReply(cam, true));
+            Assert.Equal(new byte[] { 0x81, 0x01, 0x04, 0x22, 0x01, 0x02, 0x03, 0x04, 0xFF }, Protocol_VISCA.CAM_IDWrite(cam, 0x1234));
+            Assert.Equal(new byte[] { 0x81, 0x01, 0x04, 0x6D, 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0xFF }, Protocol_VISCA.CAM_Alarm(cam, Protocol_VISCA.CONTROL_ALARM_type.SETDayNightLevel, Day: 0x123, Night: 0x456));
+            Assert.Equal(new byte[] { 0x81, 0x01, 0x04, 0x24, 0x50, 0x02, 0x0A, 0xFF }, Protocol_VISCA.CAM_RegisterValue(cam, 0x50, 0x2A));
+            Assert.Equal(new byte[] { 0x81, 0x01, 0x04, 0x20, 0x01, 0x02, 0x03, 0x02, 0x06, 0xFF }, Protocol_VISCA.CAM_ColorEnhance(cam, Protocol_VISCA.CONTROL_ColorEnhance_type.Set, 0x010203, Protocol_VISCA.CONTROL_ColorEnhance_color.Green, Protocol_VISCA.CONTROL_ColorEnhance_color.Blue));
+            Assert.Equal(new byte[] { 0x81, 0x01, 0x04, 0x53, 0x00, 0xFF }, Protocol_VISCA.CAM_NoiseReduction(cam, 0));
+            Assert.Equal(new byte[] { 0x81, 0x09, 0x7E, 0x7E, 0x00, 0xFF }, Protocol_VISCA.INQ_Block_build(cam, 0x00));
         }
 
         // The reply side (Request/GetResponse) reads a serial port, which the tests do not open.
