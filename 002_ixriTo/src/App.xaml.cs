@@ -270,7 +270,7 @@ namespace ixriTo
                     s.ResetMin();
                     if (s.SensorType == SensorType.Load)
                         _cpuLoad = s;
-                    if (s.SensorType == SensorType.Temperature && _cpuLoad == null)
+                    if (s.SensorType == SensorType.Temperature && _cpuTemp == null)
                         _cpuTemp = s;
                 }
             }

@@ -25,7 +25,7 @@ namespace ixriTo
         {
             get
             {
-                bool output = FauxDisable.Visibility == System.Windows.Visibility.Visible;
+                bool output = FauxDisable.Visibility != System.Windows.Visibility.Visible;
                 return output;
             }
             set

@@ -804,7 +804,8 @@ namespace ixriTo
                 string folder = DirectoryPathDataImagery;
                 string filename = folder + System.DateTime.Now.ToString("MM_dd_yy_HH_mm_ss") + extension;
 
-                CockpitDisplayManager.VideoRecording_Start(filename);
+                // A start that fails leaves recording off, so the next press starts again.
+                DataRecording_On = CockpitDisplayManager.VideoRecording_Start(filename);
 
                 // Counts starts only, so stopping a recording does not change it.
                 RecordingCount++;

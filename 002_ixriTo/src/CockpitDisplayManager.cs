@@ -865,9 +865,9 @@ namespace ixriTo
             videoDisplay.SnapImage(fname);
         }
 
-        public static void VideoRecording_Start(string fname)
+        public static bool VideoRecording_Start(string fname)
         {
-            videoDisplay.StartRecording(fname);
+            return videoDisplay.StartRecording(fname);
         }
 
         public static void VideoRecording_Stop()

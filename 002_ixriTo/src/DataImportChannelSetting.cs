@@ -413,6 +413,8 @@ namespace ixriTo {
         }
 
         private void UserControl_Unloaded(object sender, RoutedEventArgs e) {
+            // Stopped so the dispatcher no longer holds the control; Loaded starts it again.
+            UpdateTimer.Stop();
             if (inputStream != null) {
                 // Detaches so the port stops calling into a control that is no longer shown.
                 inputStream.port.ReceivedData -= port_ReceivedData;
@@ -420,6 +422,7 @@ namespace ixriTo {
         }
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e) {
+            UpdateTimer.Start();
             if (inputStream != null) {
                 // Removing first leaves exactly one subscription after repeated Loaded events;
                 // removing an absent handler does nothing.

@@ -83,8 +83,7 @@ namespace ixriTo
         private void ZeroOffset_Set_Click(object sender, RoutedEventArgs e)
         {
             ROV.navigation.PressureOffset_Set();
-            // Data keeps its own copy of the offset from construction, so the box is rewritten to
-            // show the new value.
+            // Data raises no change notifications, so the box is rewritten to show the new value.
             FixedValueAtmosphericPressure.Text = ROV.navigation.PressureZeroOffset.ToString();
         }
         public void Update()
@@ -154,10 +153,10 @@ namespace ixriTo
             private ROV ROV;
 
             /// <summary>
-            /// Snapshot taken at construction. Edits are held here and applied only while fixed
-            /// zero is on.
+            /// Set only by an edit; until then ZeroOffset reads the ROV's current offset. Edits are
+            /// held here and applied only while fixed zero is on.
             /// </summary>
-            private double _ZeroOffset;
+            private double? _ZeroOffset;
 
             /// <summary>
             /// Constructor
@@ -166,7 +165,6 @@ namespace ixriTo
             public Data(ROV rov)
             {
                 ROV = rov;
-                _ZeroOffset = ROV.navigation.PressureZeroOffset;
             }
             /// <summary>
             /// Gets or sets the static physical constant of fluid density as kg/m^3
@@ -192,7 +190,7 @@ namespace ixriTo
             {
                 get
                 {
-                    return _ZeroOffset;
+                    return _ZeroOffset ?? ROV.navigation.PressureZeroOffset;
                 }
                 set
                 {
@@ -200,7 +198,7 @@ namespace ixriTo
                     // With auto-zero allowed, the typed value is kept but not applied.
                     if (UseFixedZero)
                     {
-                        ROV.navigation.PressureZeroOffset = _ZeroOffset;
+                        ROV.navigation.PressureZeroOffset = value;
                     }
                 }
             }
@@ -219,8 +217,9 @@ namespace ixriTo
                     ROV.navigation.AllowAutoZero = !value;
                     if(!ROV.navigation.AllowAutoZero)
                     {
-                        // Switching to fixed zero applies the last stored value; e.g. 1010 typed
-                        // earlier replaces the current offset.
+                        // Switching to fixed zero applies the last typed value; e.g. 1010 typed
+                        // earlier replaces the current offset. With none typed, the current
+                        // (auto-zeroed) offset is kept.
                         ROV.navigation.PressureZeroOffset = ZeroOffset;
                     }
                 }

@@ -21,7 +21,7 @@ namespace ixriTo
 
         public bool IsFauxEnable
         {
-            get{ return FauxDisable.Visibility == Visibility.Visible;}
+            get{ return FauxDisable.Visibility != Visibility.Visible;}
             // true hides the overlay declared above the sliders, and false shows it. The sliders
             // themselves are never disabled.
             set{if (value) FauxDisable.Visibility = Visibility.Hidden; else  FauxDisable.Visibility = Visibility.Visible;}

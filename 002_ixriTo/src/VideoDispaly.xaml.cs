@@ -607,18 +607,21 @@ namespace ixriTo
         /// Start recording video with the given file format.
         /// </summary>
         /// <param name="fname">The file name without an extension in which to record.</param>
-        public void StartRecording(String fname)
+        /// <returns>False when capture could not start; the name and indicator are then left unset.</returns>
+        public bool StartRecording(String fname)
         {
 
             // Requires an attached component. The indicator start is queued on the application
             // dispatcher, so it reaches the UI thread whichever thread calls this, after this
             // method returns.
-            vid.StartRecording(fname);
+            if (!vid.StartRecording(fname))
+                return false;
             CurrentRecordingName = fname;
             // Turn on the recording indicator to let users know that recording is in process. The indicator
             // is part of a separate window so we don't have to worry about sizing changes necessitating the
             // indicator might appear 'lost'.
             System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(RecordingIndicator.Start));
+            return true;
         } // end StartRecording(...)
 
         /// <summary>

@@ -149,7 +149,8 @@ namespace ixriTo
         /// The caps string is a list of "w,h,q" entries separated by '|'. The entry with the
         /// largest w*h wins. For example, "720,480,.." (345600) beats "640,480,.." (307200).
         /// Entries that fail to parse as integers are skipped. Despite their names, maxQualHightRes
-        /// ends up holding the width and maxQual the height. If no entry parses, both stay 0.
+        /// ends up holding the width and maxQual the height. That size is applied; if no entry
+        /// parses, both stay 0 and the format is left as it is.
         /// </summary>
         public void SetMaxResolution()
         {
@@ -184,6 +185,8 @@ namespace ixriTo
 
             }
             Console.WriteLine("C: " + maxQualHightRes + " " + maxQual);
+            if (maxRes > 0)
+                axVideoCap.SetVideoFormat(maxQualHightRes, maxQual);
             // Both values are passed by ref, so the second log line shows what the control wrote
             // back.
             axVideoCap.GetVideoFormat(ref maxQualHightRes, ref maxQual);
@@ -353,10 +356,10 @@ namespace ixriTo
 
         }
 
-        public void StartRecording(string fname)
+        public bool StartRecording(string fname)
         {
-            // Errors are traced and not rethrown, so a failed start looks the same to the caller
-            // as a successful one.
+            // Errors are traced and not rethrown; the return tells the caller whether capture
+            // started.
             try
             {
                 axVideoCap.CapFilename = fname;
@@ -369,10 +372,12 @@ namespace ixriTo
                 Trace.WriteLine("Starting video capture: " + fname);
                 axVideoCap.StartCapture();
                 Trace.WriteLine("Video capture started");
+                return true;
             }
             catch (Exception e)
             {
                 Trace.WriteLine("Could not capture video " + fname + " " + e.Message);
+                return false;
             }
 
         }

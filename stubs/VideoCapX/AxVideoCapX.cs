@@ -56,6 +56,7 @@ namespace AxVIDEOCAPXLib
         public int GetAudioLevel() { return 0; }
         public string GetVideoCaps2() { return ""; }
         public void GetVideoFormat(ref int width, ref int height) { }
+        public void SetVideoFormat(int width, int height) { }
 
         public void SetTextOverlay(int index, string caption, int x, int y, string fontName, int fontSize, int color, int backColor) { }
         public void SetBitmapOverlay(int bitmapHandle, int x, int y, int colorTrans, int alpha) { }

@@ -517,6 +517,7 @@ namespace ixriTo.Diagnostics
                     MemoryStream mem = new MemoryStream();
                     TextRange range = new TextRange(Doc.ContentStart, Doc.ContentEnd);
                     range.Save(mem, DataFormats.Xaml);
+                    mem.Seek(0, SeekOrigin.Begin);
                     FlowDocument copyDoc = new FlowDocument();
                     TextRange range4 = new TextRange(copyDoc.ContentStart, copyDoc.ContentEnd);
                     range4.Load(mem, System.Windows.DataFormats.Xaml);
@@ -667,6 +668,7 @@ namespace ixriTo.Diagnostics
                 MemoryStream mem = new MemoryStream();
                 TextRange range = new TextRange(Doc.ContentStart, Doc.ContentEnd);
                 range.Save(mem, DataFormats.Xaml);
+                mem.Seek(0, SeekOrigin.Begin);
                 FlowDocument copyDoc = new FlowDocument();
                 TextRange range4 = new TextRange(copyDoc.ContentStart, copyDoc.ContentEnd);
                 range4.Load(mem, System.Windows.DataFormats.Xaml);

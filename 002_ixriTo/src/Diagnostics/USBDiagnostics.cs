@@ -56,12 +56,12 @@ namespace ixriTo.Diagnostics
             ManagementObjectCollection mObjectCollection = searcher.Get();
             foreach (ManagementObject deviceInstance in mObjectCollection)
             {
-                // A device whose Name, Status or ConfigManagerErrorCode is null throws here and
-                // ends the whole listing.
-                string name = deviceInstance.GetPropertyValue("Name").ToString();
+                // A null Name, Status or ConfigManagerErrorCode reads as an empty name, a status
+                // that is not OK and error code 0, so the device is still listed.
+                string name = Convert.ToString(deviceInstance.GetPropertyValue("Name"));
                 // Case-insensitive here, unlike the exact "OK" test in PrimaryUSBDevicesOK.
-                bool ok = String.Equals(deviceInstance.GetPropertyValue("Status").ToString(), "OK", StringComparison.CurrentCultureIgnoreCase);
-                int errorCode = int.Parse(deviceInstance.GetPropertyValue("ConfigManagerErrorCode").ToString());
+                bool ok = String.Equals(Convert.ToString(deviceInstance.GetPropertyValue("Status")), "OK", StringComparison.CurrentCultureIgnoreCase);
+                int errorCode = Convert.ToInt32(deviceInstance.GetPropertyValue("ConfigManagerErrorCode"));
                 devices.Add(new DeviceStatus(name, ok, errorCode));
             }
 
