@@ -25,6 +25,7 @@ namespace SolviVia.UI
         {
             public int CallbackId { get; set; }
             public bool IsRegistered { get; set; }
+            public bool IsHooked { get; set; }
             public Window Window { get; set; }
             public ABEdge Edge { get; set; }
             public WindowStyle OriginalStyle { get; set; }
@@ -227,9 +228,10 @@ namespace SolviVia.UI
 
                 // Get the HwndSource so we can add a window procedure
                 HwndSource hwndSource = HwndSource.FromHwnd(abd.hWnd);
-                // The hook is added only on first registration, so each registration gets one
-                // WndProc.
-                hwndSource.AddHook(new HwndSourceHook(registerInfo.WndProc));
+                // The hook stays on the window across re-registrations, so it is added only once.
+                if (!registerInfo.IsHooked)
+                    hwndSource.AddHook(new HwndSourceHook(registerInfo.WndProc));
+                registerInfo.IsHooked = true;
             }
 
             // A border or resize grip would change ActualWidth and ActualHeight, and ABSetPos

@@ -507,6 +507,7 @@ namespace SolviVia.UI
             {
                 ticBrush = value;
                 RemoveTics();
+                RemoveLabels();
                 CreateTics();
                 CreateLabels();
                 SetTickMarks();
@@ -544,10 +545,13 @@ namespace SolviVia.UI
                     ticCnt = (int)Math.Ceiling(canvas.ActualHeight / fixedDiv) + 1;
 
                 RemoveTics();
+                RemoveLabels();
                 CreateTics();
+                CreateLabels();
             }
-            // The scale range follows the canvas height so that factor stays in pixels per unit.
-            scale.SetRange(canvas.ActualHeight);
+            // The scale range follows the canvas length along the axis so that factor stays in
+            // pixels per unit.
+            scale.SetRange(orientation == OrientationDirection.Horizontal ? canvas.ActualWidth : canvas.ActualHeight);
             SetTickMarks();
         }
 

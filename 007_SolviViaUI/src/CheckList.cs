@@ -227,10 +227,16 @@ namespace SolviVia.UI
             // Notes still in the box are stored before the file is written.
             UpdateText();
             SaveList();
-            if (DialogResult != null)
+            // Setting DialogResult closes a window shown with ShowDialog, which then returns true.
+            // A window shown with Show refuses it, and is closed here.
+            try
+            {
                 DialogResult = true;
-            else
+            }
+            catch (InvalidOperationException)
+            {
                 this.Close();
+            }
         }
 
         private void CheckList_List_SelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -39,16 +39,21 @@ namespace SolviVia.UI
 		/// <param name="actions"></param>
 		public void SaveFile(string filename, ControllerDefinitionDictionary actions)
 		{
-			// StreamWriter overwrites any existing file of this name. Close runs only if Serialize
-			// succeeds, so a failing serialize leaves the file open.
+			// StreamWriter overwrites any existing file of this name. The file is closed even when
+			// Serialize throws.
 			StreamWriter s = new StreamWriter(filename);
+			try
+			{
+				// Controller_SerializableTypes.List is passed as extra known types. Load must build
+				// its serializer with the same list, or saved files will not read back.
+				XmlSerializer xs = new XmlSerializer(typeof(ControllerDefinitionDictionary), Controller_SerializableTypes.List);
 
-			// Controller_SerializableTypes.List is passed as extra known types. Load must build
-			// its serializer with the same list, or saved files will not read back.
-			XmlSerializer xs = new XmlSerializer(typeof(ControllerDefinitionDictionary), Controller_SerializableTypes.List);
-
-			xs.Serialize(s, (object)actions);
-			s.Close();
+				xs.Serialize(s, (object)actions);
+			}
+			finally
+			{
+				s.Close();
+			}
 		}
 
 		/// <summary>

@@ -125,9 +125,8 @@ namespace SolviVia.UI
         {
             get
             {
-                // The setter scales by ActualHeight, but this divides by Height. Height is NaN
-                // unless it is set explicitly, and then this returns NaN.
-                return this.LevelHeight / this.Height;
+                // The stored fraction; the segment height is scaled from it by ActualHeight.
+                return this.LevelValue;
             }
             set
             {
@@ -149,7 +148,7 @@ namespace SolviVia.UI
         {
             get
             {
-                return this.EnabledHeight / this.Height;
+                return this.EnabledValue;
             }
             set
             {

@@ -439,9 +439,9 @@ namespace SolviVia.UI
         ///     finds the SolviVia Controller
         /// </summary>
         public Joystick()
+            : this("SolviVia Controller")
         {
-            // access the solvivia controller
-            Init("SolviVia Controller");
+            // access the solvivia controller; the named constructor also sizes axis, button and hat
         }
 
         /// <summary>

@@ -26,6 +26,8 @@ namespace SolviVia.UI
             // this is non-null, further autofade calls start no second fade.
             this.USBEventfade = null;
             this.USBEventIcon.Visibility = System.Windows.Visibility.Hidden;
+            // The finished fade would hold Opacity at 0 over the local value set by the next show.
+            this.USBEventIcon.BeginAnimation(System.Windows.Controls.Image.OpacityProperty, null);
         }
 
         #region Private Data Members

@@ -41,11 +41,12 @@ namespace SolviVia.UI
         public System.Windows.Media.Media3D.PerspectiveCamera camera
         { 
             get { return camMain; }
-            set { camMain = value; }
+            set { camMain = value; viewport.Camera = value; }
         }
         public void Clear()
         {
             pointCloudMesh.Positions.Clear();
+            pointCloudMesh.TriangleIndices.Clear();
         }
         /// <summary>
         /// Each point adds 8 vertices and 12 triangles (36 indices) to the one shared mesh, so

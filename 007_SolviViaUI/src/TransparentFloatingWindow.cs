@@ -311,8 +311,8 @@ namespace SolviVia.UI
         void border_MouseUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             border.ReleaseMouseCapture();
-            // Bounds are exclusive here, unlike the drag checks. A Final that never changed still
-            // holds Width 0, so a click without a drag does not apply it.
+            // Bounds are exclusive here, unlike the drag checks. Mouse down sets Final's size to 0,
+            // so a click without a drag does not apply it.
             if (Final.Width > MinSize && Final.Width < MaxSize &&
                 Final.Height > MinSize && Final.Height < MaxSize)
             {
@@ -357,6 +357,7 @@ namespace SolviVia.UI
             Original.Height = ActualHeight;
             Final.X = Original.X = Left;
             Final.Y = Original.Y = Top;
+            Final.Width = Final.Height = 0;
             centerPosition = new Point(Left + ActualWidth / 2, Top + ActualHeight / 2);
             border.CaptureMouse();
             Cursor = ((TextBlock)Resources["CursorResize"]).Cursor;
