@@ -113,7 +113,16 @@ namespace ixriToOverride
             UdpClient u = ((UdpState)(ar.AsyncState)).u;
             IPEndPoint e = ((UdpState)(ar.AsyncState)).e;
 
-            Byte[] receiveBytes = u.EndReceive(ar, ref e);
+            Byte[] receiveBytes;
+            try
+            {
+                receiveBytes = u.EndReceive(ar, ref e);
+            }
+            catch (ObjectDisposedException)
+            {
+                // End closed the client; the next Start opens and arms a new one
+                return;
+            }
 
             if (receiveBytes.Length >= 19)
             {
@@ -264,6 +273,10 @@ namespace ixriToOverride
         {
             ConfigurationFile<CockpitMelvaNexOverrideConfig> c= new ConfigurationFile<CockpitMelvaNexOverrideConfig> ();
             c.SaveFile(ConfigFilename, config);
+            // Frees the receive port, so a later Start can bind it again. The send sockets stay
+            // open: the comms thread still calls Control(ROV) until the cockpit stops its comms.
+            if (input != null)
+                input.Close();
             return true;
         }
 

@@ -22,7 +22,7 @@ namespace renneRel
             set
             {
                 // Make sure the current device data is stored in the _CurrentDevice. Clearing the
-                // device stores nothing, so a box that does not parse cannot throw again here.
+                // device stores nothing.
                 if (value != null)
                     Set();
 
@@ -187,8 +187,9 @@ namespace renneRel
             get
             {
 
-                // byte.Parse throws on empty or non-numeric text and on values above 255.
-                return byte.Parse(NetworkIDBox.Text);
+                // Empty or non-numeric text and values above 255 keep the device's stored ID.
+                byte value;
+                return byte.TryParse(NetworkIDBox.Text, out value) ? value : _CurrentDevice.nodeID;
             }
             set
             {
@@ -200,7 +201,8 @@ namespace renneRel
         {
             get
             {
-                return byte.Parse(GroupIDBox.Text);
+                byte value;
+                return byte.TryParse(GroupIDBox.Text, out value) ? value : _CurrentDevice.groupID;
             }
             set
             {

@@ -167,22 +167,24 @@ namespace renneRel
                         id.sn = Encoding.ASCII.GetString(br.ReadBytes(Size)).Trim('\0');
 
                         // Only the first response per serial is kept; repeats from the same device
-                        // are ignored.
-                        if ((ennumeration.Count() == 0) || (!ennumeration.ContainsKey(id.sn)))
+                        // are ignored. The UI thread reads and clears the dictionary and the list
+                        // box, so the check, the add and UpdateList are posted to its dispatcher.
+                        Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                         {
-                            Protocol_PRO4_Ennumeration_DeviceFactory.
-                                CreateCurrentDeviceActual(id,
-                                                            (DeviceTypes)id.deviceType);
+                            if ((ennumeration.Count() == 0) || (!ennumeration.ContainsKey(id.sn)))
+                            {
+                                Protocol_PRO4_Ennumeration_DeviceFactory.
+                                    CreateCurrentDeviceActual(id,
+                                                                (DeviceTypes)id.deviceType);
 
-                            // Each read of UnknownName increments the counter, giving Unknown1,
-                            // Unknown2 and so on; it is not reset by a new enumeration.
-                            id.deviceActual.DeviceName = UnknownName;
-                            ennumeration.Add(id.sn, id);
+                                // Each read of UnknownName increments the counter, giving Unknown1,
+                                // Unknown2 and so on; it is not reset by a new enumeration.
+                                id.deviceActual.DeviceName = UnknownName;
+                                ennumeration.Add(id.sn, id);
 
-                            // UpdateList touches the list box, so it is posted to the UI
-                            // dispatcher.
-                            Application.Current.Dispatcher.BeginInvoke(new Action(UpdateList));
-                        }
+                                UpdateList();
+                            }
+                        }));
                     }
                 }
 
@@ -635,7 +637,10 @@ namespace renneRel
                 // suffix 2.
                 n = counter[(DeviceTypes)item.deviceType]++;
 
-                title = ((DeviceTypes)item.deviceType).ToString().Substring(7) + n;
+                // As in UpdateList, a type outside DeviceTypes prints as its number, with no
+                // 7-character prefix to strip.
+                title = ((DeviceTypes)item.deviceType).ToString();
+                title = (title.Length > 7 ? title.Substring(7) : "Unknown") + n;
 
                 item.deviceActual.DeviceName = title;
                 // The node ID becomes the device type, so two devices of the same type share a

@@ -186,8 +186,10 @@ namespace evviVex
             foreach (BinaryTextLine line in deleteLines)
                 lines.Remove(line);
 
+            // In an element lower than one row every line has fallen off by now; a new seed line
+            // stands in for the missing master.
             if (autoInsertLines)
-                lines.Insert(0, new BinaryTextLine(lines[0]));
+                lines.Insert(0, lines.Count > 0 ? new BinaryTextLine(lines[0]) : new BinaryTextLine(Length));
 
             if (lines.Count == 0)
                 this.FullStop();

@@ -279,9 +279,10 @@ namespace evviVex
                         "Pro");
                     SetFirmwareFilename(fname, this.FixedPortName);
                 }
-                else
+                else if (DeviceToResetSelector.SelectedIndex > 0)
                 {
-                    // Index minus one skips the fixed "ROV" item.
+                    // Index minus one skips the fixed "ROV" item. Clearing the items gives -1,
+                    // and ClearResttableDevices then selects "ROV".
                     NodeIDToReset = deviceNames[DeviceToResetSelector.SelectedIndex - 1].Value.NetworkID;
                     SerialNumber.Text = deviceNames[DeviceToResetSelector.SelectedIndex - 1].Key;
 

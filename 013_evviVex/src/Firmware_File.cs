@@ -86,7 +86,8 @@ namespace evviVex
             #endregion
             /// <summary>
             /// Reads fixed columns: count at 1-2, address at 3-6, type at 7-8, data from 9, and
-            /// checksum in the last two characters. Short lines throw.
+            /// checksum in the last two characters. Short lines throw, and so does a record whose
+            /// bytes, checksum included, do not sum to zero in their low eight bits.
             /// </summary>
             public void Parse(string line)
             {
@@ -100,6 +101,11 @@ namespace evviVex
                     data[i] = System.Convert.ToByte(hex, 16);
                 }
                 chksum = System.Convert.ToByte(line.Substring(line.Length - 2, 2), 16);
+                int sum = byteCount + (address >> 8) + (address & 0xFF) + recordType + chksum;
+                foreach (byte b in data)
+                    sum += b;
+                if ((sum & 0xFF) != 0)
+                    throw new FormatException("Checksum mismatch");
             }
         }
     }

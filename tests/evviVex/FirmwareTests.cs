@@ -50,6 +50,13 @@ namespace ixriTo.Tests.evviVex
             Assert.Equal(address + 40, file.addressEnd);
             Assert.Equal(data, file.buffer);
             Assert.False(new Firmware_File().Open(Path.Combine(TempDir("none"), "missing.hex")));
+
+            // the first data byte (03) corrupted to FF: the record's checksum no longer holds
+            string path = WriteHex(TempDir("bad"), address, data);
+            string[] lines = File.ReadAllLines(path);
+            lines[0] = lines[0].Remove(9, 2).Insert(9, "FF");
+            File.WriteAllLines(path, lines);
+            Assert.False(new Firmware_File().Open(path));
         }
 
         [Fact]
