@@ -250,6 +250,7 @@ namespace SolviVia
 
                 byte[] buf = new byte[256];
                 int n_bytes = socket.Receive(buf);
+                bool linkUp = false;
 
                 if (n_bytes > 0)
                 {
@@ -268,11 +269,11 @@ namespace SolviVia
                         }
                         else if (lines[1] == NET_LINKTYPE_DUAL_UDP)
                         {
-                            SetupDualUDPLinks(addr, config.UDP_port_in, Int32.Parse(lines[4]));
+                            linkUp = SetupDualUDPLinks(addr, config.UDP_port_in, Int32.Parse(lines[4]));
                         }
                     }
                     socket.Close();
-                    return true;
+                    return linkUp;
 
                 }
                 else

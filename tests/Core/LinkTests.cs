@@ -84,6 +84,14 @@ namespace ixriTo.Tests.Core
                 server.Tx(Protocol_PRO4_Packet.Build_Response(1, 3, 0, 1, payload).PacketBuffer);
                 WaitFor(() => { lock (raw) return raw.Count == 1; });
                 Assert.Equal(45.0, rov.navigation.Yaw, 3);
+
+                using (var busy = new UdpClient { ExclusiveAddressUse = true })
+                {
+                    // The UDP port is taken, so no link is set up.
+                    busy.Client.Bind(new IPEndPoint(IPAddress.Any, 0));
+                    cm.RemoteCommsPipe.config.UDP_port_in = ((IPEndPoint)busy.Client.LocalEndPoint).Port;
+                    Assert.False(cm.RemoteCommsPipe.ConnectToRemoteServer(IPAddress.Loopback, server.config.TCP_connect_port));
+                }
             }
             finally
             {
@@ -116,6 +124,24 @@ namespace ixriTo.Tests.Core
             finally { pipe.StopConnection(); }
         }
 
+        // The comm loop over a client link keeps running with no device attached, and no device
+        // is attached under it while it runs.
+        [Fact]
+        public void K9_CommLoopWithNoDeviceRunsAndLocksTheDeviceList()
+        {
+            var cm = new CommsManager();
+            cm.RemoteCommsPipe.CanBeServer = false;
+            Assert.True(cm.RemoteCommsPipe.SetupDualUDPLinks(IPAddress.Loopback, FreeUdpPort(), FreeUdpPort()));
+            cm.Start("COM250");
+            try
+            {
+                Assert.Throws<InvalidOperationException>(() => cm.AttachDevice(new ROV()));
+                Thread.Sleep(300);
+                Assert.True(((Thread)typeof(CommsManager).GetField("thread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(cm)).IsAlive);
+            }
+            finally { cm.Stop(); cm.RemoteCommsPipe.StopConnection(); }
+        }
+
         [Fact]
         public void K10_InterfaceAdapterRelaysUdpBothWays()
         {
@@ -136,6 +162,20 @@ namespace ixriTo.Tests.Core
                 adapter.HandleResponse_DeviceSpecific(0, new byte[] { 0, (byte)'o', (byte)'k' });
                 IPEndPoint from = null;
                 Assert.Equal(new byte[] { (byte)'o', (byte)'k' }, app.Receive(ref from));
+
+                // Buffered to the end of line: a chunk ending mid-line waits for the rest.
+                adapter.ImmediateOutput = false;
+                adapter.BufferedEOLChar = '\n';
+                adapter.RxEvent += b => { };
+                adapter.HandleResponse_DeviceSpecific(0, new byte[] { 0, (byte)'o' });
+                adapter.HandleResponse_DeviceSpecific(0, new byte[] { 0, (byte)'k', (byte)'\n' });
+                Assert.Equal(new byte[] { (byte)'o', (byte)'k', (byte)'\n' }, app.Receive(ref from));
+
+                // Close stops the listener: what the application sends now is not relayed.
+                adapter.Close();
+                app.Send(new byte[] { 1 }, 1, new IPEndPoint(IPAddress.Loopback, adapterIn));
+                Thread.Sleep(300);
+                Assert.Empty(adapter.NextPacketToSend.payload);
             }
         }
 

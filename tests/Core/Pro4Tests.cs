@@ -65,6 +65,28 @@ namespace ixriTo.Tests.Core
             Assert.True(got[0].IsDeviceSpecific);
         }
 
+        class Filtered : Protocol_PRO4_Parser
+        {
+            protected override bool Accept_ID(byte id, bool isResponse) { return id != 9; }
+        }
+
+        [Fact]
+        public void K1_ExtendedLengthAndFilteredPackets()
+        {
+            // Extended length: length 255, then a 2-byte length and its checksum (10-byte header).
+            var parser = new Filtered();
+            var got = Collect(parser);
+            byte h = 0xFD ^ 0xDF ^ 5 ^ 0x83 ^ 0x10 ^ 0xFF;
+            parser.parse(new byte[] { 0xFD, 0xDF, 5, 0x83, 0x10, 0xFF, h, 4, 0, 4, 7, 9, 8, 6, 7 ^ 9 ^ 8 ^ 6 });
+            Assert.Equal(7, got.Single().DeviceType);
+            Assert.Equal(new byte[] { 9, 8, 6 }, got[0].payload);
+
+            // A packet the ID filter rejects is skipped; the next one still arrives.
+            parser.parse(Protocol_PRO4_Packet.Build_Request(9, 0, 0, new byte[] { 1, 2 }).PacketBuffer);
+            parser.parse(Protocol_PRO4_Packet.Build_Request(5, 0, 0, new byte[] { 3 }).PacketBuffer);
+            Assert.Equal(new byte[] { 3 }, got[1].payload);
+        }
+
         [Fact]
         public void CommPortOpenFailsCleanlyWithoutHardware()
         {

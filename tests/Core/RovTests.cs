@@ -136,6 +136,19 @@ namespace ixriTo.Tests.Core
         }
 
         [Fact]
+        public void K2_CsrByteSetWritesOneByte()
+        {
+            var csr = new SolviVia.Communication.CSR(3);
+            csr.CSR_SetData(0, new byte[] { 1, 2, 3 });
+            uint addr = 2;
+            csr.CSR_SetData(ref addr, (byte)9); // the buffer's last byte
+            addr = 0;
+            csr.CSR_SetData(ref addr, (byte)8);
+            Assert.Equal(1u, addr);
+            Assert.Equal(new byte[] { 8, 2, 9 }, csr.CSR_GetDataCopy(0, 3));
+        }
+
+        [Fact]
         public void K2_SaveParametersSends1234AndCompletesOn4321()
         {
             var rov = ConnectedRov(new byte[240]);

@@ -76,9 +76,10 @@ namespace SolviVia.Communication
         /// </summary>
         public void CSR_SetData(ref uint addr, byte val)
         {
-            // Each typed setter stores the value with BitConverter in machine byte order. It then
-            // advances addr past the value, so the next call continues at the following field.
-            CSR_SetData(addr, BitConverter.GetBytes((Int16)val));
+            // Each typed setter stores the value in machine byte order, the wider ones with
+            // BitConverter. It then advances addr past the value, so the next call continues at
+            // the following field.
+            CSR_SetData(addr, new byte[] { val });
             ++addr;
         }
 

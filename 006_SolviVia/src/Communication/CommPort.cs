@@ -176,7 +176,7 @@ namespace SolviVia.Communication
                     //Is it already there
                     foreach (CommPortName cpn in availableNames)
                     {
-                        if (cpn.FriendlyName.Contains(portname))
+                        if (cpn.SimpleName == portname)
                             present = true;
                     }
                     if (!present)

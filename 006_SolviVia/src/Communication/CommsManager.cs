@@ -165,6 +165,8 @@ namespace SolviVia.Communication
             if (CommPortName == null) CommPortName = "AUTO"; //Enforce AUTO mode if null is passed in here
             if (CommPortName.ToUpper() != "AUTO")
                 this.ActivePort.Open(CommPortName);
+            lock (this.deviceListSync)
+                this.deviceListIsLocked = true;
             this.thread = new System.Threading.Thread(CommsManager.CommsLoop);
             this.thread.Name = "Comm Loop " + CommPortName;
             this.thread.Start(this);
@@ -300,7 +302,7 @@ namespace SolviVia.Communication
                         {
                             dev = commsManager.GetNextDevice();
                             commsManager.CurrentDevice = dev;
-                            for (int i = 0; i < dev.CountPacketsToSend; i++)
+                            for (int i = 0; dev != null && i < dev.CountPacketsToSend; i++)
                             {
                                 if (commsManager.kill)
                                     break;

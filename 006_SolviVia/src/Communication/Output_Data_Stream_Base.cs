@@ -173,12 +173,12 @@ namespace SolviVia.Communication
             EndThread = true;
             Trace.WriteLine("OutputStream Stopping Thread");
 
-            // Any exception during stop, including from a thread that was never started, is
-            // swallowed, so Stop never throws.
+            // Any exception during stop is swallowed, so Stop never throws. A thread that was
+            // never started is skipped and the port is still closed.
             try
             {
                 // Wait for the thread to stop (5s):
-                if (OutputThread.ThreadState != System.Threading.ThreadState.Stopped && !OutputThread.Join(5000))
+                if (OutputThread != null && OutputThread.ThreadState != System.Threading.ThreadState.Stopped && !OutputThread.Join(5000))
                 {
                     OutputThread.Abort();
                     Trace.WriteLine("OutputStream Thread had to be aborted");

@@ -405,6 +405,9 @@ namespace SolviVia.Communication
         public void Close()
         {
             relay_port.Close();
+            if (network_relay_port_in != null) network_relay_port_in.Close();
+            if (network_relay_port_out != null) network_relay_port_out.Close();
+            network_relay_port_out = null;
         }
 
         /// <summary>
@@ -474,14 +477,15 @@ namespace SolviVia.Communication
                             if ((BufferedEOLChar != null) && ((value == BufferedEOLChar) || (Output.Count >= MaxLength_output)))
                             {
                                 // Out empties the buffer, so the RxEvent that follows gets only
-                                // the bytes after the last flush.
+                                // the bytes after the last flush, and leaves them buffered for
+                                // the host.
                                 ImmediateOutputWrtie(Out);
                             }
                         }
 
                         if (RxEvent != null)
                         {
-                            RxEvent(Out);
+                            RxEvent(BufferedEOLChar != null ? Output.ToArray() : Out);
                         }
                     }
                 }
@@ -630,7 +634,9 @@ namespace SolviVia.Communication
             UdpClient u = ((UdpState)(ar.AsyncState)).u;
             IPEndPoint e = ((UdpState)(ar.AsyncState)).e;
 
-            byte[] data = u.EndReceive(ar, ref e);
+            byte[] data;
+            try { data = u.EndReceive(ar, ref e); }
+            catch (ObjectDisposedException) { return; } // Close closed the listener
 
             Write(data);
 

@@ -17,8 +17,8 @@ namespace SolviVia.Communication
         public const uint PROTOCOL_PRO4_DATA_PAYLOAD_START_INDEX = 7;
         public const uint PROTOCOL_PRO4_REQUEST_DATA_PAYLOAD_START_INDEX = 7;
         public const uint PROTOCOL_PRO4_RESPONSE_DATA_PAYLOAD_START_INDEX = 8;
-        public const uint PROTOCOL_PRO4_EXTENDED_LENGTH_REQUEST_DATA_PAYLOAD_START_INDEX = 9;
-        public const uint PROTOCOL_PRO4_EXTENDED_LENGTH_RESPONSE_DATA_PAYLOAD_START_INDEX = 10;
+        public const uint PROTOCOL_PRO4_EXTENDED_LENGTH_REQUEST_DATA_PAYLOAD_START_INDEX = 10;
+        public const uint PROTOCOL_PRO4_EXTENDED_LENGTH_RESPONSE_DATA_PAYLOAD_START_INDEX = 11;
 
         public const uint SYNC_REQUEST = 0xFAAF;
         public const byte SYNC_REQUEST_1 = 0xFA;

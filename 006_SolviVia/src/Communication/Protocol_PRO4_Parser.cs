@@ -174,9 +174,10 @@ namespace SolviVia.Communication
                     case Parser_State.PRO4_PAYLOAD:
                         if (Accept_ID(packet.header.id, packet.IsResponse))
                         {
-                            packet.SetData(b, index++);
-                            checksum ^= b;
+                            packet.SetData(b, index);
                         }
+                        index++;
+                        checksum ^= b;
                         if (packet.header.extended_length > 0)
                         {
                             len = packet.header.extended_length;
