@@ -186,16 +186,17 @@ namespace SolviVia
         public void Control_Focus_Add(double val)
         {
             // The step is applied only while the current value has not reached the limit in the
-            // step's direction. A zero step does nothing, and a step of 0.7 truncates to 0.
+            // step's direction, and stops at that limit. A zero step does nothing, and a step of
+            // 0.7 truncates to 0.
             if (val > 0)
             {
                 if (Focus < Focus_Limit[1])
-                    Focus += (int)val;
+                    Focus = Math.Min(Focus + (int)val, Focus_Limit[1]);
             }
             else if (val < 0)
             {
                 if (Focus > Focus_Limit[0])
-                    Focus += (int)val;
+                    Focus = Math.Max(Focus + (int)val, Focus_Limit[0]);
             }
         }
 
@@ -214,12 +215,12 @@ namespace SolviVia
             if (val > 0)
             {
                 if (Tilt < Tilt_Limit[1])
-                    Tilt += (int)val;
+                    Tilt = Math.Min(Tilt + (int)val, Tilt_Limit[1]);
             }
             else if (val < 0)
             {
                 if (Tilt > Tilt_Limit[0])
-                    Tilt += (int)val;
+                    Tilt = Math.Max(Tilt + (int)val, Tilt_Limit[0]);
             }
         }
 
@@ -255,8 +256,8 @@ namespace SolviVia
         /// <returns>True when the command is complete</returns>
         public bool RunQuickCommand()
         {
-            // An empty list counts as finished.
-            if (working_quick_menu_command != null && working_quick_menu_command.Count == 0) return true;
+            // No list (none invoked, or the last one finished) or an empty list counts as finished.
+            if (working_quick_menu_command == null || working_quick_menu_command.Count == 0) return true;
 
             // One press is issued per call, and only once more than 200 ms have passed since the
             // previous press. Example: "MDD" gives MENU, then DOWN, then DOWN, each at least 200

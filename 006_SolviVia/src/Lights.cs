@@ -17,12 +17,12 @@ namespace SolviVia
             if (val > 0)
             {
                 if (Target < 100)
-                    Target += (int)val;
+                    Target = System.Math.Min(Target + (int)val, 100);
             }
             else if (val < 0)
             {
                 if (Target > 0)
-                    Target += (int)val;
+                    Target = System.Math.Max(Target + (int)val, 0);
             }
         }
     }

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace ixriTo.Tests.Core
 {
-    // K11 manipulator and PAM accessory packets
+    // K11 manipulator and PAM accessory packets, lights
     public class AccessoryTests
     {
         [Fact]
@@ -49,6 +49,17 @@ namespace ixriTo.Tests.Core
 
             pam.HandleResponse_CSR(0, reply.ToArray());
             Assert.Equal(105, BitConverter.ToInt16(pam.NextPacketToSend.payload, 2)); // then one slew step
+        }
+
+        [Fact]
+        public void K11_LightStepsStopAtTheLimits()
+        {
+            var lights = new Lights { Target = 98 };
+            lights.Control_Add(5);
+            Assert.Equal(100, lights.Target);
+            lights.Target = 2;
+            lights.Control_Add(-5);
+            Assert.Equal(0, lights.Target);
         }
     }
 }

@@ -23,6 +23,7 @@ namespace ixriTo.Tests.Core
             try
             {
                 var other = new Camera();
+                Assert.True(other.RunQuickCommand());  // none invoked yet: nothing runs, finished
                 Assert.True(other.LoadQuickCommands(name));
                 Assert.Equal("white balance", other.QuickCommands[0].Description);
                 Assert.Equal(new[] { Camera.CameraButtonCommands.MENU, Camera.CameraButtonCommands.DOWN, Camera.CameraButtonCommands.DOWN, Camera.CameraButtonCommands.RIGHT },

@@ -85,6 +85,8 @@ namespace ixriTo.Tests.Core
             // Readers take each field where its writer put it.
             var back = new SolviVia.Device.DeviceDescriptionPRO4 { Buffer = desc.Buffer };
             Assert.Equal(BitConverter.ToUInt32(new byte[] { 0x60, 0x0D, 0xF0, 0x0D }, 0), back.DeviceData.ValidAppDataFlag);
+            var data = new SolviVia.Device.BootloaderDeviceData { SN = "SN-0123456789ABCDEF" };   // longer than the 16-byte field
+            Assert.Equal(data.buffer, new SolviVia.Device.BootloaderDeviceData { buffer = data.buffer }.buffer);
             var pam = new SolviVia.Device.DeviceDescriptionPAM { DataStructVersionNumber = 3 };
             pam.DeviceData.SN = "P1";
             Assert.Equal(3u, new SolviVia.Device.DeviceDescriptionPAM { Buffer = pam.Buffer }.DataStructVersionNumber);

@@ -51,7 +51,7 @@ namespace ixriTo.Tests.Screens
             string all = Output(rov, s => { s.SendDPT = true; s.SendHDG = true; s.SendPVRND = true; s.SendMTW = true; });
             Assert.Contains("$VRDPT,", all);
             Assert.Contains("$VRHDG,90.0,", all);
-            Assert.Contains("$VRMTW,12.5C*", all);
+            Assert.Contains("$VRMTW,12.5,C*", all);
             Assert.Contains("$PVRND,", all);
 
             Assert.Equal(NMEA0183_Protocl_Generator.MTW_str(12.5), Output(rov, s => s.SendMTW = true));

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml.Serialization;
 using SolviVia.Communication;
 using SolviVia.Util;
@@ -72,9 +73,14 @@ namespace SolviVia.Communication
         /// <param name="sentence"></param>
         public override void HandleSentence(string sentence)
         {
-            // The payout length is taken as the third comma-separated field. A sentence with fewer
-            // fields or a non-numeric field throws here, on the receive path.
-            length = double.Parse(sentence.Split(',')[2]);
+            // The payout length is taken as the third comma-separated field, with '.' as the decimal
+            // point on every locale. A sentence with fewer fields, or an empty (no reading) or
+            // non-numeric field, leaves the last length in place.
+            string[] fields = sentence.Split(',');
+            double value;
+            if (fields.Length < 3 || !double.TryParse(fields[2], NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+                return;
+            length = value;
             // Subtracting the offset makes the reading relative to a chosen zero, e.g. a counter
             // at 152.5 with offset 2.5 shows 150.0.
             length -= LengthOffset;

@@ -53,9 +53,13 @@ namespace SolviVia.Communication
         public override void HandleSentence(string sentence)
         {
             // Field 2 of the comma-split sentence, with field 0 the address. Invariant culture
-            // keeps '.' as the decimal point on every locale. A short or non-numeric field throws
-            // here, on the receive path.
-            length = double.Parse(sentence.Split(',')[2], CultureInfo.InvariantCulture);
+            // keeps '.' as the decimal point on every locale. A short sentence, or an empty (no
+            // reading) or non-numeric field, leaves the last length in place.
+            string[] fields = sentence.Split(',');
+            double value;
+            if (fields.Length < 3 || !double.TryParse(fields[2], NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+                return;
+            length = value;
 
             // LengthOffset is in the same units as the raw reading; for example, 150.0 minus an
             // offset of 2.5 gives 147.5.

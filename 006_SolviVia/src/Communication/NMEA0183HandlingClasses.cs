@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace SolviVia.Communication
 {
@@ -155,7 +156,7 @@ namespace SolviVia.Communication
             {
                 // Returns the raw ddmm.mmmm value as sent. The hemisphere comes from N_S and is
                 // not applied here.
-                return double.Parse(fields[2]);
+                return double.Parse(fields[2], CultureInfo.InvariantCulture);
             }
         }
 
@@ -172,7 +173,7 @@ namespace SolviVia.Communication
         {
             get
             {
-                return double.Parse(fields[4]);
+                return double.Parse(fields[4], CultureInfo.InvariantCulture);
             }
         }
 
@@ -191,7 +192,7 @@ namespace SolviVia.Communication
         {
             get
             {
-                return double.Parse(fields[6]);
+                return double.Parse(fields[6], CultureInfo.InvariantCulture);
             }
         }
 
@@ -208,7 +209,7 @@ namespace SolviVia.Communication
         {
             get
             {
-                return double.Parse(fields[8]);
+                return double.Parse(fields[8], CultureInfo.InvariantCulture);
             }
         }
 
@@ -216,7 +217,7 @@ namespace SolviVia.Communication
         {
             get
             {
-                return double.Parse(fields[9]);
+                return double.Parse(fields[9], CultureInfo.InvariantCulture);
             }
         }
         public char altUnits
@@ -231,7 +232,7 @@ namespace SolviVia.Communication
         {
             get
             {
-                return double.Parse(fields[11]);
+                return double.Parse(fields[11], CultureInfo.InvariantCulture);
             }
         }
         public char geoidalSeparationUnits
@@ -246,7 +247,7 @@ namespace SolviVia.Communication
         {
             get
             {
-                return double.Parse(fields[13]);
+                return double.Parse(fields[13], CultureInfo.InvariantCulture);
             }
         }
 
@@ -270,7 +271,7 @@ namespace SolviVia.Communication
         {
             get
             {
-                return double.Parse(fields[1]);
+                return double.Parse(fields[1], CultureInfo.InvariantCulture);
             }
         }
 
@@ -286,7 +287,7 @@ namespace SolviVia.Communication
         {
             get
             {
-                return double.Parse(fields[3]);
+                return double.Parse(fields[3], CultureInfo.InvariantCulture);
             }
         }
 
@@ -332,7 +333,7 @@ namespace SolviVia.Communication
         {
             get
             {
-                return double.Parse(fields[3]);
+                return double.Parse(fields[3], CultureInfo.InvariantCulture);
             }
         }
 
@@ -348,7 +349,7 @@ namespace SolviVia.Communication
         {
             get
             {
-                return double.Parse(fields[5]);
+                return double.Parse(fields[5], CultureInfo.InvariantCulture);
             }
         }
 
@@ -364,15 +365,15 @@ namespace SolviVia.Communication
         {
             get
             {
-                return double.Parse(fields[7]);
+                return double.Parse(fields[7], CultureInfo.InvariantCulture);
             }
         }
 
-        public int CMG
+        public double CMG
         {
             get
             {
-                return int.Parse(fields[8]);
+                return double.Parse(fields[8], CultureInfo.InvariantCulture);
             }
         }
 
@@ -388,7 +389,7 @@ namespace SolviVia.Communication
         {
             get
             {
-                return double.Parse(fields[10]);
+                return double.Parse(fields[10], CultureInfo.InvariantCulture);
             }
         }
 

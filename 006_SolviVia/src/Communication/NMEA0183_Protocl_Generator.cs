@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 
 namespace SolviVia.Communication
@@ -16,7 +17,7 @@ namespace SolviVia.Communication
         {
             // The checksum covers only the part after '$' and before '*', which matches how
             // NMEA0183_Checksum is built.
-            string dataPart = TalkerID + "DPT," + depth_m.ToString("0.0") + "," + offset_m.ToString("0.0");
+            string dataPart = TalkerID + "DPT," + depth_m.ToString("0.0", CultureInfo.InvariantCulture) + "," + offset_m.ToString("0.0", CultureInfo.InvariantCulture);
             NMEA0183_Checksum chkSum = new NMEA0183_Checksum(dataPart);
             return DELIM_SYNC + dataPart + DELIM_CHKSUM + chkSum + DELIM_EOL;
         }
@@ -44,9 +45,8 @@ namespace SolviVia.Communication
         }
         static public string MTW_str(double temp_c)
         {
-            // The 'C' is appended directly, with no comma before it, so the unit is not a separate
-            // field.
-            string dataPart = TalkerID + "MTW," + temp_c.ToString("0.0") + 'C';
+            // The unit 'C' is a field of its own, after the temperature.
+            string dataPart = TalkerID + "MTW," + temp_c.ToString("0.0", CultureInfo.InvariantCulture) + DELIM_FIELD + 'C';
             NMEA0183_Checksum chkSum = new NMEA0183_Checksum(dataPart);
             return DELIM_SYNC + dataPart + DELIM_CHKSUM + chkSum + DELIM_EOL;
         }
@@ -55,8 +55,8 @@ namespace SolviVia.Communication
         {
             // Magnitudes are written without a sign and the direction goes in the letter fields,
             // e.g. -2.5 gives "2.5,W".
-            string dataPart = TalkerID + "HDG," + heading.ToString("0.0") + "," + Math.Abs(deviation).ToString("0.0") + ","
-                + EW(deviation) + "," + Math.Abs(variation).ToString("0.0") + "," + EW(variation);
+            string dataPart = TalkerID + "HDG," + heading.ToString("0.0", CultureInfo.InvariantCulture) + "," + Math.Abs(deviation).ToString("0.0", CultureInfo.InvariantCulture) + ","
+                + EW(deviation) + "," + Math.Abs(variation).ToString("0.0", CultureInfo.InvariantCulture) + "," + EW(variation);
             NMEA0183_Checksum chkSum = new NMEA0183_Checksum(dataPart);
             return DELIM_SYNC + dataPart + DELIM_CHKSUM + chkSum + DELIM_EOL;
         }
@@ -66,19 +66,19 @@ namespace SolviVia.Communication
         }
 
         /// <summary>
-        /// The date and time become two comma-separated fields, e.g. "03/07/2020,14:05:09.123". The
-        /// result depends on the current culture's date separator.
+        /// The date and time become two comma-separated fields, e.g. "03/07/2020,14:05:09.123", on
+        /// every locale.
         /// </summary>
         static public string Timestamp_mS(DateTime time)
         {
-            return time.ToString("MM/dd/yyyy") + DELIM_FIELD + time.ToString("HH:mm:ss.fff");
+            return time.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture) + DELIM_FIELD + time.ToString("HH:mm:ss.fff", CultureInfo.InvariantCulture);
         }
         static public string PVRND_str(DateTime time, double depth_m, double yaw, double pitch, double roll)
         {
             // A "P" prefix marks this as a proprietary sentence, so the talker id comes after it.
             string dataPart = "P" + TalkerID + "ND" + DELIM_FIELD + Timestamp_mS(time)
-                + DELIM_FIELD + depth_m.ToString("0.000") + DELIM_FIELD + yaw.ToString("0.000")
-                + DELIM_FIELD + pitch.ToString("0.000") + DELIM_FIELD + roll.ToString("0.000");
+                + DELIM_FIELD + depth_m.ToString("0.000", CultureInfo.InvariantCulture) + DELIM_FIELD + yaw.ToString("0.000", CultureInfo.InvariantCulture)
+                + DELIM_FIELD + pitch.ToString("0.000", CultureInfo.InvariantCulture) + DELIM_FIELD + roll.ToString("0.000", CultureInfo.InvariantCulture);
             NMEA0183_Checksum chkSum = new NMEA0183_Checksum(dataPart);
             return DELIM_SYNC + dataPart + DELIM_CHKSUM + chkSum + DELIM_EOL;
         }

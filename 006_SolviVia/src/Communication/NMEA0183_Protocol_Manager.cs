@@ -114,11 +114,13 @@ namespace SolviVia.Communication
         // Also note, you dont have to register for all if you don't want - its just implied
         public static void FireEvents(string src, string sentence)
         {
-            // Is there anyone that cares about this
-            if (handlerSentenceAll != null)
+            // Is there anyone that cares about this (each field is read once, as a remove may
+            // clear it between a check and a call)
+            SentenceHandler<NMEA0183_DataObject> all = handlerSentenceAll;
+            if (all != null)
             {
                 // Handler was registered!  Hit it!
-                handlerSentenceAll(null, new SentenceHandlerEventArgs<NMEA0183_DataObject>(new NMEA0183_DataObject(src, sentence)));
+                all(null, new SentenceHandlerEventArgs<NMEA0183_DataObject>(new NMEA0183_DataObject(src, sentence)));
             }
 
             // Look at the format so we can fire off the specialized events
@@ -127,11 +129,12 @@ namespace SolviVia.Communication
             // alone.
             if (format == "GGA")
             {
-                if (handlerGGA != null)
+                SentenceHandler<NMEA0183_GGA> gga = handlerGGA;
+                if (gga != null)
                 {
                     // Handlers run on the caller's thread, with a null sender, and a throwing
                     // handler stops the rest of FireEvents.
-                    handlerGGA(null, new SentenceHandlerEventArgs<NMEA0183_GGA>(new NMEA0183_GGA(src, sentence)));
+                    gga(null, new SentenceHandlerEventArgs<NMEA0183_GGA>(new NMEA0183_GGA(src, sentence)));
                 }
             }
         }

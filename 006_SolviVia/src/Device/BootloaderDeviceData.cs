@@ -30,7 +30,7 @@ namespace SolviVia.Device
         public uint ValidAppDataFlag;
 
         /// <summary>
-        /// Layout is 2 bytes version, 2 bytes type, the SN up to 24 bytes zero padded, then a fixed
+        /// Layout is 2 bytes version, 2 bytes type, the SN up to 16 bytes zero padded, then a fixed
         /// 4-byte marker at offset 28. ValidAppDataFlag itself is not written.
         /// </summary>
         public byte[] buffer
@@ -47,10 +47,10 @@ namespace SolviVia.Device
                 i += sizeof(ushort);
 
                 byte[] temp = Encoding.ASCII.GetBytes(SN);
-                // The SN is cut off at 24 bytes and has no terminator when it fills the space. A
-                // null SN throws.
-                int len = Math.Min(temp.Length, BootloaderDataSize - i - 4); // 4 bytes remaining
-                Buffer.BlockCopy(temp, 0, buf, i, len); // fill in rest with 0; no term char here or we don't have room for ValidAppDataFlag
+                // The SN is cut off at 16 bytes, the size the reader below and the bootloader take,
+                // and has no terminator when it fills the space. A null SN throws.
+                int len = Math.Min(temp.Length, MaxSerialNumberSize);
+                Buffer.BlockCopy(temp, 0, buf, i, len); // fill in rest with 0; no term char here
                 i = BootloaderDataSize - 4;
 
                 temp = new byte[] { 0x60, 0x0D, 0xF0, 0x0D };

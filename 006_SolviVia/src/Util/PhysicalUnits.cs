@@ -164,7 +164,7 @@ namespace SolviVia.Util
         public static void LoadDensities(string fname)
         {
             try {
-                 var sr = new StreamReader(fname);
+                 using (var sr = new StreamReader(fname))
                  while (!sr.EndOfStream)
                  {
                      string line = sr.ReadLine();

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace SolviVia.Mathematics.Geometry
 {
@@ -24,10 +25,10 @@ namespace SolviVia.Mathematics.Geometry
             if (NMEA0813_ddmm_m[5] == '.') len = 3;	// some angles have 3 characters for degrees
             for (int i = 0; i < len; i++)
                 sd += NMEA0813_ddmm_m[i];
-            double d = double.Parse(sd);
+            double d = double.Parse(sd, CultureInfo.InvariantCulture);
 
             string sm = NMEA0813_ddmm_m.Substring(len);
-            double m = double.Parse(sm);
+            double m = double.Parse(sm, CultureInfo.InvariantCulture);
 
             dms2rad(out a, d, m, 0);
         }
