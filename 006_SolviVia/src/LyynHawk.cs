@@ -245,7 +245,7 @@ namespace SolviVia
             
             try
             {
-                if (CommsThread.ThreadState != System.Threading.ThreadState.Stopped)
+                if (CommsThread != null && CommsThread.ThreadState != System.Threading.ThreadState.Stopped)
                 {
                     if (!CommsThread.Join(5000))
                     {
