@@ -33,7 +33,7 @@ namespace SolviVia.UI.Instrument
             CameraButtonKeypad.Right.Click += new RoutedEventHandler(Right_Click);
             CameraQuickCommands.QuickCommand_Click += new Action<int>(CameraQuickCommands_QuickCommand_Click);
             //When the instrument panel has keyboard focus, these routines allow keyboard input to be forwarded
-            EventManager.RegisterClassHandler(typeof(Window), Keyboard.KeyUpEvent, new KeyEventHandler(MainCameraKeyDown), true);
+            EventManager.RegisterClassHandler(typeof(Window), Keyboard.KeyUpEvent, new KeyEventHandler(MainCameraKeyUp), true);
         }
 
         public void Setup(SolviVia.ROV rov)
@@ -297,7 +297,7 @@ namespace SolviVia.UI.Instrument
         /// Registered as a class handler for KeyUp on every Window, with handled events included.
         /// This gate limits it to this instrument's state.
         /// </summary>
-        void MainCameraKeyDown(object sender, KeyEventArgs e)
+        void MainCameraKeyUp(object sender, KeyEventArgs e)
         {
             // Uses the local selection, which changes as soon as Switch is clicked, before Update
             // applies it to the ROV.
