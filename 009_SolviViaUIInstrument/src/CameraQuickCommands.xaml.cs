@@ -46,7 +46,7 @@ namespace SolviVia.UI.Instrument
                 //Handle the Factory icon (or) Text for the button                
                 if(QuickCommands[i].ShortName == "FACTORY")
                 {
-                    button.Content = (System.Windows.Controls.Image)this.Resources["FactoryIcon"];
+                    button.Content = this.Resources["FactoryIcon"];
                 }
                 else
                 {

@@ -131,7 +131,7 @@ namespace SolviVia.UI.Instrument
             // Focus from -100 to 100 maps to 0 to the full needle length. With the XAML needle
             // (pivot 30,55, length 100) at tilt 0, focus 0 puts the crossbar 50 px out, at
             // (80,55).
-            double focusLength = length * (((double)focus + 100) / 200.0);
+            double focusLength = length * ((focus + 100) / 200.0);
             double fx = cx + focusLength * Math.Cos(tiltRad);
             double fy = cy + focusLength * Math.Sin(tiltRad);
             // The focus mark is a 26 px bar perpendicular to the tilt needle. At tilt 0 this gives
