@@ -146,11 +146,11 @@ namespace renneRel
 
             if (obj.IsResponse)
             {
-                // Only responses at 0xFE with flags 0xFF, the address used by the enumeration
-                // request, are read as newly found devices.
-                if (obj.header.address == 0xFE)
+                // Only responses at ADDR_UTILITY with RESPONSE_ENNUMERATION_FLAG, the address used
+                // by the enumeration request, are read as newly found devices.
+                if (obj.header.address == Protocol_PRO4_Packet.ADDR_UTILITY)
                 {
-                    if (obj.header.flags == 0xFF)
+                    if (obj.header.flags == Protocol_PRO4_Packet.RESPONSE_ENNUMERATION_FLAG)
                     {
                         /*
                             * Found a new device
@@ -188,12 +188,12 @@ namespace renneRel
                     }
                 }
 
-                if (obj.header.address == 0xFD)
+                if (obj.header.address == Protocol_PRO4_Packet.ADDR_DEVICE_ID)
                 {
-                    if (obj.header.flags == 0x01)
+                    if (obj.header.flags == Protocol_PRO4_Packet.RESPONSE_ACK)
                     {
-                        // The node write in ProgrammingThread is built with 0x01 and 0xFD; a
-                        // response at this address with flags 0x01 releases its wait.
+                        // The node write in ProgrammingThread is built with RESPONSE_ACK and
+                        // ADDR_DEVICE_ID; a response at this address with that flag releases its wait.
                         gotAck.Set();
                     }
                 }
@@ -231,9 +231,9 @@ namespace renneRel
              * Send the Ennumeration Request
              */
             Protocol_PRO4_Packet pack = Protocol_PRO4_Packet.Build_Request(
-                0xFF,
-                0x00,
-                0xFE,
+                Protocol_PRO4_Packet.ID_BROADCAST,
+                Protocol_PRO4_Packet.NO_RESPONSE,
+                Protocol_PRO4_Packet.ADDR_UTILITY,
                 new byte[] { (byte)'I', (byte)'D' });
 
             commsManager.Manual_Packet = pack;
@@ -342,9 +342,9 @@ namespace renneRel
                 // Reset before sending so an earlier acknowledgement cannot satisfy this wait.
                 me.gotAck.Reset();
                 me.commsManager.Manual_Packet = Protocol_PRO4_Packet.Build_Request(
-                        0xFF,
-                        0x01,
-                        0xFD,
+                        Protocol_PRO4_Packet.ID_BROADCAST,
+                        Protocol_PRO4_Packet.RESPONSE_ACK,
+                        Protocol_PRO4_Packet.ADDR_DEVICE_ID,
                         payload);
 
                 if (!me.gotAck.WaitOne(1000))
@@ -457,7 +457,7 @@ namespace renneRel
                 me.commsManager.Manual_Packet = Protocol_PRO4_Packet.Build_Request(
                     item.nodeID,
                     130,
-                    238,
+                    Protocol_PRO4_Packet.ADDR_APPLICATION_SAVE_CONFIG,
                     new byte[] { 0x34, 0x12 });
 
                 if (!me.gotResponse.WaitOne(1000))
@@ -661,7 +661,7 @@ namespace renneRel
             // Addressed by the node ID held in the list, which after editing or Auto Name can
             // differ from the one the device answers to until it is programmed.
             commsManager.Manual_Packet = Protocol_PRO4_Packet.Build_Request(
-                                        NodeConfiguration.CurrentDevice.nodeID, 0x01, 0xF0, null);
+                                        NodeConfiguration.CurrentDevice.nodeID, Protocol_PRO4_Packet.RESPONSE_ACK, Protocol_PRO4_Packet.ADDR_CUSTOM_COMMAND, null);
         }
     }
 }

@@ -41,9 +41,9 @@ namespace renneRel
 
         public void Update(SolviVia.Communication.Protocol_PRO4_InterfaceAdapter pam)
         {
-            // Any adapter type other than 0x10 shows only the relay port and relay baud rate.
+            // Any adapter type other than the mux shows only the relay port and relay baud rate.
             // Everything is hidden first, and then those four controls are shown.
-            if (pam.DeviceType != 0x10)
+            if (pam.DeviceType != (byte)SolviVia.Device.DeviceTypes.DEVICE_PROTOCOL_ADAPTER_MUX)
             {
                 foreach (FrameworkElement fe in ControlGrid.Children)
                 {
