@@ -23,9 +23,9 @@ namespace ixriToOverride
             receivedString.Text = s ;
         }
 
-        public void setAxisForce(double X, double Y, double Z, double y)
+        public void setAxisForce(double X, double Y, double Z, double yaw)
         {
-            axisForce.Text = X + " ," + Y + " ," + Z + " ," + y;
+            axisForce.Text = X + " ," + Y + " ," + Z + " ," + yaw;
         }
 
         public void setThrusters(double port, double stbd, double depth)
