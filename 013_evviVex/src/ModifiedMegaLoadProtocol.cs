@@ -231,7 +231,7 @@ namespace evviVex
                 case (ProtocolState.PROGRAM_FLASH_ERR):
                 case (ProtocolState.SERIAL_VERIFY_ERROR):
                     {
-                        if (b == (byte)'$')
+                        if (b == Commands.ID_START)
                         {
                             state = ProtocolState.GET_ID;
                             BootLoader_ID_Index = 0;
@@ -286,9 +286,9 @@ namespace evviVex
                     {
                         // Answer the device's '>' with '<'. Only a "$VRBL:" bootloader then
                         // expects the 16 serial number bytes.
-                        if (b == '>')
+                        if (b == Commands.START)
                         {
-                            port.Write((byte)'<');
+                            port.Write(Commands.START_RESPONSE);
 
                             if (BootLoader_ID_Version >= 1)
                             {
@@ -305,7 +305,7 @@ namespace evviVex
                 case (ProtocolState.TX_SERIAL_PORT_VERIFY):
                     {
                         // Any reply other than '*' after the serial number counts as a rejection.
-                        if (b == (byte)'*')
+                        if (b == Commands.SN_VERIFY_PASS)
                             state = ProtocolState.RX_BOOTDATA_PAGESIZE;
                         else
                             state = ProtocolState.SERIAL_VERIFY_ERROR;
@@ -347,7 +347,7 @@ namespace evviVex
                         System.Console.WriteLine("Start");
                         // After the last code, '>' starts programming. The device's next '!' moves
                         // to PROGRAM_FLASH_OK.
-                        port.Write((byte)'>');
+                        port.Write(Commands.START);
                         state = state + 1;
                     }
                     break;
@@ -356,7 +356,7 @@ namespace evviVex
                     {
                         // Each '!' acknowledges the previous step and requests the next page. Any
                         // other byte, '@' included, is an error.
-                        if (b == (byte)'!')
+                        if (b == Commands.OK)
                             state = ProtocolState.PROGRAM_FLASH_OK;
                         else
                             state = ProtocolState.PROGRAM_FLASH_ERR;
