@@ -123,7 +123,7 @@ namespace evviVex
             foreach (String s in portList)
             {
                 driver[i] = new FirmwareUpdaterSerialDriver();
-                bool ret = driver[i].Open(s, firmwareFile);
+                driver[i].Open(s, firmwareFile);
                 driver[i].SerialNumberString = SerialNumberString;
                 i++;
             }
