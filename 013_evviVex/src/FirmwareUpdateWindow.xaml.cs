@@ -183,7 +183,10 @@ namespace evviVex
             
             // Byte 2 holds the node ID and byte 6 holds the XOR of bytes 0-5. Bytes 7-9 are
             // outside the checksum. With node 1, FA^AF^01^00^FE^02 = A8.
-            byte[] buf = new byte[10] { 0xFA, 0xAF, 0, 0x00, 0xFE, 2, 0, 0xDE, 0xAD, 0x73 };
+            byte[] buf = new byte[10] {
+                SolviVia.Communication.Protocol_PRO4_Packet.SYNC_REQUEST_1, SolviVia.Communication.Protocol_PRO4_Packet.SYNC_REQUEST_2,
+                0, 0x00, SolviVia.Communication.Protocol_PRO4_Packet.ADDR_UTILITY, 2, 0,
+                SolviVia.Communication.Protocol_PRO4_Packet.REBOOT_CODE_1, SolviVia.Communication.Protocol_PRO4_Packet.REBOOT_CODE_2, 0x73 };
             buf[2] = this.NodeIDToReset;
             
             byte cs = 0;
