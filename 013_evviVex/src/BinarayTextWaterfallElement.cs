@@ -54,7 +54,7 @@ namespace evviVex
         /// </summary>
         public void Init(int count, Color[] colors)
         {
-            string text0 = "";
+            string digits = "";
             color = new Color[count];
 
             Random r = new Random();
@@ -63,9 +63,9 @@ namespace evviVex
                 int rnd = r.Next(100);
                 // Values 51..99 give "1", so each digit is "1" about 49% of the time.
                 if (rnd > 50)
-                    text0 += "1";
+                    digits += "1";
                 else
-                    text0 += "0";
+                    digits += "0";
 
                 if (colors == null)
                     color[i] = Color.FromArgb((byte)(r.Next(255)), 0, 0, 255);
@@ -76,7 +76,7 @@ namespace evviVex
                 }
             }
 
-            text = new FormattedText(text0,
+            text = new FormattedText(digits,
             System.Globalization.CultureInfo.GetCultureInfo("en-us"),
             FlowDirection.LeftToRight,
             new Typeface("System"),

@@ -81,9 +81,9 @@ namespace evviVex
                 XmlSerializer serializer = new XmlSerializer(typeof(FirmwareUpdateConfigData));
 
                 reader = new StreamReader(fname);
-                FirmwareUpdateConfigData __data = (FirmwareUpdateConfigData)serializer.Deserialize(reader);
+                FirmwareUpdateConfigData loadedData = (FirmwareUpdateConfigData)serializer.Deserialize(reader);
                 reader.Close();
-                data = __data;
+                data = loadedData;
             }
             catch
             {

@@ -92,8 +92,8 @@ namespace evviVex
             }
             else if (ea.state == FirmwareUpdateState.Error_SN_Verify)
             {
-                string placeHolder = "Board IDs do not match.\nDetected: " + ea.sn;
-                this.SetHelpText(placeHolder);
+                string helpMessage = "Board IDs do not match.\nDetected: " + ea.sn;
+                this.SetHelpText(helpMessage);
             }
             else if (ea.state == FirmwareUpdateState.Downloading)
             {

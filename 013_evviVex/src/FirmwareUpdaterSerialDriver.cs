@@ -74,27 +74,27 @@ namespace evviVex
         {
             add
             {
-                FirmwareUpdateEventHandler handler2;
+                FirmwareUpdateEventHandler snapshot;
                 FirmwareUpdateEventHandler current = this.firmwareUpdateHandler;
                 do
                 {
-                    handler2 = current;
-                    FirmwareUpdateEventHandler handler3 = (FirmwareUpdateEventHandler)Delegate.Combine(handler2, value);
-                    current = Interlocked.CompareExchange<FirmwareUpdateEventHandler>(ref this.firmwareUpdateHandler, handler3, handler2);
+                    snapshot = current;
+                    FirmwareUpdateEventHandler updated = (FirmwareUpdateEventHandler)Delegate.Combine(snapshot, value);
+                    current = Interlocked.CompareExchange<FirmwareUpdateEventHandler>(ref this.firmwareUpdateHandler, updated, snapshot);
                 }
-                while (current != handler2);
+                while (current != snapshot);
             }
             remove
             {
-                FirmwareUpdateEventHandler handler2;
+                FirmwareUpdateEventHandler snapshot;
                 FirmwareUpdateEventHandler current = this.firmwareUpdateHandler;
                 do
                 {
-                    handler2 = current;
-                    FirmwareUpdateEventHandler handler3 = (FirmwareUpdateEventHandler)Delegate.Remove(handler2, value);
-                    current = Interlocked.CompareExchange<FirmwareUpdateEventHandler>(ref this.firmwareUpdateHandler, handler3, handler2);
+                    snapshot = current;
+                    FirmwareUpdateEventHandler updated = (FirmwareUpdateEventHandler)Delegate.Remove(snapshot, value);
+                    current = Interlocked.CompareExchange<FirmwareUpdateEventHandler>(ref this.firmwareUpdateHandler, updated, snapshot);
                 }
-                while (current != handler2);
+                while (current != snapshot);
             }
         }
 
