@@ -80,7 +80,7 @@ namespace evviVex
         private char[] BOOTLOADER_ID = new char[] { '$', 'V', 'R', 'B', 'L', ':' };
         char[] BootLoader_ID;
 
-        byte[] BOOTLOADER_DATA;
+        byte[] BootLoader_DATA;
         int BootLoader_ID_Version;
         int BootLoader_ID_Index;
         int BootLoader_DATA_Index;
@@ -171,7 +171,7 @@ namespace evviVex
                                                        0xAB, 0xAB, 0xAB, 0xAB};
 
         /// <summary>
-        /// Leaves BOOTLOADER_DATA and bootData untouched, so DetectedSerialNumber still reports the
+        /// Leaves BootLoader_DATA and bootData untouched, so DetectedSerialNumber still reports the
         /// last device after a reset.
         /// </summary>
         public void Reset()
@@ -208,10 +208,10 @@ namespace evviVex
         {
             get
             {
-                if (BOOTLOADER_DATA == null)
+                if (BootLoader_DATA == null)
                     return "N/A";
 
-                string tmp = Encoding.ASCII.GetString(BOOTLOADER_DATA, BOOTLOADER_SN_ADDR, BOOTLOADER_SN_SIZE);
+                string tmp = Encoding.ASCII.GetString(BootLoader_DATA, BOOTLOADER_SN_ADDR, BOOTLOADER_SN_SIZE);
                 return tmp.Trim(new char[]{'\0'});
             }
         }
@@ -253,7 +253,7 @@ namespace evviVex
                                 state = ProtocolState.DETECTED;
                                 BootLoader_ID_Version = 0;
                                 BootLoader_DATA_Index = 0;
-                                BOOTLOADER_DATA = new byte[BOOTLOADER_DATA_SIZE];
+                                BootLoader_DATA = new byte[BOOTLOADER_DATA_SIZE];
                             }
                         }
                         else if (BootLoader_ID_Index == BOOTLOADER_ID.Count())
@@ -263,7 +263,7 @@ namespace evviVex
                                 state = ProtocolState.GET_BOOTLOADER_DATA;
                                 BootLoader_ID_Version = 1;
                                 BootLoader_DATA_Index = 0;
-                                BOOTLOADER_DATA = new byte[BOOTLOADER_DATA_SIZE];
+                                BootLoader_DATA = new byte[BOOTLOADER_DATA_SIZE];
                             }
                             else
                             {
@@ -277,7 +277,7 @@ namespace evviVex
                     {
                         // The index stays below 32, because the state switches to DETECTED as soon
                         // as the 32nd byte is stored.
-                        BOOTLOADER_DATA[BootLoader_DATA_Index++] = b;
+                        BootLoader_DATA[BootLoader_DATA_Index++] = b;
                         if (BootLoader_DATA_Index >= BOOTLOADER_DATA_SIZE)
                             state = ProtocolState.DETECTED;
                     }
