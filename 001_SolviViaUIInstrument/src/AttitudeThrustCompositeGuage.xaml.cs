@@ -197,7 +197,7 @@ namespace SolviVia.UI.Instrument
             if (AutoHeading.Active && !AutoHeading.ManualOverride)
                 rov.autoMode[1].Target = (int)AutoHeading.Value;
             else
-                rov.autoMode[1].Target = -1;
+                rov.autoMode[1].Target = AutoMode.OFF;
         }
 
         public override Rect? DefaultLocation
