@@ -213,7 +213,7 @@ namespace SolviVia.UI.Instrument
 
 
     /// <summary>
-    /// Interaction logic for ThrustGuage_Differential.xaml
+    /// Interaction logic for ThrustGauge_Differential.xaml
     /// </summary>
     public partial class ThrustGauge_Differential : UserControl
     {
