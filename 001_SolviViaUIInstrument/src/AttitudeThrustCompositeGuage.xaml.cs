@@ -56,8 +56,7 @@ namespace SolviVia.UI.Instrument
         {
             get
             {
-                Rect r = new Rect(0, 0, 200, 200);
-                return r;
+                return new Rect(0, 0, 200, 200);
             }
         }
 
@@ -204,8 +203,7 @@ namespace SolviVia.UI.Instrument
         {
             get
             {
-                Rect r = new Rect(0, 0, 200, 200);
-                return r;
+                return new Rect(0, 0, 200, 200);
             }
         }
         #endregion
