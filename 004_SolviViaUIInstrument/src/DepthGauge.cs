@@ -86,9 +86,7 @@ namespace SolviVia.UI.Instrument
 
                 double H = ScreenEnumerator.ScreenCoords[ScreenEnumerator.primary].Height;
 
-                Rect r = new Rect(0, 0, 150, H);
-
-                return r;
+                return new Rect(0, 0, 150, H);
             }
         }
 
@@ -187,8 +185,7 @@ namespace SolviVia.UI.Instrument
                     NewTop = Math.Max(NewTop, -AutoDepthIndicatorControl.ActualHeight / 2);
                     NewTop = Math.Min((Axis.ActualHeight - (AutoDepthIndicatorControl.ActualHeight / 2)), NewTop);
                     AutoDepthIndicatorControl.Margin = new Thickness(0, NewTop, 0, 0);
-                    double AutoDepth = Axis.S2WTransform(NewTop + AutoDepthIndicatorControl.ActualHeight / 2);
-                    AutoDepthTarget = AutoDepth;
+                    AutoDepthTarget = Axis.S2WTransform(NewTop + AutoDepthIndicatorControl.ActualHeight / 2);
                 }
                 e.Handled = true;
             }
