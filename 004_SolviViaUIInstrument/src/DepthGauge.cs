@@ -159,7 +159,7 @@ namespace SolviVia.UI.Instrument
             }
             else
             {
-                rov.autoMode[0].Target = -1;
+                rov.autoMode[0].Target = AutoMode.OFF;
             }
         }
 
