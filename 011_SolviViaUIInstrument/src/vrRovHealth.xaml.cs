@@ -2,7 +2,6 @@ using System;
 using System.Windows.Controls;
 using System.Windows.Media;
 using SolviVia;
-using SolviVia.Util;
 using System.Windows;
 
 namespace SolviVia.UI.Instrument
@@ -38,15 +37,15 @@ namespace SolviVia.UI.Instrument
                     // A missing key or a value of the wrong type throws here and jumps to the
                     // catch block, which writes the current values back under these keys so that
                     // saved settings gain them.
-                    WaterIngress_HumidityTriggerLevelWarn = (double)((SerializableDictionary<string, object>)ConfigData.CustomConfig)["Water Ingress Trigger Warning Limit"];
-                    WaterIngress_HumidityTriggerLevelAlarm = (double)((SerializableDictionary<string, object>)ConfigData.CustomConfig)["Water Ingress Trigger Alarm Limit"];
-                    ShowRelativeHumidity = (bool)((SerializableDictionary<string, object>)ConfigData.CustomConfig)["Water Ingress Show Relative Humidity"];
+                    WaterIngress_HumidityTriggerLevelWarn = (double)ConfigData.CustomConfig["Water Ingress Trigger Warning Limit"];
+                    WaterIngress_HumidityTriggerLevelAlarm = (double)ConfigData.CustomConfig["Water Ingress Trigger Alarm Limit"];
+                    ShowRelativeHumidity = (bool)ConfigData.CustomConfig["Water Ingress Show Relative Humidity"];
                 }
                 catch
                 {
-                    ((SerializableDictionary<string, object>)ConfigData.CustomConfig)["Water Ingress Trigger Warning Limit"] = WaterIngress_HumidityTriggerLevelWarn;
-                    ((SerializableDictionary<string, object>)ConfigData.CustomConfig)["Water Ingress Trigger Alarm Limit"] = WaterIngress_HumidityTriggerLevelAlarm;
-                    ((SerializableDictionary<string, object>)ConfigData.CustomConfig)["Water Ingress Show Relative Humidity"] = ShowRelativeHumidity;
+                    ConfigData.CustomConfig["Water Ingress Trigger Warning Limit"] = WaterIngress_HumidityTriggerLevelWarn;
+                    ConfigData.CustomConfig["Water Ingress Trigger Alarm Limit"] = WaterIngress_HumidityTriggerLevelAlarm;
+                    ConfigData.CustomConfig["Water Ingress Show Relative Humidity"] = ShowRelativeHumidity;
                 }
                 return true;
             }
@@ -108,7 +107,7 @@ namespace SolviVia.UI.Instrument
 
             // The warning check below runs only when this returns false, so a red fault is never
             // painted over with yellow.
-            bool WaterIngressError = SetErrorCondition(WaterIngress, WaterIngressFault((double)rov.health.InternalHumidity), "FLOOD");
+            bool WaterIngressError = SetErrorCondition(WaterIngress, WaterIngressFault(rov.health.InternalHumidity), "FLOOD");
             if (!WaterIngressError)
             {
                 // No reset happens on the warn-false path; the green set by SetErrorCondition just
