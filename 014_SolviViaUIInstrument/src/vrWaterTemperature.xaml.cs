@@ -27,8 +27,7 @@ namespace SolviVia.UI.Instrument
             InitializeComponent();
 
             // display initial value
-            string currenttemp = PhysicalUnits.Temp(10.0) + " " + PhysicalUnits.Temp_Symbol;
-            CurrentTemp.Content = currenttemp;
+            CurrentTemp.Content = PhysicalUnits.Temp(10.0) + " " + PhysicalUnits.Temp_Symbol;
         }
 
         public string InstrumentName
@@ -58,13 +57,7 @@ namespace SolviVia.UI.Instrument
         {
             get
             {
-                Rect r = new Rect();
-                r.X = 0;
-                r.Y = 0;
-                r.Width = this.Width;
-                r.Height = this.Height;
-
-                return r;
+                return new Rect(0, 0, this.Width, this.Height);
             }
         }
 
@@ -87,8 +80,7 @@ namespace SolviVia.UI.Instrument
             MinDisplay.Content = PhysicalUnits.Temp(min).ToString("F1");
             MaxDisplay.Content = PhysicalUnits.Temp(max).ToString("F1");
             AverageDisplay.Content = PhysicalUnits.Temp(avg).ToString("F1");
-            string currenttemp = PhysicalUnits.Temp(rov.watertemp).ToString("F1") + " " + PhysicalUnits.Temp_Symbol;
-            CurrentTemp.Content = currenttemp;
+            CurrentTemp.Content = PhysicalUnits.Temp(rov.watertemp).ToString("F1") + " " + PhysicalUnits.Temp_Symbol;
             // This must stay after the average is computed, or the divisor would be one too high.
             count++;
         }
