@@ -92,8 +92,7 @@ namespace SolviVia.UI.Instrument
         {
             get
             {
-                Rect r = new Rect(0, 0, this.Width, this.Height);
-                return r;
+                return new Rect(0, 0, this.Width, this.Height);
             }
         }
 

@@ -144,8 +144,7 @@ namespace SolviVia.UI.Instrument
             get
             {
                 // This uses the current size, so an expanded panel gives a default of 780 wide.
-                Rect r = new Rect(0,0,Width,Height);
-                return r;
+                return new Rect(0, 0, Width, Height);
             }
         }
 

@@ -249,8 +249,7 @@ namespace SolviVia.UI.Instrument
             get
             {
                 // Uses the size set in XAML, so this gives (0, 0, 120, 70).
-                Rect rect = new Rect(0, 0, this.Width, this.Height);
-                return new Nullable<Rect>(rect);
+                return new Rect(0, 0, this.Width, this.Height);
             }
         }
 
