@@ -60,8 +60,7 @@ namespace SolviVia
             }
             public static byte[] LYYN(string val)
             {
-                // The method is LYYN but the bytes sent spell "LYNN"; keep the wire text as it
-                // stands when renaming.
+                // The method is LYYN but the bytes sent spell "LYNN".
                 return ASCIIEncoding.ASCII.GetBytes("LYNN" + val + '\r');
             }
             public static byte[] OUTP(string val)

@@ -276,7 +276,7 @@ namespace SolviVia
 			// Local states only, never sent: UpdateCSR writes the register only for SaveOverride.
 			Normal						= 0,
 			OperationPending			= 1,
-			// Protocol_PRO4_Packet.CSR_SAVE_SETTINGS_PASSWORD, the 0x1234 005 writes to 238.
+			// Protocol_PRO4_Packet.CSR_SAVE_SETTINGS_PASSWORD, the 0x1234 UpdateCSR writes to 238.
 			SaveOverride				= Protocol_PRO4_Packet.CSR_SAVE_SETTINGS_PASSWORD,
 			// Protocol_PRO4_Packet.CSR_SAVE_SETTINGS_COMPLETE, read back from 238 by PropagateCSR.
 			OperationComplete			= Protocol_PRO4_Packet.CSR_SAVE_SETTINGS_COMPLETE,

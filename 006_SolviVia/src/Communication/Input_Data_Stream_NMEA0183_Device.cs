@@ -12,7 +12,7 @@ namespace SolviVia.Communication
     public class Input_Data_Stream_NMEA0183_Device : Input_Data_Stream_Base
     {
         /// <summary>
-        /// Holds no value in the shown code; only parser.Str is passed on, to HandleSentence.
+        /// Never set here; only parser.Str is passed on, to HandleSentence.
         /// </summary>
         [XmlIgnore]
         public string lastSentence;
