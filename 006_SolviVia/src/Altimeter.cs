@@ -1,4 +1,5 @@
 using SolviVia.Communication;
+using SolviVia.Device;
 
 namespace SolviVia
 {
@@ -20,7 +21,7 @@ namespace SolviVia
 
         public override byte DeviceType
         {
-            get { return 0x0c; } 
+            get { return (byte)DeviceTypes.DEVICE_ALTIMETER; } 
         }
 
         /// <summary>

@@ -1,4 +1,5 @@
 using SolviVia.Communication;
+using SolviVia.Device;
 
 namespace SolviVia
 {
@@ -14,7 +15,7 @@ namespace SolviVia
         {
             get
             {
-                return 10;
+                return (byte)DeviceTypes.DEVICE_DVL;
             }
         }
 

@@ -1,4 +1,5 @@
 using SolviVia.Communication;
+using SolviVia.Device;
 
 namespace SolviVia
 {
@@ -16,7 +17,7 @@ namespace SolviVia
 
         public override byte DeviceType
         {
-            get { return (byte)0xB; }
+            get { return (byte)DeviceTypes.DEVICE_DSS_TRANSPONDER; }
         }
 
         public override bool ImmediateOutput

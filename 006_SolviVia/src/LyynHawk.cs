@@ -5,6 +5,7 @@ using SolviVia.Communication;
 using System.Threading;
 using System.Diagnostics;
 using SolviVia.Util;
+using SolviVia.Device;
 
 
 
@@ -827,7 +828,7 @@ namespace SolviVia
     {
         public override byte DeviceType
         {
-            get { return 8; }
+            get { return (byte)DeviceTypes.DEVICE_LASER; }
 
         }
     }

@@ -695,7 +695,7 @@ namespace SolviVia
 
 		public bool UsesRawComms { get { return false; } }
 
-		public byte DeviceType { get  { return (byte) 1;} set  {} }
+		public byte DeviceType { get  { return (byte)DeviceTypes.DEVICE_PRO4_ROV;} set  {} }
 		public byte NetworkID { get  { return (byte) 1;} set  {} }
 		public byte NetworkGroupID { get  { return (byte) 0;} set  {} }
 		

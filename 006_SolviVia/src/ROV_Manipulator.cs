@@ -1,5 +1,6 @@
 using System;
 using SolviVia.Communication;
+using SolviVia.Device;
 
 namespace SolviVia
 {
@@ -108,7 +109,7 @@ namespace SolviVia
         {
             get
             {
-                return 2;
+                return (byte)DeviceTypes.DEVICE_MANIPULATOR;
             }
             set
             {
