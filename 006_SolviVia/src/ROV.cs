@@ -359,8 +359,8 @@ namespace SolviVia
 			
 			csr.CSR_SetData(ref addr, (Int16)(this.autoMode[0].Target));
 			// A target of -1 means auto heading is off and is sent unchanged, without declination.
-			if (this.autoMode[1].Target == -1) {
-				csr.CSR_SetData(ref addr, (Int16)(-1));
+			if (this.autoMode[1].Target == AutoMode.OFF) {
+				csr.CSR_SetData(ref addr, AutoMode.OFF);
 			}
 			else {
 				// Adds declination and wraps into range, e.g. 350 + 15 = 365 becomes 5, and 10 -
@@ -673,7 +673,7 @@ namespace SolviVia
 		
 		private Protocol_PRO4_Packet BuildResetCommand() {
 			// Before init the vehicle's id is not assumed, so the reset is sent to 255.
-			byte idToReceive = 255;
+			byte idToReceive = Protocol_PRO4_Packet.ID_BROADCAST;
 			if (!InitMode) {
 				idToReceive = NetworkID;
 			}
@@ -750,7 +750,7 @@ namespace SolviVia
 		public void HandleResponse_CSR(UInt32 addr, byte [] payload) {
 			// Register 247 carries the hardware description, which is parsed instead of stored;
 			// its first byte is dropped.
-			if (addr == 247) {
+			if (addr == Protocol_PRO4_Packet.ADDR_CONFIG_DATA) {
 				this.ParseHardwareConfigData(payload);
 			}
 			else {
@@ -820,7 +820,7 @@ namespace SolviVia
 					}
 					else if (null != customCommandBuf) {
 						// A custom command is sent once and then cleared.
-						ret = Protocol_PRO4_Packet.Build_Request( NetworkID, (byte)1, (byte)240, customCommandBuf );
+						ret = Protocol_PRO4_Packet.Build_Request( NetworkID, (byte)1, Protocol_PRO4_Packet.ADDR_CUSTOM_COMMAND, customCommandBuf );
 						customCommandBuf = null;
 					}
 					else if (EngineRoomMode) {
@@ -1003,11 +1003,11 @@ namespace SolviVia
 				ToggleAutoHeading = new OneShotControlFunction(() => {
 					// Engaging holds the current yaw (truncated to whole degrees); engaging again
 					// sets -1 to release.
-					if (autoMode[1].Target == -1) {
+					if (autoMode[1].Target == AutoMode.OFF) {
 						autoMode[1].Target = (int)navigation.Yaw;
 					}
 					else {
-						autoMode[1].Target = -1;
+						autoMode[1].Target = AutoMode.OFF;
 					}
 					autoMode[1].EngagementToggleFlag = true;
 				});

@@ -174,7 +174,7 @@ namespace SolviVia
 
             this.Manip_Payload[6] = 3;
             Protocol_PRO4_Packet pkt = Protocol_PRO4_Packet.Build_Request(this.NetworkID,
-                        0, 0xF0, Manip_Payload);
+                        0, Protocol_PRO4_Packet.ADDR_CUSTOM_COMMAND, Manip_Payload);
             
             return pkt;
         }
@@ -183,7 +183,7 @@ namespace SolviVia
         {
             this.Manip_Payload[6] = 2;
             Protocol_PRO4_Packet pkt = Protocol_PRO4_Packet.Build_Request(this.NetworkID,
-                        0, 0xF0, Manip_Payload);
+                        0, Protocol_PRO4_Packet.ADDR_CUSTOM_COMMAND, Manip_Payload);
             return pkt;
         }
 
@@ -191,7 +191,7 @@ namespace SolviVia
         {
             this.Manip_Payload[6] = 0;
             Protocol_PRO4_Packet pkt = Protocol_PRO4_Packet.Build_Request(this.NetworkID,
-                        0, 0xF0, Manip_Payload);
+                        0, Protocol_PRO4_Packet.ADDR_CUSTOM_COMMAND, Manip_Payload);
 
             return pkt;
         }

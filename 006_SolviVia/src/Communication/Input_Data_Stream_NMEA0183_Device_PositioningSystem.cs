@@ -65,7 +65,7 @@ namespace SolviVia.Communication
             {
                 // Index 0 of InputDataStreamTypes.functions identifies this as the positioning
                 // device; the payout sheave uses index 2 (Tether_Payout).
-                return InputDataStreamTypes.functions[0];
+                return InputDataStreamTypes.functions[(int)InputDataStreamTypes.StreamFunctions.ROV_Position];
             }
         }
 

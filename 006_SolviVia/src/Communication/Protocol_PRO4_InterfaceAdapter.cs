@@ -538,7 +538,7 @@ namespace SolviVia.Communication
                 count = (byte)(0x80 | MaxRxCount);
             }
 
-            p.Format_Request(NetworkID, count, 0xF0, data);
+            p.Format_Request(NetworkID, count, Protocol_PRO4_Packet.ADDR_CUSTOM_COMMAND, data);
 
             // Resets the reply byte count that HandleResponse_DeviceSpecific compares with
             // ExpectedResponseLength.

@@ -162,9 +162,9 @@ namespace SolviVia.Device
             {
                 try
                 {
-                    DeviceData.buffer = (value.Take<byte>(32).ToArray());
+                    DeviceData.buffer = (value.Take<byte>(BootloaderDeviceData.BootloaderDataSize).ToArray());
 
-                    IEnumerable<byte> rest = value.Skip<byte>(32);
+                    IEnumerable<byte> rest = value.Skip<byte>(BootloaderDeviceData.BootloaderDataSize);
 
                     // The version follows the 32-byte record, where the getter writes it.
                     DataStructVersionNumber = (BitConverter.ToUInt32(rest.ToArray(), 0));
@@ -177,13 +177,13 @@ namespace SolviVia.Device
             }
             get
             {
-                byte[] buf = new byte[sizeof(uint) + 32];
+                byte[] buf = new byte[sizeof(uint) + BootloaderDeviceData.BootloaderDataSize];
 
                 int i = 0;
 
                 // must have DeviceData first
-                System.Buffer.BlockCopy(DeviceData.buffer, 0, buf, i, 32);
-                i += 32;
+                System.Buffer.BlockCopy(DeviceData.buffer, 0, buf, i, BootloaderDeviceData.BootloaderDataSize);
+                i += BootloaderDeviceData.BootloaderDataSize;
 
                 System.Buffer.BlockCopy(BitConverter.GetBytes(DataStructVersionNumber), 0, buf, i, sizeof(uint));
 
