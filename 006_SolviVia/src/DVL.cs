@@ -31,7 +31,7 @@ namespace SolviVia
         {
             get
             {
-                return (char)'\n';
+                return '\n';
             }
             set
             {

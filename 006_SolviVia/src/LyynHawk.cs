@@ -596,7 +596,7 @@ namespace SolviVia
                     {
                         int val = value;
                         val = System.Math.Max(0, value);
-                        val = System.Math.Min((int)255, val);
+                        val = System.Math.Min(255, val);
                         _Brightness.val = val;
 
                     }
@@ -618,7 +618,7 @@ namespace SolviVia
                     {
                         int val = value;
                         val = System.Math.Max(0, value);
-                        val = System.Math.Min((int)255, val);
+                        val = System.Math.Min(255, val);
                         _Hue.val = val;
                     }
                 }
@@ -639,7 +639,7 @@ namespace SolviVia
                     {
                         int val = value;
                         val = System.Math.Max(0, value);
-                        val = System.Math.Min((int)255, val);
+                        val = System.Math.Min(255, val);
                         _Saturation.val = val;
                     }
                 }
@@ -660,7 +660,7 @@ namespace SolviVia
                     {
                         int val = value;
                         val = System.Math.Max(0, value);
-                        val = System.Math.Min((int)255, val);
+                        val = System.Math.Min(255, val);
                         _Contrast.val = val;
                     }
                 }

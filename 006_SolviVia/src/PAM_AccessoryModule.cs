@@ -300,7 +300,7 @@ namespace SolviVia
 
             // Sends CSR bytes 0 to 5 (two GPIO bytes, servo short, timer ushort), the same layout
             // UpdateCSR writes.
-            packet = Protocol_PRO4_Packet.Build_Request((byte)NetworkID, 0x8C, 0x00, csr.CSR_GetDataCopy(0x00, 0x06));
+            packet = Protocol_PRO4_Packet.Build_Request(NetworkID, 0x8C, 0x00, csr.CSR_GetDataCopy(0x00, 0x06));
             return (packet);
         }
 
@@ -388,7 +388,7 @@ namespace SolviVia
             Analog = ioReader.ReadUInt16();
             // Analog arrives in thousandths, so a raw 3300 becomes 3.3.
             Analog /= 1000.0;
-            EventCount = (double)ioReader.ReadUInt32();
+            EventCount = ioReader.ReadUInt32();
         }
 
         /// <summary>
@@ -474,7 +474,7 @@ namespace SolviVia
             // -1 is sent as 0xFFFF. Any other value is cast straight to ushort.
             if (TimerOut == -1)
             {
-                csr.CSR_SetData(ref addr, (ushort)System.UInt16.MaxValue);
+                csr.CSR_SetData(ref addr, System.UInt16.MaxValue);
             }
             else
             {

@@ -1062,8 +1062,8 @@ namespace SolviVia
             item[4] = (byte)highlightCorrection;
             item[5] = (byte)((exposureRatioOfShortExposure & 0xF0) >> 4);
             item[6] = (byte)(exposureRatioOfShortExposure & 0xF);
-            item[7] = (byte)longExposureRatio;
-            item[8] = (byte)shortExposureRatio;
+            item[7] = longExposureRatio;
+            item[8] = shortExposureRatio;
 
             return CMD_build(camera_ID, item);
         }

@@ -682,7 +682,7 @@ namespace SolviVia
 		
 		private Protocol_PRO4_Packet BuildFullCSRControlCommand(byte desiredResponse) {
 			const byte EDIT_MASK = 0;
-			return Protocol_PRO4_Packet.Build_Request(this.NetworkID, desiredResponse, (byte)EDIT_MASK, csr.CSR_GetDataCopy(EDIT_MASK, 240));
+			return Protocol_PRO4_Packet.Build_Request(this.NetworkID, desiredResponse, EDIT_MASK, csr.CSR_GetDataCopy(EDIT_MASK, 240));
 		}
 
 		private Protocol_PRO4_Packet BuildSaveParametersCommand(byte desiredResponse) {

@@ -149,8 +149,7 @@ namespace SolviVia.Communication
         public byte CSR_GetByte(ref uint addr)
         {
             byte data;
-            lock (csr_buffer.SyncRoot) data = (byte)
-                csr_buffer[addr];
+            lock (csr_buffer.SyncRoot) data = csr_buffer[addr];
             ++addr;
             return data;
         }

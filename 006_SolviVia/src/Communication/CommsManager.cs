@@ -223,7 +223,7 @@ namespace SolviVia.Communication
                 {
                     /* locate correct device by network ID */
                     Protocol_PRO4_IDevice dev;
-                    try { dev = device[(int)e.packet.header.id]; }
+                    try { dev = device[e.packet.header.id]; }
                     catch (System.Collections.Generic.KeyNotFoundException) { dev = null; }
                     
                     if (dev != null)

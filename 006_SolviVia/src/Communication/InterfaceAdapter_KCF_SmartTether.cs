@@ -113,7 +113,7 @@ namespace SolviVia.Communication
                             break;
                     }
                 }
-                if ((InCommand[0] == (byte)0xFF) || (InCommand[0] == 1))
+                if ((InCommand[0] == 0xFF) || (InCommand[0] == 1))
                 {
                     if (InCommandIndex == InCommandLen)
                     {

@@ -268,7 +268,7 @@ namespace SolviVia.Communication
             if (IsExtendedLength)
             {
                 header.extended_length = headerBuffer[7];
-                header.extended_length += (int)(headerBuffer[8] << 8);
+                header.extended_length += headerBuffer[8] << 8;
                 header.extended_length_checksum = (byte)(headerBuffer[7] ^ headerBuffer[8]);
             }
         }
@@ -367,7 +367,7 @@ namespace SolviVia.Communication
             {
                 if ((header.flags & RESPONSE_TYPE_FLAG) == 0)
                     return -1;
-                return (int)(header.flags & RESPONSE_LENGTH_MASK);
+                return header.flags & RESPONSE_LENGTH_MASK;
             }
         }
 

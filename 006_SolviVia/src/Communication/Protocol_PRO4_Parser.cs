@@ -64,12 +64,12 @@ namespace SolviVia.Communication
                 switch (parse_state)
                 {
                     case Parser_State.UNSYNC:
-                        if ((b == (byte)Protocol_PRO4_Packet.SYNC_REQUEST_1) ||
-                            (b == (byte)Protocol_PRO4_Packet.SYNC_RESPONSE_1))
+                        if ((b == Protocol_PRO4_Packet.SYNC_REQUEST_1) ||
+                            (b == Protocol_PRO4_Packet.SYNC_RESPONSE_1))
                         {
                             index = 0;
                             checksum = b;
-                            packetHeaderBuf[index++] = (byte)b;
+                            packetHeaderBuf[index++] = b;
                             parse_state = Parser_State.PRO4_SYNC;
                         }
                         else
@@ -78,14 +78,14 @@ namespace SolviVia.Communication
                         }
                         break;
                     case Parser_State.PRO4_SYNC:
-                        if (((packetHeaderBuf[0] == (byte)Protocol_PRO4_Packet.SYNC_REQUEST_1) &&
-                             (b == (byte)Protocol_PRO4_Packet.SYNC_REQUEST_2)) ||
-                            ((packetHeaderBuf[0] == (byte)Protocol_PRO4_Packet.SYNC_RESPONSE_1) &&
-                             (b == (byte)Protocol_PRO4_Packet.SYNC_RESPONSE_2)))
+                        if (((packetHeaderBuf[0] == Protocol_PRO4_Packet.SYNC_REQUEST_1) &&
+                             (b == Protocol_PRO4_Packet.SYNC_REQUEST_2)) ||
+                            ((packetHeaderBuf[0] == Protocol_PRO4_Packet.SYNC_RESPONSE_1) &&
+                             (b == Protocol_PRO4_Packet.SYNC_RESPONSE_2)))
                         {
                             parse_state = Parser_State.PRO4_HEADER;
                             checksum ^= b;
-                            packetHeaderBuf[index++] = (byte)b;
+                            packetHeaderBuf[index++] = b;
                         }
                         else
                         {
@@ -95,7 +95,7 @@ namespace SolviVia.Communication
                         break;
 
                     case Parser_State.PRO4_HEADER:
-                        packetHeaderBuf[index++] = (byte)b;
+                        packetHeaderBuf[index++] = b;
                         if (index == Protocol_PRO4_Packet.PROTOCOL_PRO4_HEADER_SIZE)
                         {
                             if (b == checksum)
@@ -132,19 +132,19 @@ namespace SolviVia.Communication
                         switch (index)
                         {
                             case Protocol_PRO4_Packet.PROTOCOL_PRO4_HEADER_SIZE:
-                                packetHeaderBuf[index] = (byte)b;
+                                packetHeaderBuf[index] = b;
                                 index++;
                                 checksum ^= b;
                                 break;
 
                             case Protocol_PRO4_Packet.PROTOCOL_PRO4_HEADER_SIZE + 1:
-                                packetHeaderBuf[index] = (byte)b;
+                                packetHeaderBuf[index] = b;
                                 index++;
                                 checksum ^= b;
                                 break;
 
                             case Protocol_PRO4_Packet.PROTOCOL_PRO4_HEADER_SIZE + 2:
-                                packetHeaderBuf[index] = (byte)b;
+                                packetHeaderBuf[index] = b;
                                 index++;
                                 packet = new Protocol_PRO4_Packet(packetHeaderBuf, true);
                                 if (b == packet.header.extended_length_checksum)
