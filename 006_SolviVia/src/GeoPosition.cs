@@ -93,8 +93,7 @@ namespace SolviVia
 
         public override string ToString()
         {
-            string s = ToString_Lat() + ' ' + ToString_Lon();
-            return s;
+            return ToString_Lat() + ' ' + ToString_Lon();
         }
     }
 }

@@ -215,8 +215,7 @@ namespace SolviVia
                 depth_meters = 0;
             }
             var pbar=depth_meters / PressureToDepthConversionFactor;
-            var mb= pbar + PressureZeroOffset;
-            return mb;
+            return pbar + PressureZeroOffset;
         }
 
         public double Pressure

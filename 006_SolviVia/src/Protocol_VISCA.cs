@@ -1657,8 +1657,7 @@ namespace SolviVia
         /// </summary>
         private static byte[] convertParam(ushort payload)
         {
-            var item = new byte[] { (byte)((payload & 0xFF00) >> 8), (byte)(payload & 0x00FF) };
-            return item;
+            return new byte[] { (byte)((payload & 0xFF00) >> 8), (byte)(payload & 0x00FF) };
         }
 
         #endregion

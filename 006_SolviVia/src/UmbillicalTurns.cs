@@ -52,8 +52,7 @@ namespace SolviVia
             {
                 // The magnitude is truncated, so turns in either direction count the same.
                 // Example: 719 degrees gives 1, and -725 gives 2.
-                var c = (int)System.Math.Abs(totalDegrees / 360.0);
-                return c;
+                return (int)System.Math.Abs(totalDegrees / 360.0);
             }
         }
 

@@ -450,8 +450,7 @@ namespace SolviVia.Communication
                         string[] result = simpleName.Split(':');
                         if (result.Length >= 2)
                         {
-                            int num = int.Parse(result[1]);
-                            return num;
+                            return int.Parse(result[1]);
                         }
                         
                     }
@@ -471,8 +470,7 @@ namespace SolviVia.Communication
                         string[] result = simpleName.Split(':');
                         if (result.Length >= 3)
                         {
-                            int num = int.Parse(result[2]);
-                            return num;
+                            return int.Parse(result[2]);
                         }
                         return -1;
                     }
@@ -490,8 +488,7 @@ namespace SolviVia.Communication
                     {
 
                         string[] result = simpleName.Split(':');
-                        System.Net.IPAddress address = System.Net.IPAddress.Parse(result[0]);
-                        return address;
+                        return System.Net.IPAddress.Parse(result[0]);
                     }
                     return System.Net.IPAddress.None;
                 }

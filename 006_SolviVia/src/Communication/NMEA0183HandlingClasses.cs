@@ -92,8 +92,7 @@ namespace SolviVia.Communication
         }
         public override string ToString()
         {
-            string ss = new String(val);
-            return ss;
+            return new String(val);
         }
     }
     public class NMEA0183_DataObject

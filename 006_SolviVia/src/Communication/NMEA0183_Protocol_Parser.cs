@@ -205,8 +205,7 @@ namespace SolviVia.Communication
             {
                 // len is set only on a completed sentence, so this returns the last complete one,
                 // or an empty string before any.
-                string retVal = (Encoding.ASCII.GetString(sentenceBuffer, 0, (int)len));
-                return retVal;
+                return Encoding.ASCII.GetString(sentenceBuffer, 0, (int)len);
             }
         }
     }

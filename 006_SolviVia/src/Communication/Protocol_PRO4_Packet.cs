@@ -235,8 +235,7 @@ namespace SolviVia.Communication
 
         public byte CalcHeaderChecksum()
         {
-            byte csr = 0;
-            csr = (byte)(header.sync_1 ^ header.sync_2 ^ header.id ^ header.flags ^ header.address ^ header.length);
+            byte csr = (byte)(header.sync_1 ^ header.sync_2 ^ header.id ^ header.flags ^ header.address ^ header.length);
             header.checksum = csr;
             return csr;
         }
