@@ -102,12 +102,12 @@ namespace SolviVia.Mathematics.Geometry
         }
         public static double NormalizedSubtraction_deg(double a1, double a2)
         {
-            double does = a1 - a2;
-            while (does < -180)
-                does += 360;
-            while (does > 180)
-                does -= 360;
-            return does;
+            double diff = a1 - a2;
+            while (diff < -180)
+                diff += 360;
+            while (diff > 180)
+                diff -= 360;
+            return diff;
         }
         public double rad { get { return a; } set { a = value; } }
         public Angle azimuth
