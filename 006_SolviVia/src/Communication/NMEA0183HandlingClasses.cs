@@ -376,7 +376,7 @@ namespace SolviVia.Communication
             }
         }
 
-        public uint data
+        public uint date
         {
             get
             {
