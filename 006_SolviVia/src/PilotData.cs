@@ -12,7 +12,7 @@ namespace SolviVia
         /// </summary>
         public const short OFF = -1;
 
-        private bool       REflag;        
+        private bool       _EngagementToggleFlag;        
         public int Target 
         { 
             get;
@@ -35,14 +35,14 @@ namespace SolviVia
         {
             get
             {
-                bool tempflag = REflag;
-                REflag = false;
+                bool tempflag = _EngagementToggleFlag;
+                _EngagementToggleFlag = false;
                 return tempflag;
             }
             
             set
             {
-                REflag = value;
+                _EngagementToggleFlag = value;
             }
         }
 
