@@ -8,66 +8,30 @@ using System.Windows.Controls;
 
 namespace ixriTo {
     
-    
     /// <summary>
     /// EngineRoom
     /// </summary>
     public partial class EngineRoom : global::System.Windows.Window {
         
-        #line 105 "..\..\..\..\Main_Navigation\EngineRoom.xaml"
         public string VertLogFileName;
         
-        #line default
-        #line hidden
-        
-        
-        #line 106 "..\..\..\..\Main_Navigation\EngineRoom.xaml"
         public string PortStarboardLogFileName;
         
-        #line default
-        #line hidden
-
-        #line 107 "..\..\..\..\Main_Navigation\EngineRoom.xaml"
         bool SaveParameters = false;
-
-        #line default
-        #line hidden
 
         public SolviVia.ROV ROV { get; set; }
 
         public List<SolviVia.Communication.Protocol_PRO4_IDevice> devices { get; set; }
 
-        #line 110 "..\..\..\..\Main_Navigation\EngineRoom.xaml"
         double last_v = 0;
 
-        #line default
-        #line hidden
-
-        #line 111 "..\..\..\..\Main_Navigation\EngineRoom.xaml"
         bool unlockControls = false;
 
-        #line default
-        #line hidden
-
-
-        #line 112 "..\..\..\..\Main_Navigation\EngineRoom.xaml"
         evviVex.FirmwareUpdateWindow updateWindow;
 
-        #line default
-        #line hidden
-
-        #line 113 "..\..\..\..\Main_Navigation\EngineRoom.xaml"
         String PreviousActiveCommPort;
 
-        #line default
-        #line hidden
-
-        #line 114 "..\..\..\..\Main_Navigation\EngineRoom.xaml"
         CompassCalibration compassCalibration;
-
-        #line default
-        #line hidden
-
 
         /// <summary>
         /// Copies vehicle values into the controls. autoMode[0] backs the depth panel and
@@ -107,14 +71,6 @@ namespace ixriTo {
             AutoHeadingParameter.D_Slider.Value = ROV.autoMode[1].pid.D;
             AutoHeadingParameter.PID_Limit_Slider.Value = ROV.autoMode[1].pid.K;
         }
-        #line default
-        #line hidden
-
-        
-
-        #line default
-        #line hidden
-        
 
         /// <summary>
         /// devices may be null. In that case the firmware update window gets no resettable devices.
