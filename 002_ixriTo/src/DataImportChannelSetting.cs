@@ -130,7 +130,7 @@ namespace ixriTo {
             // selection unchanged.
             Designator = inputStream.Designation;
             DataStreamType = inputStream.Type;
-            this.BaudRate = inputStream.BaudRate; ;
+            this.BaudRate = inputStream.BaudRate;
 
             this.PortName = name;
             // Set last because selecting an item raises Function_SelectionChanged, which reads the

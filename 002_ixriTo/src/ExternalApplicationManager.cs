@@ -66,7 +66,7 @@ namespace ixriTo
                         // Icons load from the absolute folder in Directory, not from the
                         // configuration file's folder. Any exception while building the image
                         // gives a text button instead.
-                        myBitmapImage.UriSource = new Uri(ExternalApplicationManager.Directory + "\\" + ea.IconBitmap, UriKind.Absolute); ;
+                        myBitmapImage.UriSource = new Uri(ExternalApplicationManager.Directory + "\\" + ea.IconBitmap, UriKind.Absolute);
                         myBitmapImage.EndInit();
                         img.Source = myBitmapImage;
                         appButton.Content = img;

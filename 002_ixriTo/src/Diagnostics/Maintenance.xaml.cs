@@ -433,11 +433,11 @@ namespace ixriTo.Diagnostics
             cell = new TableCell(new Paragraph(new Run(str)));
             table.RowGroups[0].Rows[0].Cells.Add(cell);
 
-            str = String.Format("AutoDepth \nP: \t{0}\nI: \t{1}\nD: \t{2}\nLimit: \t{3}\n\n", ROV.autoMode[0].pid.P, ROV.autoMode[0].pid.I, ROV.autoMode[0].pid.D, ROV.autoMode[0].pid.K); ;
+            str = String.Format("AutoDepth \nP: \t{0}\nI: \t{1}\nD: \t{2}\nLimit: \t{3}\n\n", ROV.autoMode[0].pid.P, ROV.autoMode[0].pid.I, ROV.autoMode[0].pid.D, ROV.autoMode[0].pid.K);
             cell = new TableCell(new Paragraph(new Run(str)));
             table.RowGroups[0].Rows[1].Cells.Add(cell);
 
-            str = String.Format("AutoHeading \nP: \t{0}\nI: \t{1}\nD: \t{2}\nLimit: \t{3}\n\n", ROV.autoMode[1].pid.P, ROV.autoMode[1].pid.I, ROV.autoMode[1].pid.D, ROV.autoMode[1].pid.K); ;
+            str = String.Format("AutoHeading \nP: \t{0}\nI: \t{1}\nD: \t{2}\nLimit: \t{3}\n\n", ROV.autoMode[1].pid.P, ROV.autoMode[1].pid.I, ROV.autoMode[1].pid.D, ROV.autoMode[1].pid.K);
             cell = new TableCell(new Paragraph(new Run(str)));
             table.RowGroups[0].Rows[1].Cells.Add(cell);
 
