@@ -359,7 +359,7 @@ namespace ixriTo
             // how display is viewed.
             // once establish you cannot re-establish at a later time even controls are fluid.
             Trace.WriteLine("CockpitDisplayManager Init");
-            CockpitDisplayManager.Initialize((Rect)ConfigurationData.VideoDisplayPostion, ConfigurationData.VideoDisplayParameters, ConfigurationData.VideoOverlayParameters, ConfigurationData.DoNotCaptureVideo);
+            CockpitDisplayManager.Initialize(ConfigurationData.VideoDisplayPostion, ConfigurationData.VideoDisplayParameters, ConfigurationData.VideoOverlayParameters, ConfigurationData.DoNotCaptureVideo);
 
             CockpitDisplayManager.ROV = ROV;
             CockpitDisplayManager.LoadInstruments(ROV, "ROV1");
@@ -868,7 +868,7 @@ namespace ixriTo
             foreach (string key in controller.controllerConfig.Keys)
             {
 
-                Controller_Action action = (Controller_Action)controller.controllerConfig[key];
+                Controller_Action action = controller.controllerConfig[key];
 
                 Type deletageType = Type.GetType(action.UpdateFunctionDelegateType);
 
@@ -1094,7 +1094,7 @@ namespace ixriTo
             ConfigurationData.VideoOverlayParameters = CockpitDisplayManager.MainVideoDisplay.overlayParameters;
             ConfigurationData.VideoDisplayParameters = CockpitDisplayManager.MainVideoDisplay.videoParameters;
             ConfigurationData.UseMetricForDisplay = PhysicalUnits.SystemForOutput == PhysicalUnits.UnitSystem.SI;
-            ConfigurationData.VideoDisplayPostion = (SimpleRect)CockpitDisplayManager.VideoDisplayPosition;
+            ConfigurationData.VideoDisplayPostion = CockpitDisplayManager.VideoDisplayPosition;
             ConfigurationData.MagneticDeclination = ROV.navigation.MagneticDeclination;
 
             // DepthConfig is created when missing so Commit always has a target.
@@ -1119,7 +1119,7 @@ namespace ixriTo
             // Every entry was added as IOverride<ROV>, so this cast holds for the whole list.
             foreach (IOverride<SolviVia.ROV> ov in overrides)
             {
-                ((IOverrideBase)ov).End();
+                ov.End();
             }
             Trace.WriteLine("Overrides Stopped.");
 

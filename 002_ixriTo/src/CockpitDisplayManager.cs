@@ -489,7 +489,7 @@ namespace ixriTo
             int winLeft = screenWidth;
             int winTop = 0;
 
-            WinUtil.SetWindowPos(((ExternalApplication)ExternalApplicationManager.KnownApplications[knownAppName]).hWnd, WinUtil.HWND_NOTOPMOST,
+            WinUtil.SetWindowPos(ExternalApplicationManager.KnownApplications[knownAppName].hWnd, WinUtil.HWND_NOTOPMOST,
                 winLeft, winTop, screenWidth, screenHeight, SWP_SHOWWINDOW);
         }
 
@@ -580,7 +580,7 @@ namespace ixriTo
 
         public static void MakeMainView(string knownAppName)
         {
-            MakeMainView((Object)((ExternalApplication)ExternalApplicationManager.KnownApplications[knownAppName]).hWnd);
+            MakeMainView((Object)ExternalApplicationManager.KnownApplications[knownAppName].hWnd);
         }
 
         public static void MakeMainView(Window wnd)

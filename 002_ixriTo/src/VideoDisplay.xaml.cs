@@ -403,7 +403,7 @@ namespace ixriTo
         {
             // Skipped silently without a component. The bitmap must not be null.
             if( vid != null)
-			    vid.BitmapOverlay((int) bitmap.GetHbitmap(), x, y, (int) 65280, alpha);
+			    vid.BitmapOverlay((int) bitmap.GetHbitmap(), x, y, 65280, alpha);
 
         } // end SetBitmapOverlay
 
@@ -1093,7 +1093,7 @@ namespace ixriTo
         {
             get
             {
-                if (vid != null) return (int)vid.AudioDeviceIndex;
+                if (vid != null) return vid.AudioDeviceIndex;
                 return -1;
             }
             set
