@@ -25,8 +25,7 @@ namespace ixriTo
         {
             get
             {
-                bool output = FauxDisable.Visibility != System.Windows.Visibility.Visible;
-                return output;
+                return FauxDisable.Visibility != System.Windows.Visibility.Visible;
             }
             set
             {

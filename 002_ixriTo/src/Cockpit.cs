@@ -204,12 +204,11 @@ namespace ixriTo
             }
 
             // default to any devices in the configuration file
-            CockpitConfigData config_data = ConfigurationData;
             // These are new lists, so devices added from the accessory folder below do not go into
             // ConfigurationData. The config saved on exit therefore holds only the devices it was
             // loaded with.
-            ExternalApplicationDevices = new List<Protocol_PRO4_InterfaceAdapter>(config_data.ExternalApplicationDevices);
-            AccessoryDevices = new List<PAM_AccessoryModule>(config_data.AccessoryDevices);
+            ExternalApplicationDevices = new List<Protocol_PRO4_InterfaceAdapter>(ConfigurationData.ExternalApplicationDevices);
+            AccessoryDevices = new List<PAM_AccessoryModule>(ConfigurationData.AccessoryDevices);
 
             // added devices (if any).
             AccessoryConfigurationFiles accessoryFiles = new AccessoryConfigurationFiles();

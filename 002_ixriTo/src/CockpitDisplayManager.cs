@@ -80,8 +80,7 @@ namespace ixriTo
             {
                 // Reads the window directly, so this throws before Initialize has created the
                 // display.
-                Rect pos = new Rect(videoDisplay.Left, videoDisplay.Top, videoDisplay.Width, videoDisplay.Height);
-                return pos;
+                return new Rect(videoDisplay.Left, videoDisplay.Top, videoDisplay.Width, videoDisplay.Height);
             }
             set
             {

@@ -414,7 +414,6 @@ namespace ixriTo {
             }
 
             updateWindow.NodeIDToReset = 1;
-            String rov_SN= ROV.SN;
             updateWindow.SN = "ANY";
             updateWindow.ClearResttableDevices();
 

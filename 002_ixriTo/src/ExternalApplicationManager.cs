@@ -136,8 +136,7 @@ namespace ixriTo
         {
             get
             {
-                string dir = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\SolviVia\\ExternalApplications";
-                return dir;
+                return Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\SolviVia\\ExternalApplications";
             }
         }
         private static string Filename
@@ -146,8 +145,7 @@ namespace ixriTo
             {
                 // This path is relative and is handed to ConfigurationFile as is, while Directory
                 // above is absolute.
-                string dir = "ExternalApplications\\KnownApplications.config";
-                return dir;
+                return "ExternalApplications\\KnownApplications.config";
             }
         }
 

@@ -23,8 +23,7 @@ namespace ixriTo
         {
             get
             {
-                bool output = FauxDisable.Visibility != System.Windows.Visibility.Visible;
-                return output;
+                return FauxDisable.Visibility != System.Windows.Visibility.Visible;
             }
             set
             {

@@ -33,8 +33,7 @@ namespace ixriTo
             int minutes = runtime / 60;
             runtime -= minutes * 60;
             int seconds = runtime;
-            string runtime_string = hours.ToString("00") + ":" + minutes.ToString("00") + ":" + seconds.ToString("00");
-            TotalRuntime.Content = runtime_string;
+            TotalRuntime.Content = hours.ToString("00") + ":" + minutes.ToString("00") + ":" + seconds.ToString("00");
         }
 
         public void SetCommCondition(int errors, int turnAround_mS)

@@ -341,7 +341,6 @@ namespace ixriTo.Diagnostics
             Table t = new Table();
             t.RowGroups.Add(new TableRowGroup());
 
-            double q = Math.Sqrt(DiagnosticsManager.HostComputerDiagnostics.AssemblyCount);
             int column_N = 3;
             // Assemblies are laid out row by row, three per row. For example, 10 assemblies give
             // ceiling(10/3) = 4 rows, with one cell in the last row.
