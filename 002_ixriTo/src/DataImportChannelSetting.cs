@@ -222,11 +222,9 @@ namespace ixriTo {
                 DoubleAnimation animation = new DoubleAnimation();
                 
                 if (detailState) {
-                    animation.To = HeightClosed;
                     animation.To = HeightFull;
                 }
                 else {
-                    animation.To = HeightFull;
                     animation.To = HeightClosed;
                 }
                 // BeginAnimation on HeightProperty takes over from the Height assigned in the
