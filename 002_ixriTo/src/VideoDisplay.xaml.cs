@@ -631,7 +631,8 @@ namespace ixriTo
         {
             // The name is cleared before the component stops. The indicator stop is queued the
             // same way as its start.
-            CurrentRecordingName = null;            vid.StopRecording();
+            CurrentRecordingName = null;
+            vid.StopRecording();
             System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(RecordingIndicator.Stop));
 
 
