@@ -1185,20 +1185,20 @@ namespace ixriTo
         /// <param name="showWindow"></param>
         private void CheckForKnownUSBDevices(bool showWindow)
         {
-            bool foundViewer = false;
-            bool foundRex = false;
-            bool foundRexSelfContained = false;
+            bool foundComms = false;
+            bool foundHandController = false;
+            bool foundVideoCapture = false;
 
             // True if video is detected on either endpoint.
             bool foundVideo = CockpitDisplayManager.AnyVideoSignalDetected;   // only want to report aggregation of detected video over both endpoints.
-            bool OK = ixriTo.Diagnostics.DiagnosticsManager.USB_diagnostics.PrimaryUSBDevicesOK(out foundViewer, out foundRex, out foundRexSelfContained);
+            bool OK = ixriTo.Diagnostics.DiagnosticsManager.USB_diagnostics.PrimaryUSBDevicesOK(out foundComms, out foundHandController, out foundVideoCapture);
 
             if (showWindow)
             {
                 if (!OK)
                 {
                     Help_noUSB = new ixriTo.Diagnostics.Help_NoUSBDevices();
-                    Help_noUSB.SetDeviceStatus(false, foundViewer, foundRex, foundRexSelfContained, foundVideo);
+                    Help_noUSB.SetDeviceStatus(false, foundComms, foundHandController, foundVideoCapture, foundVideo);
                     // Modal, so Start waits here until the user closes the window.
                     Help_noUSB.ShowDialog();
                 }
@@ -1211,7 +1211,7 @@ namespace ixriTo
                 // but update the IsPresent in the window.
                 if (Help_noUSB != null && Help_noUSB.IsVisible)
                 {
-                    Help_noUSB.SetDeviceStatus(true, foundViewer, foundRex, foundRexSelfContained, foundVideo);
+                    Help_noUSB.SetDeviceStatus(true, foundComms, foundHandController, foundVideoCapture, foundVideo);
                 }
             }
         }
