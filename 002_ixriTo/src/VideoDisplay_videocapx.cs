@@ -148,9 +148,8 @@ namespace ixriTo
         /// <summary>
         /// The caps string is a list of "w,h,q" entries separated by '|'. The entry with the
         /// largest w*h wins. For example, "720,480,.." (345600) beats "640,480,.." (307200).
-        /// Entries that fail to parse as integers are skipped. Despite their names, maxQualHightRes
-        /// ends up holding the width and maxQual the height. That size is applied; if no entry
-        /// parses, both stay 0 and the format is left as it is.
+        /// Entries that fail to parse as integers are skipped. That size is applied; if no entry
+        /// parses, maxWidth and maxHeight stay 0 and the format is left as it is.
         /// </summary>
         public void SetMaxResolution()
         {
@@ -158,8 +157,8 @@ namespace ixriTo
             Console.WriteLine("CAPS: " + c);
             string[] options = c.Split(new char[] { '|' });
             int maxRes = 0;
-            int maxQual = 0;
-            int maxQualHightRes=0;
+            int maxHeight = 0;
+            int maxWidth=0;
             foreach (string item in options)
             {
                 try
@@ -174,8 +173,8 @@ namespace ixriTo
                     if (p > maxRes)
                     {
                         maxRes = p;
-                        maxQualHightRes = w;
-                        maxQual = h;
+                        maxWidth = w;
+                        maxHeight = h;
                     }
                 }
                 catch (FormatException)
@@ -184,13 +183,13 @@ namespace ixriTo
                 }
 
             }
-            Console.WriteLine("C: " + maxQualHightRes + " " + maxQual);
+            Console.WriteLine("C: " + maxWidth + " " + maxHeight);
             if (maxRes > 0)
-                axVideoCap.SetVideoFormat(maxQualHightRes, maxQual);
+                axVideoCap.SetVideoFormat(maxWidth, maxHeight);
             // Both values are passed by ref, so the second log line shows what the control wrote
             // back.
-            axVideoCap.GetVideoFormat(ref maxQualHightRes, ref maxQual);
-            Console.WriteLine("C: " + maxQualHightRes + " " + maxQual);
+            axVideoCap.GetVideoFormat(ref maxWidth, ref maxHeight);
+            Console.WriteLine("C: " + maxWidth + " " + maxHeight);
         }
 
         public int AudioLevel
