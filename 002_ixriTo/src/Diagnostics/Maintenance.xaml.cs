@@ -518,8 +518,8 @@ namespace ixriTo.Diagnostics
                     range.Save(mem, DataFormats.Xaml);
                     mem.Seek(0, SeekOrigin.Begin);
                     FlowDocument copyDoc = new FlowDocument();
-                    TextRange range4 = new TextRange(copyDoc.ContentStart, copyDoc.ContentEnd);
-                    range4.Load(mem, System.Windows.DataFormats.Xaml);
+                    TextRange copyRange = new TextRange(copyDoc.ContentStart, copyDoc.ContentEnd);
+                    copyRange.Load(mem, System.Windows.DataFormats.Xaml);
                     DocumentPaginator dp = ((IDocumentPaginatorSource)copyDoc).DocumentPaginator;
 
                     // Change the size to match the printer
@@ -669,8 +669,8 @@ namespace ixriTo.Diagnostics
                 range.Save(mem, DataFormats.Xaml);
                 mem.Seek(0, SeekOrigin.Begin);
                 FlowDocument copyDoc = new FlowDocument();
-                TextRange range4 = new TextRange(copyDoc.ContentStart, copyDoc.ContentEnd);
-                range4.Load(mem, System.Windows.DataFormats.Xaml);
+                TextRange copyRange = new TextRange(copyDoc.ContentStart, copyDoc.ContentEnd);
+                copyRange.Load(mem, System.Windows.DataFormats.Xaml);
 
                 SaveAsXps(filename, copyDoc );
             }
