@@ -48,7 +48,7 @@ namespace SolviVia.UI
 				// its serializer with the same list, or saved files will not read back.
 				XmlSerializer xs = new XmlSerializer(typeof(ControllerDefinitionDictionary), Controller_SerializableTypes.List);
 
-				xs.Serialize(s, (object)actions);
+				xs.Serialize(s, actions);
 			}
 			finally
 			{

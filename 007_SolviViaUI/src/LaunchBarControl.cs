@@ -62,7 +62,7 @@ namespace SolviVia.UI
         /// <param name="version"></param>
         public void SetApplicationInfo(string name, Version version)
         {
-            this.AppName.Content = name + " " + ((int)version.Major).ToString() + "." + ((int)version.Minor).ToString() + "." + ((int)version.Build).ToString();
+            this.AppName.Content = name + " " + version.Major.ToString() + "." + version.Minor.ToString() + "." + version.Build.ToString();
             this.AppName.ToolTip = name + " " + version.ToString();
             this.CompanyNameLabel.ToolTip = name + " " + version.ToString();
         }

@@ -462,10 +462,10 @@ namespace SolviVia.UI
                 // Out-of-range sizes leave Final at its previous value.
                 if (ix2 < MinSize || iy2 < MinSize) return;
                 if (ix2 > MaxSize || iy2 > MaxSize) return;
-                Final.Width = (double)ix2;
-                Final.Height = (double)iy2;
-                Final.X = (double)ix;
-                Final.Y = (double)iy;
+                Final.Width = ix2;
+                Final.Height = iy2;
+                Final.X = ix;
+                Final.Y = iy;
 
                 // convert what we have computed so far from wpf coordinates to device units.
                 //
