@@ -353,7 +353,6 @@ namespace SolviVia.UI
             // Set the final position.
             SHAppBarMessage((int)ABMsg.ABM_SETPOS, ref abd);
 
-            Rect rcWPF = area;
             // Hidden until DoResize runs, so the window is not shown at its old bounds after the
             // shell area changes.
             appbarWindow.Visibility = Visibility.Hidden;
@@ -361,7 +360,7 @@ namespace SolviVia.UI
             // Set Corrected WPF Values Async or they won't take
             appbarWindow.Dispatcher.BeginInvoke(
                 System.Windows.Threading.DispatcherPriority.ApplicationIdle,
-                new ResizeDelegate(DoResize), appbarWindow, rcWPF);
+                new ResizeDelegate(DoResize), appbarWindow, area);
         }
     }
 }

@@ -194,8 +194,7 @@ namespace SolviVia.UI
 
         public double W2STransform(double w)
         {
-            double v = scale.Transform(w);
-            return v;
+            return scale.Transform(w);
         }
 
         private double GetStartPos(Axis.Alignment align, double refDimension, double length)

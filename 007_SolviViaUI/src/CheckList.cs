@@ -254,19 +254,17 @@ namespace SolviVia.UI
         {
             if (checks.Count > 0)
             {
-                int old = OldIndex;
                 // TextRange text ends with the paragraph's line break. SaveList trims it, so
                 // whitespace-only notes are not written.
                 TextRange t = new TextRange(NotesBox.Document.ContentStart, NotesBox.Document.ContentEnd);
-                checks[old].Notes = t.Text;
+                checks[OldIndex].Notes = t.Text;
             }
         }
 
         DateTime timestamp { get; set; }
         private void OperatorEntry_TextChanged(object sender, TextChangedEventArgs e)
         {
-            string value = OperatorEntry.Text;
-            operator_name = value;
+            operator_name = OperatorEntry.Text;
         }
 
         string _operatorName;

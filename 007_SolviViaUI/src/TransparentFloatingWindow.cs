@@ -166,9 +166,6 @@ namespace SolviVia.UI
             double dx = endPosition.X - centerPosition.X;
             double dy = endPosition.Y - centerPosition.Y;
 
-            double xx = Math.Abs(dx);
-            double yy = Math.Abs(dy);
-
             double x2 = 2.0 * dx; double y2 = 2.0 * dy;
             if (x2 < MinSize || y2 < MinSize) return;
             if (x2 > MaxSize || y2 > MaxSize) return;
