@@ -37,7 +37,7 @@ namespace SolviVia.UI
             public IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
             {
                 // If this is our callback message (that was specified in ABM_NEW) then call the ABN_POSCHANGED logic
-                if (msg == CallbackId && wParam.ToInt32() == 1)
+                if (msg == CallbackId && wParam.ToInt32() == (int)ABNotify.ABN_POSCHANGED)
                 {
                     // RemoveAppBar clears IsRegistered, so the following SetAppBar sends ABM_NEW
                     // again. The bar is then re-docked at the bottom edge of screen 0.
@@ -52,8 +52,8 @@ namespace SolviVia.UI
         }
 
         /// <summary>
-        /// These values are compared with wParam of the callback message. ABN_POSCHANGED must stay
-        /// 1, which is the value WndProc tests.
+        /// These values are compared with wParam of the callback message, so their order must keep
+        /// the shell's ABN_ numbering (ABN_POSCHANGED is 1).
         /// </summary>
         enum ABNotify : int
         {

@@ -560,10 +560,10 @@ namespace SolviVia.UI
 
             // Runs on Loaded because the window handle exists by then. WS_EX_TOOLWINDOW keeps the
             // window off the taskbar and out of Alt+Tab.
-            int exStyle = (int)GetWindowLong(wndHelper.Handle, -20);  // GetWindowLongFields.GWL_EXSTYLE
+            int exStyle = (int)GetWindowLong(wndHelper.Handle, (int)GetWindowLongFields.GWL_EXSTYLE);
 
             exStyle |= (int)ExtendedWindowStyles.WS_EX_TOOLWINDOW;
-            SetWindowLong(wndHelper.Handle, -20, (IntPtr)exStyle);
+            SetWindowLong(wndHelper.Handle, (int)GetWindowLongFields.GWL_EXSTYLE, (IntPtr)exStyle);
         }
 
 
