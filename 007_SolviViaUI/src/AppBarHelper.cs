@@ -330,19 +330,19 @@ namespace SolviVia.UI
             }
 
             // Width is taken as a positive value whichever side is larger.
-            double a;
+            double width;
             if (abd.rc.right > abd.rc.left)
             {
-                a = abd.rc.right - abd.rc.left;
+                width = abd.rc.right - abd.rc.left;
             }
             else
             {
-                a = abd.rc.left - abd.rc.right;
+                width = abd.rc.left - abd.rc.right;
             }
 
             // The unscaled rectangle is kept here, before the shell coordinates are divided below,
             // and it is applied to the WPF window.
-            Rect area = new Rect(abd.rc.left, abd.rc.top, a, abd.rc.bottom - abd.rc.top);
+            Rect area = new Rect(abd.rc.left, abd.rc.top, width, abd.rc.bottom - abd.rc.top);
                  
             // Adjust because WPF is in screen DPI
             abd.rc.left = (int)(abd.rc.left / ScreenEnumerator.DPIfactorX);

@@ -131,10 +131,10 @@ namespace SolviVia.UI
             {
                 // Value is a percentage of the cells, truncated: 45 with 10 cells lights 4. Above
                 // 100 lights all; zero or below lights none.
-                int ii = (int)((value / 100) * indicator.Length);
+                int litCount = (int)((value / 100) * indicator.Length);
                 for (int i = 0; i < indicator.Length; i++)
                 {
-                    if (i < ii)
+                    if (i < litCount)
                     {
                         indicator[i].rect.Fill = OnBrush;
                     }

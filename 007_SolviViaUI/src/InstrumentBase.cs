@@ -56,9 +56,9 @@ namespace SolviVia.UI
             ConfigData.Width = tw.ActualWidth;
             ConfigData.Height = tw.ActualHeight;
             ConfigData.Visible = InstrumentIsVisible;
-            XmlSerializer deserializer = new XmlSerializer(typeof(InstrumentConfigData));
+            XmlSerializer serializer = new XmlSerializer(typeof(InstrumentConfigData));
             TextWriter textWriter = new StreamWriter(path);
-            deserializer.Serialize(textWriter, ConfigData);
+            serializer.Serialize(textWriter, ConfigData);
             textWriter.Close();
             return true;
         }

@@ -49,13 +49,13 @@ namespace SolviVia.UI
         /// <param name="g">the guid stored from a previous acquisition of a device</param>
         private void Init(string name, Guid g)
         {
-            SlimDX.DirectInput.DirectInput taskingDevice = new SlimDX.DirectInput.DirectInput();
+            SlimDX.DirectInput.DirectInput directInput = new SlimDX.DirectInput.DirectInput();
 
             Lock = new object();
             ControllerAction = new ControllerDefinitionDictionary();
 
             // enumerate the devices available to find the matching instance guid for this joystick if an invalid guid was passed in.
-            foreach (DeviceInstance device in taskingDevice.GetDevices(DeviceClass.GameControl, DeviceEnumerationFlags.AttachedOnly))
+            foreach (DeviceInstance device in directInput.GetDevices(DeviceClass.GameControl, DeviceEnumerationFlags.AttachedOnly))
             {
                 // g is only set while it is still empty, so the first matching device wins and a
                 // guid passed in is never replaced.
@@ -69,7 +69,7 @@ namespace SolviVia.UI
             // Still empty here means no attached device matched the name.
             if (g != Guid.Empty)
             {
-                controller = new SlimDX.DirectInput.Joystick(taskingDevice, g);
+                controller = new SlimDX.DirectInput.Joystick(directInput, g);
 
                 // set the scale for the joystick axis
                 foreach (DeviceObjectInstance deviceObject in controller.GetObjects())
@@ -84,11 +84,11 @@ namespace SolviVia.UI
             {
                 // Disposed before throwing, so a failed lookup does not leave the DirectInput
                 // object open.
-                taskingDevice.Dispose();
+                directInput.Dispose();
                 throw new InvalidOperationException("Could not access joystick: " + name);
             }
 
-            taskingDevice.Dispose();
+            directInput.Dispose();
 
             this.DeviceName = name;
         }

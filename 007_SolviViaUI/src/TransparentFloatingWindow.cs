@@ -18,7 +18,7 @@ namespace SolviVia.UI
 	public partial class TransparentFloatingWindow : Window
 	{
         private bool AllowMouseHandlers;
-        private FrameworkElement BoundWindow;
+        private FrameworkElement boundElement;
         private UserControl border;
         private Point startPoint;
         private Rect Original, Final;
@@ -318,7 +318,7 @@ namespace SolviVia.UI
             }
             this.InvalidateArrange();
             this.Cursor = System.Windows.Input.Cursors.Arrow;
-            BoundWindow.Visibility = System.Windows.Visibility.Visible;
+            boundElement.Visibility = System.Windows.Visibility.Visible;
 
         }
 
@@ -478,7 +478,7 @@ namespace SolviVia.UI
                 WinUtil.SetWindowPos((PresentationSource.FromVisual(this) as System.Windows.Interop.HwndSource).Handle,
                                 WinUtil.HWND_TOPMOST, ix, iy, ix2, iy2,  64);
 
-                BoundWindow.Visibility = Visibility.Hidden;
+                boundElement.Visibility = Visibility.Hidden;
 
                 return;
             }
@@ -508,7 +508,7 @@ namespace SolviVia.UI
             this.SnapsToDevicePixels = true;
             
             Grid p = new Grid();   
-            BoundWindow = element;
+            boundElement = element;
             p.Children.Add(element);   
             p.Children.Add(MakeBorder(allowCloseButton));
             if (AllowMouseHandlers)
@@ -531,14 +531,14 @@ namespace SolviVia.UI
 
         private void Window_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            if (BoundWindow == null) return;
+            if (boundElement == null) return;
 
             if (e.RightButton == MouseButtonState.Pressed && AllowTransparent)
             {
-                UIElement target = BoundWindow;
+                UIElement target = boundElement;
                 // An exact type match; Viewbox subclasses are not unwrapped. A right double-click
                 // toggles the content between opaque and 0.4.
-                if (BoundWindow.GetType() == typeof(Viewbox))
+                if (boundElement.GetType() == typeof(Viewbox))
                     target = ((Viewbox)target).Child;
                 if (target.Opacity != 1.0)
                 {
