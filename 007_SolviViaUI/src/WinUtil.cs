@@ -168,7 +168,7 @@ namespace SolviVia.UI
         /// <summary>
         /// The text of a Win32_PnPEntity ConfigManagerErrorCode.
         /// </summary>
-        public static string Win23_PnPEntity_ConfigManagerErrorString(int code)
+        public static string Win32_PnPEntity_ConfigManagerErrorString(int code)
         {
             switch (code)
             {

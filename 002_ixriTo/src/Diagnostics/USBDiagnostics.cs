@@ -36,7 +36,7 @@ namespace ixriTo.Diagnostics
                 if (Ok == true)
                     s += "Ok";
                 else
-                    s += "Error: " + WinUtil.Win23_PnPEntity_ConfigManagerErrorString(ConfigManagerErrorCode);
+                    s += "Error: " + WinUtil.Win32_PnPEntity_ConfigManagerErrorString(ConfigManagerErrorCode);
                 return s;
             }
         }
