@@ -6,7 +6,7 @@ using System.Windows.Media;
 namespace SolviVia.UI
 {
     /// <summary>
-    /// Interaction logic for Gauge_halfround.xaml
+    /// Interaction logic for Gauge_HalfRound.xaml
     /// </summary>
     public partial class Gauge_HalfRound : UserControl
     {
