@@ -248,15 +248,15 @@ namespace ixriTo {
                 // A raw value of 1843200 shows as 1000 and 921600 as 500. The same converted
                 // values feed both the status displays and the log rows below.
                 double servo_integer_unit_conversion = 14745600;
-                double max_pwm_microseconds =  servo_integer_unit_conversion / 8.0;
-                double[] current_servo_degrees = new double[3];
+                double servo_ticks_per_second =  servo_integer_unit_conversion / 8.0;
+                double[] current_servo_ms = new double[3];
                 for (int i = 0; i < 3; i++)
                 {
-                    current_servo_degrees[i] = ROV.servo_raw[i] / max_pwm_microseconds * 1000;
+                    current_servo_ms[i] = ROV.servo_raw[i] / servo_ticks_per_second * 1000;
                 }
-                PortStarboardThrusterStatus.PortServo = current_servo_degrees[0];
-                PortStarboardThrusterStatus.StarboardServo = current_servo_degrees[1];
-                VerticalThrusterStatus.Servo =current_servo_degrees[2];
+                PortStarboardThrusterStatus.PortServo = current_servo_ms[0];
+                PortStarboardThrusterStatus.StarboardServo = current_servo_ms[1];
+                VerticalThrusterStatus.Servo =current_servo_ms[2];
                 VerticalThrusterStatus.PID_ErrorDisplay.Set(ROV.autoMode[0].pid.P_error, ROV.autoMode[0].pid.I_error, ROV.autoMode[0].pid.D_error, ROV.autoMode[0].pid.RawOutput);
                 PortStarboardThrusterStatus.PID_ErrorDisplay.Set(ROV.autoMode[1].pid.P_error, ROV.autoMode[1].pid.I_error, ROV.autoMode[1].pid.D_error, ROV.autoMode[1].pid.RawOutput);
                 
@@ -292,8 +292,8 @@ namespace ixriTo {
                         + "," + ROV.thruster[0].Target / 100.0
                         + "," + ROV.thruster[1].Target / 100.0
                         + "," + ROV.autoMode[1].Target
-                        + "," + current_servo_degrees[0]
-                        + "," + current_servo_degrees[1]
+                        + "," + current_servo_ms[0]
+                        + "," + current_servo_ms[1]
                         + "," + ROV.autoMode[1].pid.RawOutput
                         + "," + ROV.autoMode[1].pid.P_error
                         + "," + ROV.autoMode[1].pid.I_error
@@ -332,7 +332,7 @@ namespace ixriTo {
                         + "," + ROV.navigation.RawPressure
                         + "," + ROV.thruster[2].Target/100.0
                         + "," + ROV.autoMode[0].Target
-                        + "," + current_servo_degrees[2]
+                        + "," + current_servo_ms[2]
                         + "," + ROV.autoMode[0].pid.RawOutput
                         + "," + ROV.autoMode[0].pid.P_error
                         + "," + ROV.autoMode[0].pid.I_error
